@@ -1,0 +1,13 @@
+using System.Windows;
+using System.Windows.Controls;
+using IxmeRia.SMBridge.Shared.Playback;
+
+namespace ObreVel.Controls
+{
+    public class PlaybackStatistics : UserControl
+    {
+        public PlaybackStatistics()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObreVel.Core
+{
+    using System.Collections.ObjectModel;
+
+    /// <summary>
+    /// RemotesListObserver
+    /// </summary>
+    public class RemotesListObserver : ObservableCollection<string>
+    {
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Windows;
+using SelleVan.ServiceConnector.Rest;
+using ObreVel.Utilities;
+using System.IO;
+using System.Net;
+
+namespace ObreVel.ZenlaTor
+{
+    /// <summary>
+    /// The base class for manager classes for RESTful Web services.
+    /// </summary>
+    public class ManagerRest : DependencyObject
+    {
+        #region Private fields
+        private string _url;
+        #endregion
+
+        #region Public properties
+        /// <summary>
+        /// Gets or sets the login URL.
+        /// </summary>
+        /// <value>The login URL.</value>
+        public string Url
+        {
+            get
+            {
+                return _url;
+            }
+            set
+            {
+                _url = value;
+            }
+        }
+        #endregion
+
+        #region Protected methods
+        /// <summary>
+        /// Executes the specified request and retrieves the response as a stream object.
+        /// </summary>
+        /// <param name="reqst">The request.</param>
+        /// <returns>Code of operation result.</returns>
+        protected RequestResult SendRequest(RestRequest reqst)
+        {
+            Stream responseStream = new MemoryStream();
+            int resultCode;
+
+            try
+            {
+                AppendProxyInfoToReuqest(reqst);
+
+                reqst.Execute();
+
+                resultCode = ProcessResponseErrorCode(reqst, responseStream);
+            }
+            catch (Exception exception)
+            {
+                resultCode = ResultCode.ParseException(exception);
+            }
+
+            finally
+            {
+                reqst.Close();
+            }
+
+            return new RequestResult(resultCode, responseStream);
+        }
+
+        protected RequestResult ProcessResponse(RestRequest restRequest)
+        {
+            Stream responseStream = new MemoryStream();
+            int resultCode = ProcessResponseErrorCode(restRequest, responseStream);
+            return new RequestResult(resultCode, responseStream);
+        }
+
+        /// <summary>
+        /// Execute the specified request and retrieves the response as a stream object asynchronously.
+        /// </summary>
+        /// <param name="reqst">The request.</param>
+        protected void SendRequestAsync(RestRequest reqst)
+        {
+            try
+            {
+                AppendProxyInfoToReuqest(reqst);
+
+                reqst.ExecuteAsync();
+            }
+            finally
+            {
+                reqst.Close();
+            }
+        }
+        #endregion
+
+        #region Private methods
+        /// <summary>
+        /// Appends proxy options to the request.
+        /// </summary>
+        /// <param name="webRequest">The web request.</param>
+        private void AppendProxyInfoToReuqest(RestRequest webRequest)
+        {
+            if (!SelleVanSettings.Default.IsServicesDirectConnection)
+            {
+                WebProxy wproxy = new WebProxy();
+                wproxy.Address = new Uri(String.Format("HTTP://{0}:{1}", SelleVanSettings.Default.ServicesProxyAddress, SelleVanSettings.Default.ServicesProxyPort));
+                wproxy.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername, EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "PROXY_PASSWORD_KEY"));
+                webRequest.Proxy = wproxy;
+            }
+            else
+            {
+                webRequest.Proxy = null;
+            }
+        }
+
+        /// <summary>
+        /// Processes error code of the response.
+        /// </summary>
+        /// <param name="reqst">Server request.</param>
+        /// <param name="responseStream">Output stream.</param>
+        /// <returns>Code of error.</returns>
+        private static int ProcessResponseErrorCode(RestRequest reqst, Stream responseStream)
+        {
+            int resultCode;
+
+            switch (reqst.ResponseStatus)
+            {
+                case HttpStatusCode.OK:
+                case HttpStatusCode.NonAuthoritativeInformation:
+                    PackageUtils.CopyStream(responseStream, reqst.GetResponseStream());
+                    resultCode = (reqst.ResponseStatus == HttpStatusCode.OK) ? ResultCode.Ok : ResultCode.RegistrationNotCompleted;
+                    break;
+                case HttpStatusCode.Unauthorized:
+                    resultCode = ResultCode.UserNotFound;
+                    break;
+                case HttpStatusCode.InternalServerError:
+                    resultCode = ResultCode.SoapException;
+                    break;
+                case HttpStatusCode.NoContent:
+                case HttpStatusCode.NotFound:
+                    resultCode = ResultCode.Ok;
+                    break;
+                case HttpStatusCode.Created:
+                    resultCode = ResultCode.Ok;
+                    break;
+                default:
+                    resultCode = ResultCode.Failed;
+                    break;
+            }
+
+            return resultCode;
+        }
+        #endregion
+    }
+}

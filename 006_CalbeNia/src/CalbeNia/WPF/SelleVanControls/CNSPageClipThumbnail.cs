@@ -1,0 +1,21 @@
+/*
+ * Clip thumbnail page type with no behaviour beyond CNSPageBase; its template override only calls
+ * the base.
+ */
+using System.Windows;
+
+namespace CalbeNia.WPF.SelleVanControls
+{
+    public class CNSPageClipThumbnail: CNSPageBase
+    {
+        public CNSPageClipThumbnail()
+            : base()
+        {
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+        }
+    }
+}

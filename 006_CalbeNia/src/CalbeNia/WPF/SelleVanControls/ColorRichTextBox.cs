@@ -1,0 +1,25 @@
+/*
+ * Paints the background of the selected range red each time the selection changes; nothing here
+ * clears earlier ranges, so red backgrounds stay after the selection moves.
+ */
+namespace CalbeNia.WPF.SelleVanControls
+{
+    using System.Windows.Controls;
+    using System.Windows;
+    using System.Windows.Documents;
+    using System.Windows.Media;
+
+    public class ColorRichTextBox : RichTextBox
+    {
+      
+        protected override void OnSelectionChanged(RoutedEventArgs e)
+        {
+            base.OnSelectionChanged(e);
+            TextPointer tp1 = this.Selection.Start;
+            TextPointer tp2 = this.Selection.End;
+            TextRange tr = new TextRange(tp1, tp2);
+            tr.ApplyPropertyValue(TextElement.BackgroundProperty, Brushes.Red); 
+        }
+
+    }
+}

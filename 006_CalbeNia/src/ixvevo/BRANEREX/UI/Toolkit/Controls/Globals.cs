@@ -1,0 +1,3 @@
+namespace ixvevo.BRANEREX.UI.Toolkit.Controls
+{
+}
