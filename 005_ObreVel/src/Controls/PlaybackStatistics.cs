@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using IxmeRia.SMBridge.Shared.Playback;
+using SMBridge.Shared.Playback;
 
 namespace ObreVel.Controls
 {

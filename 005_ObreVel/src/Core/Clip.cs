@@ -1,7 +1,7 @@
 using System.Windows;
 using ObreVel.Windows;
-using IxmeRia.WebServices;
-using IxmeRia.Core;
+using SlingSDK.WebServices;
+using SlingSDK.Core;
 using System;
 using System.Web;
 
@@ -12,7 +12,7 @@ namespace ObreVel.Core
 	{
 		private delegate void SimpleDelegate();
 
-        private SybeTiaService _sybeTiaService;
+        private ClipAndSlingService _sybeTiaService;
 
         //MyClips
         ObreVel.ZenlaTor.MyClipsManagerRest _myClipsManager = null;
@@ -141,13 +141,13 @@ namespace ObreVel.Core
             }
         }
 
-        internal void UploadClip(IxmeRia.Core.Player player, TimeSpan min, TimeSpan max)
+        internal void UploadClip(SlingSDK.Core.Player player, TimeSpan min, TimeSpan max)
         {
             // Get the Config Set Url
             string myConfigSetUrl = new ConfigSettings().ConfigSetUrl;
-            _sybeTiaService = new SybeTiaService(new Uri(myConfigSetUrl));
-            _sybeTiaService.OperationCompleted += new SybeTiaService.OperationCompletedEventHandler(_sybeTiaService_OperationCompleted);
-            _sybeTiaService.OperationInProgress += new SybeTiaService.OperationInProgressEventHandler(_sybeTiaService_OperationInProgress);
+            _sybeTiaService = new ClipAndSlingService(new Uri(myConfigSetUrl));
+            _sybeTiaService.OperationCompleted += new ClipAndSlingService.OperationCompletedEventHandler(_sybeTiaService_OperationCompleted);
+            _sybeTiaService.OperationInProgress += new ClipAndSlingService.OperationInProgressEventHandler(_sybeTiaService_OperationInProgress);
             _sybeTiaService.Execute(player, min, max, Title, Thumbnail);
         }
 
@@ -235,7 +235,7 @@ namespace ObreVel.Core
 
 
         // Event handler for progress bar updates
-        private void _sybeTiaService_OperationInProgress(SybeTiaService sender, SybeTiaService.OperationInProgressEventArgs args)
+        private void _sybeTiaService_OperationInProgress(ClipAndSlingService sender, ClipAndSlingService.OperationInProgressEventArgs args)
         {
             // Call back into the UI context since we are working with a different thread here.
             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (SimpleDelegate)delegate()
@@ -244,28 +244,28 @@ namespace ObreVel.Core
             });
         }
 
-        private void UpdateProgressStatus(SybeTiaService.OperationInProgressEventArgs args)
+        private void UpdateProgressStatus(ClipAndSlingService.OperationInProgressEventArgs args)
         {
             #region AddClipStateToProgressBar
             switch (args.CurrentStatus)
             {
-                case SybeTiaService.Status.CLIPPING:
+                case ClipAndSlingService.Status.CLIPPING:
                     Status = "Clipping";
                     break;
 
-                case SybeTiaService.Status.IDLE:
+                case ClipAndSlingService.Status.IDLE:
                     Status = "Idle";
                     break;
 
-                case SybeTiaService.Status.TRANSCODING:
+                case ClipAndSlingService.Status.TRANSCODING:
                     Status = "Transcoding";
                     break;
 
-                case SybeTiaService.Status.UPLOADING:
+                case ClipAndSlingService.Status.UPLOADING:
                     Status = "Uploading";
                     break;
 
-                case SybeTiaService.Status.WIO:
+                case ClipAndSlingService.Status.WIO:
                     Status = "WIO";
                     break;
 
@@ -277,7 +277,7 @@ namespace ObreVel.Core
             Progress = args.CompletionPercentage;
         }
 
-        private void _sybeTiaService_OperationCompleted(SybeTiaService sender, IxmeRia.Evolution.OperationCompletedEventArgs args)
+        private void _sybeTiaService_OperationCompleted(ClipAndSlingService sender, SlingSDK.Evolution.OperationCompletedEventArgs args)
         {
             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (SimpleDelegate)delegate()
             {
@@ -285,17 +285,17 @@ namespace ObreVel.Core
             });
         }
 
-        private void UpdateOperationCompleted(IxmeRia.Evolution.OperationCompletedEventArgs args)
+        private void UpdateOperationCompleted(SlingSDK.Evolution.OperationCompletedEventArgs args)
         {
             switch (args.Status)
             {
-                case IxmeRia.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_CANCELED:
+                case SlingSDK.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_CANCELED:
                     Status = "Aborted";
                     break;
-                case IxmeRia.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_FAILED:
+                case SlingSDK.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_FAILED:
                     Status = "Failed";
                     break;
-                case IxmeRia.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_SUCCEEDED:
+                case SlingSDK.Evolution.OperationCompletedEventArgs.CompletionStatus.COMPLETION_STATUS_SUCCEEDED:
                     Status = "Succeeded";
                     break;
                 default:

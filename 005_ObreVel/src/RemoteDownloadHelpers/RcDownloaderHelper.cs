@@ -19,7 +19,6 @@ using System.Xml;
 using System.IO.Packaging;
 using System.Windows.Media.Animation;
 using ObreVel.Controls;
-using Bridges;
 using SlingSDK.Core;
 using ObreVel.Pages;
 

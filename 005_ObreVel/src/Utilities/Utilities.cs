@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using IxmeRia.Core;
-using IxmeRia.Evolution;
+using SlingSDK.Core;
+using SlingSDK.Evolution;
 
 namespace ObreVel.Utilities
 {
