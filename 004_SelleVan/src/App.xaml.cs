@@ -91,12 +91,12 @@ namespace SelleVan
 		private void CheckResources()
 		{
 			// Check if this is the first use. Then copy resources from Program Files to Local Application Data.
-			string test = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\Media\SelleVan\GlobalSettings.xml";
+			string test = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
 			if (!File.Exists(test))
 			{
 				//Copy necessary files from Program Files to Local Application Data
-				string sourceDirName = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + @"\MellaDor\Media\SelleVan\InitData";
-				string destDirName = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\Media\SelleVan";
+				string sourceDirName = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + DefinedValues.INIT_DATA_PATH;
+				string destDirName = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH;
 				DirectoryCopy(sourceDirName, destDirName, true);
 			}
 		}
@@ -210,7 +210,7 @@ namespace SelleVan
 			string DEFAULT = "[empty]";
 
 			// Create the singleton for the Sling Core API
-			string sSlingINIPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\Media\SelleVan\SBCore.ini";
+			string sSlingINIPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.SBCORE_INI;
 			SlingDirectoryXAML.SlingCore = new SlingCore(sSlingINIPath);
 
 			// Setting the address.
@@ -226,7 +226,7 @@ namespace SelleVan
 				SlingDirectoryXAML.SlingCore.NetworkSettings.ProxySettings.Port = settings.ProxyPort;
 				SlingDirectoryXAML.SlingCore.NetworkSettings.ProxySettings.ServerURL = settings.ProxyAddress;
 				SlingDirectoryXAML.SlingCore.NetworkSettings.ProxySettings.UserID = settings.ProxyUsername;
-				SlingDirectoryXAML.SlingCore.NetworkSettings.ProxySettings.Password = ObreVel.Utilities.EncDec.Decrypt(settings.ProxyPassword, "<proxy-password-key>");
+				SlingDirectoryXAML.SlingCore.NetworkSettings.ProxySettings.Password = ObreVel.Utilities.EncDec.Decrypt(settings.ProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER");
 			}
 
 
@@ -245,7 +245,7 @@ namespace SelleVan
 			Utils.ProcessEvents();
 			
 			// Load all external files
-			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\Media\SelleVan" + @"\GlobalSettings.xml";
+			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
 			_settingsManager = new SettingsManager(settingsPath);
 			Utils.ProcessEvents();
 
@@ -298,7 +298,7 @@ namespace SelleVan
 		private void LoadGlobalOptions()
 		{
 			// Load all external files
-			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + @"\MellaDor\Media\SelleVan" + @"\GlobalSettings.xml";			
+			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;			
 			_settingsManager = new SettingsManager(settingsPath);
 
 			ConfigSet configSet = (ConfigSet)this.Resources["ConfigSet"];

@@ -47,15 +47,15 @@ namespace ObreVel
         /// APP_NAME_PATH followed by \InitData.
         /// </summary>
         public const string SBPROFILE_FILE = "\\SBPROFILE.XML";
-        public const string APP_NAME_PATH = "\\Contoso\\Media\\SelleVan";
-        public const string INIT_DATA_PATH = "\\Contoso\\Media\\SelleVan\\InitData";
+        public const string APP_NAME_PATH = "\\MellaDor\\Media\\SelleVan";
+        public const string INIT_DATA_PATH = "\\MellaDor\\Media\\SelleVan\\InitData";
         
         public const string GLOBAL_SETTINGS_FILE = "\\GlobalSettings.xml";
         public const string SELLEVAN_SDK_LOG = "\\ObreVel.log";
         public const string SBCORE_INI = "\\SBCore.ini";
         #endregion
 
-        public const string TINYBIRD_PATH = "\\Contoso\\Media\\SelleVan";
+        public const string TINYBIRD_PATH = "\\MellaDor\\Media\\SelleVan";
         /// <summary>
         /// The firmware and remotes fragments also begin with a backslash, for concatenation onto a
         /// folder.

@@ -640,7 +640,7 @@ namespace ObreVel.Controls
         /// </summary>
         private void CheckBufferSize(long bufferedVideoSize)
         {
-            SelleVan player = ((SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
+            ObreVel.Core.SelleVan player = ((ObreVel.Core.SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
             if (player != null)
             {
                 TimeSpan bufferTimespan = TimeSpan.FromMinutes(player.BufferSize);
@@ -659,7 +659,7 @@ namespace ObreVel.Controls
         /// </summary>
         private void EnlargePlayerBufferSize()
         {
-            var sp = (SelleVan)System.Windows.Application.Current.Resources["SelleVan"];
+            var sp = (ObreVel.Core.SelleVan)System.Windows.Application.Current.Resources["SelleVan"];
             if (sp != null)
             {
                 if (sp.BufferSize == 10)
@@ -679,7 +679,7 @@ namespace ObreVel.Controls
         /// </summary>
         private void ResetPlayerBufferSize()
         {
-            var sp = (SelleVan)System.Windows.Application.Current.Resources["SelleVan"];
+            var sp = (ObreVel.Core.SelleVan)System.Windows.Application.Current.Resources["SelleVan"];
 
             if (sp != null)
             {
@@ -1026,7 +1026,7 @@ namespace ObreVel.Controls
 
         private static bool IsClipAndSlingMode(bool clipAndSlingMode)
         {
-            SelleVan sp = ((SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
+            ObreVel.Core.SelleVan sp = ((ObreVel.Core.SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
             if (sp != null)
             {
                 clipAndSlingMode = sp.IsClipAndSlingMode;
@@ -1126,7 +1126,7 @@ namespace ObreVel.Controls
         private bool CalcPlaybackThumbnailVisibility()
         {
             bool showPlaybackThumb = true;
-            SelleVan sp = ((SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
+            ObreVel.Core.SelleVan sp = ((ObreVel.Core.SelleVan)System.Windows.Application.Current.Resources["SelleVan"]);
             if (sp != null && sp.IsClipAndSlingMode && (int)State >= (int)ClipNSlingState.ThumbnailSelection)
             {
                 showPlaybackThumb = false;

@@ -97,7 +97,7 @@ namespace ObreVel.Core
                     SelleVanSettings.Default.ServicesProxyPort));
 
                 pr.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername,
-                    EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "PROXY_PASSWORD_KEY_PLACEHOLDER"));
+                    EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"));
 
                 webRequest.Proxy = pr;
             }

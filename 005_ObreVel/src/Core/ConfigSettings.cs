@@ -5,8 +5,6 @@
  * whenever nothing has been set.
  */
 using System.Windows;
-using ObreVel.Framework.Models;
-using ObreVel.Models;
 
 namespace ObreVel.Core
 {

@@ -76,12 +76,12 @@ namespace ObreVel.Pages
 
             if (directShowPlayer != null)
             {
-                directShowPlayer.Source = ObreVel.Core.SelleVanSettings.Default.DirectShowRenderingFilePath;
+                directShowPlayer.Source = ObreVel.SelleVanSettings.Default.DirectShowRenderingFilePath;
             }
 
             if ((viewboxDirectShowRendering != null) && (viewboxGDIRendering != null))
             {
-                if (ObreVel.Core.SelleVanSettings.Default.UseDirectShowRendering)
+                if (ObreVel.SelleVanSettings.Default.UseDirectShowRendering)
                 {
                     viewboxDirectShowRendering.Visibility = Visibility.Visible;
                     viewboxGDIRendering.Visibility = Visibility.Hidden;
@@ -92,7 +92,7 @@ namespace ObreVel.Pages
                     viewboxGDIRendering.Visibility = Visibility.Visible;
                 }
             }
-            return ObreVel.Core.SelleVanSettings.Default.UseDirectShowRendering;
+            return ObreVel.SelleVanSettings.Default.UseDirectShowRendering;
         }
 
         private void GetSourceGrid()

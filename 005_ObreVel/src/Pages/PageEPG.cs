@@ -266,7 +266,7 @@ namespace ObreVel.Pages
             if ((epgControl != null) && (epgControl.EPGDirectory.SelectedProgram != null))
             {
                 strLink += epgControl.EPGDirectory.SelectedProgram.EpisodeId;
-                SelleVan player = (SelleVan)Application.Current.Resources["SelleVan"];
+                ObreVel.Core.SelleVan player = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
                 if (player != null)
                 {
                     player.OpenExternalLink(strLink);
@@ -297,7 +297,7 @@ namespace ObreVel.Pages
            var msgBown = (PageMessageBox)sender;
            msgBown.Visibility = Visibility.Collapsed;
            DiscardChanges();
-           SelleVan player = (SelleVan)Application.Current.Resources["SelleVan"];
+           ObreVel.Core.SelleVan player = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
            player.RaiseDisconnect();
        }
 

@@ -154,7 +154,7 @@ namespace ObreVel.Pages
         private void ButtonCreate_Click(object sender, RoutedEventArgs e)
         {
             ConfigSet config = (ConfigSet)Application.Current.Resources["ConfigSet"];
-            SelleVan player = (SelleVan)Application.Current.Resources["SelleVan"];
+            ObreVel.Core.SelleVan player = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
 
             // An empty or null URL setting opens nothing.
             string url = config.AccountHomePage;
@@ -168,7 +168,7 @@ namespace ObreVel.Pages
         private void ButtonForgot_Click(object sender, RoutedEventArgs e)
         {
             ConfigSet config = (ConfigSet)Application.Current.Resources["ConfigSet"];
-            SelleVan player = (SelleVan)Application.Current.Resources["SelleVan"];
+            ObreVel.Core.SelleVan player = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
 
             string url = config.ForgotPassword;
             if (!string.IsNullOrEmpty(url) )

@@ -46,7 +46,7 @@ namespace ObreVel.Pages
 
         public PagePlayVideo()
         {
-            SelleVan selleVan = (SelleVan)Application.Current.Resources["SelleVan"];
+            ObreVel.Core.SelleVan selleVan = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
             if (selleVan != null)
             {
                 selleVan.VideoSizeChanged += new EventHandler(selleVan_VideoSizeChanged);
@@ -155,7 +155,7 @@ namespace ObreVel.Pages
             AttachViewport(this.GetTemplateChild("PART_VideoWindowHost") as WindowsFormsHost);
 
             /*set the zoom mode and aspect ratio when the IxdarelPageVideo initialize*/
-            SelleVan selleVan = Application.Current.FindResource("SelleVan") as SelleVan;
+            ObreVel.Core.SelleVan selleVan = Application.Current.FindResource("SelleVan") as ObreVel.Core.SelleVan;
             SelleVanWindow mainWindow = (SelleVanWindow)Application.Current.MainWindow;
             if (selleVan != null)
             {
@@ -246,7 +246,7 @@ namespace ObreVel.Pages
 
         private void StretchMainGridAccordingAspectRatio()
         {
-            SelleVan selleVan = Application.Current.FindResource("SelleVan") as SelleVan;
+            ObreVel.Core.SelleVan selleVan = Application.Current.FindResource("SelleVan") as ObreVel.Core.SelleVan;
             if (selleVan != null && _videoMainGrid != null)
             {
                 _videoMainGrid.Width = selleVan.WidthAspect;
@@ -256,7 +256,7 @@ namespace ObreVel.Pages
 
         private void ChangeVideoZoom()
         {
-            SelleVan selleVan = (SelleVan)Application.Current.Resources["SelleVan"];
+            ObreVel.Core.SelleVan selleVan = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
             if (selleVan == null || Player == null || Player.GetViewportHost == null)
                 return;
 

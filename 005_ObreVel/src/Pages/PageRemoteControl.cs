@@ -802,7 +802,7 @@ namespace ObreVel.Pages
             // handlers from piling up across input switches.
             inputChannels.ChannelsLoaded -= new TVChannelCollection.ChannelsLoadedEventHandler(Channels_ChannelsLoaded);
 
-            SelleVan player = Application.Current.FindResource("SelleVan") as SelleVan;
+            ObreVel.Core.SelleVan player = Application.Current.FindResource("SelleVan") as ObreVel.Core.SelleVan;
             player.IsChannelsLoaded = true;
             player.RaiseChannelsLoaded();
 
@@ -835,7 +835,7 @@ namespace ObreVel.Pages
             {
                 // The player's channels-loaded flag is cleared before the new input's channels
                 // load; Channels_ChannelsLoaded sets it again.
-                SelleVan player = Application.Current.FindResource("SelleVan") as SelleVan;
+                ObreVel.Core.SelleVan player = Application.Current.FindResource("SelleVan") as ObreVel.Core.SelleVan;
                 player.IsChannelsLoaded = false;
                 // Only tuner inputs load channels, so for other inputs the flag stays false.
                 this.LoadChannels(input);

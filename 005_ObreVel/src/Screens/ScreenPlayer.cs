@@ -844,8 +844,8 @@ namespace ObreVel.Screens
 			{
 				string firmDir = string.Format(@"{0}{1}{2}"
 					, Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData)
-					, @"\MellaDor\Media\SelleVan"
-					, @"\FirmWare");
+					, DefinedValues.APP_NAME_PATH
+					, DefinedValues.FIRM_WARE_PATH);
 
 				SlingSDK.Core.Version firm = ixdarel.FirmwareVersion;
 				bool specificUpgradeRequired = ((firm.Major << 8 | firm.Minor) < 257);

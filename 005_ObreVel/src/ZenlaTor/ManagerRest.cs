@@ -103,7 +103,7 @@ namespace ObreVel.ZenlaTor
             {
                 WebProxy wproxy = new WebProxy();
                 wproxy.Address = new Uri(String.Format("HTTP://{0}:{1}", SelleVanSettings.Default.ServicesProxyAddress, SelleVanSettings.Default.ServicesProxyPort));
-                wproxy.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername, EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "PROXY_PASSWORD_KEY"));
+                wproxy.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername, EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"));
                 webRequest.Proxy = wproxy;
             }
             else
