@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using ObreVel.Core;
@@ -98,7 +97,7 @@ namespace SelleVan.Tests
         [Fact]
         public void UpdateReadsTheServedConfigSet()
         {
-            int port = FreePort();
+            int port = Loopback.FreePort();
             string prefix = "http://127.0.0.1:" + port + "/";
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(prefix);
@@ -130,13 +129,5 @@ namespace SelleVan.Tests
             Assert.Equal("", configSet.RelayRequestURL);
         }
 
-        static int FreePort()
-        {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
     }
 }

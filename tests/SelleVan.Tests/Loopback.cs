@@ -1,0 +1,20 @@
+using System.Net;
+using System.Net.Sockets;
+
+namespace SelleVan.Tests
+{
+    static class Loopback
+    {
+        /// <summary>
+        /// A TCP port on 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
