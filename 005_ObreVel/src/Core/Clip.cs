@@ -1,5 +1,4 @@
 using System.Windows;
-using ObreVel.Windows;
 using SlingSDK.WebServices;
 using SlingSDK.Core;
 using System;

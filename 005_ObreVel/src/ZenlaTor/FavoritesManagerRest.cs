@@ -1,5 +1,4 @@
 using System;
-using SelleVan.Constants ;
 using SelleVan.ServiceConnector.Rest;
 using System.Xml;
 using ObreVel.Controls;

@@ -142,7 +142,7 @@ namespace ObreVel.ZenlaTor
 			string clipId = "";
 			if (result.IsOk)
 			{
-				clipId = result.Data.ToString();
+				clipId = new System.IO.StreamReader(result.Data).ReadToEnd();
 			}
 
 			return new AddClipMetadataResult(result.ErrorCode, clipId);
