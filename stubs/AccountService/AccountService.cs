@@ -19,7 +19,7 @@ using System.Xml.Linq;
 
 namespace SelleVan.Stubs
 {
-    public class AccountService
+    public partial class AccountService
     {
         private const string MEMBER = "^/v1/member/([^/]+)";
         private const string EPG_FAVOURITES = MEMBER + "/device/ixdarel/([^/]+)/input/([^/]+)/lineup/([^/]+)/channels/favourites";
