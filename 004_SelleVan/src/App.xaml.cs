@@ -53,6 +53,9 @@ namespace SelleVan
 			_absolutePath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			Utils.Instance.SDKPath = _absolutePath;
 
+			// For the first installation, copy resources from program file to local app data
+			CheckResources();
+
 			_skinManager = new SkinManager();
 			LoadGlobalOptions();
 
@@ -78,9 +81,6 @@ namespace SelleVan
 
 			PrepareInputsHandling();
 
-			// For the first installation, copy resources from program file to local app data
-			CheckResources();
-			
 			// Open splash window on screen
 			OpenSplashWindow();
 
