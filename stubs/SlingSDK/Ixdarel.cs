@@ -62,6 +62,7 @@ namespace SlingSDK.Core
             LanIPAddress = IniFile.Get(settings, "Address", "");
             LanPort = int.Parse(IniFile.Get(settings, "Port", "0"), CultureInfo.InvariantCulture);
             FirmwareVersion = Version.Parse(IniFile.Get(settings, "Firmware", "0.0"));
+            IsConfigured = !string.Equals(IniFile.Get(settings, "Configured", "yes"), "no", StringComparison.OrdinalIgnoreCase);
             Session = new IxdarelSession(this, IniFile.Get(settings, "AdminPassword", ""), IniFile.Get(settings, "UserPassword", ""));
             Inputs = new InputCollection();
             for (int i = 1; settings.ContainsKey("Input" + i); i++)
@@ -85,6 +86,11 @@ namespace SlingSDK.Core
         public int LanPort { get; private set; }
 
         public bool IsInProfile { get; set; }
+
+        /// <summary>
+        /// False for a device still as it left the factory (ini: Configured=no).
+        /// </summary>
+        public bool IsConfigured { get; private set; }
 
         // Details that the ini file does not describe: the stand-in leaves them unknown.
         public string FirmwareReleaseDate { get; set; }

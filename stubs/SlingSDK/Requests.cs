@@ -49,15 +49,23 @@ namespace SlingSDK.Requests.Utility
 {
     /// <summary>
     /// Runs an object's device work in the order posted, on a thread-pool thread, as a device's
-    /// replies arrive off the caller's thread.
+    /// replies arrive off the caller's thread (on the dispatcher that made the object, if any).
     /// </summary>
     internal sealed class DeviceThread
     {
         readonly Queue<Action> _work = new Queue<Action>();
+        // An object made on a WPF dispatcher's thread answers there, as the program's handlers,
+        // which set dependency properties and show pages, need.
+        readonly SynchronizationContext _dispatcher = SynchronizationContext.Current as System.Windows.Threading.DispatcherSynchronizationContext;
         bool _running;
 
         internal void Post(Action action)
         {
+            if (_dispatcher != null)
+            {
+                _dispatcher.Post(delegate { action(); }, null);
+                return;
+            }
             lock (_work)
             {
                 _work.Enqueue(action);

@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using SlingSDK.Requests;
 using SlingSDK.Requests.Utility;
 
@@ -36,29 +37,24 @@ namespace SlingSDK.Core
 
         bool _screenSaverDisabled;
 
+        readonly string _iniPath;
+
         public SlingCore(string sbilIniFilePath)
         {
-            Ixdareles = new IxdarelCollection();
+            _iniPath = sbilIniFilePath;
+            Ixdareles = new IxdarelCollection(Discover);
             NetworkSettings = new NetworkSettings();
             RCDownloader = new RCDownloaderSDK();
             serviceProxySettings = new ServicesProxySettings();
-            if (sbilIniFilePath == null || !File.Exists(sbilIniFilePath))
-            {
-                return;
-            }
-            foreach (KeyValuePair<string, Dictionary<string, string>> section in IniFile.Read(sbilIniFilePath))
+            foreach (KeyValuePair<string, Dictionary<string, string>> section in ReadIni())
             {
                 if (string.Equals(section.Key, "Core", StringComparison.OrdinalIgnoreCase))
                 {
                     SrsAddress = IniFile.Get(section.Value, "SrsAddress", null);
                     SrsPort = int.Parse(IniFile.Get(section.Value, "SrsPort", "0"), CultureInfo.InvariantCulture);
-                    continue;
                 }
-                Ixdarel device = new Ixdarel(section.Value);
-                device.DeviceOpened += OnDeviceEvent;
-                device.DeviceClosed += OnDeviceEvent;
-                Ixdareles.Add(device);
             }
+            Discover();
         }
 
         public IxdarelCollection Ixdareles { get; private set; }
@@ -134,6 +130,7 @@ namespace SlingSDK.Core
 
         public void Dispose()
         {
+            Ixdareles.LANAutoRefreshEnabled = false;
             RestoreScreenSaver();
             foreach (Ixdarel device in Ixdareles)
             {
@@ -144,6 +141,44 @@ namespace SlingSDK.Core
                     device.Session.Close();
                 }
             }
+        }
+
+        List<KeyValuePair<string, Dictionary<string, string>>> ReadIni()
+        {
+            return _iniPath != null && File.Exists(_iniPath) ? IniFile.Read(_iniPath) : new List<KeyValuePair<string, Dictionary<string, string>>>();
+        }
+
+        /// <summary>
+        /// One round of LAN discovery: the devices the ini file lists now. A device found before
+        /// (same finder id) is kept with its session, a new one is added, one no longer listed is
+        /// dropped.
+        /// </summary>
+        void Discover()
+        {
+            List<Ixdarel> found = new List<Ixdarel>();
+            foreach (KeyValuePair<string, Dictionary<string, string>> section in ReadIni())
+            {
+                if (string.Equals(section.Key, "Core", StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
+                string finderId = IniFile.Get(section.Value, "FinderId", "");
+                Ixdarel device = Ixdareles.Find(delegate(Ixdarel known) { return known.FinderId == finderId; });
+                if (device == null)
+                {
+                    device = new Ixdarel(section.Value);
+                    device.DeviceOpened += OnDeviceEvent;
+                    device.DeviceClosed += OnDeviceEvent;
+                }
+                found.Add(device);
+            }
+            foreach (Ixdarel lost in Ixdareles.FindAll(delegate(Ixdarel known) { return !found.Contains(known); }))
+            {
+                lost.DeviceOpened -= OnDeviceEvent;
+                lost.DeviceClosed -= OnDeviceEvent;
+            }
+            Ixdareles.Clear();
+            Ixdareles.AddRange(found);
         }
 
         void OnDeviceEvent(object sender, RequestCompletedEventArgs eventArgs)
@@ -166,14 +201,62 @@ namespace SlingSDK.Core
     }
 
     /// <summary>
-    /// The devices found. The stand-in's discovery is the ini file, so the refresh settings are
-    /// only kept.
+    /// The devices found. The stand-in's discovery reads the ini file again; LANDiscoveryTimeout
+    /// is only kept.
     /// </summary>
     public class IxdarelCollection : List<Ixdarel>
     {
-        public bool LANAutoRefreshEnabled { get; set; }
+        /// <summary>
+        /// Raised after each round of discovery, when the collection holds the devices found.
+        /// </summary>
+        public event EventHandler<RequestCompletedEventArgs> DiscoveryFinished;
+
+        readonly Action _discover;
+        readonly DeviceThread _thread = new DeviceThread();
+        Timer _timer;
+
+        internal IxdarelCollection(Action discover)
+        {
+            _discover = discover;
+        }
+
+        /// <summary>
+        /// Enabling runs a round at once, then one every LANAutoRefreshInterval milliseconds
+        /// (none more when it is 0).
+        /// </summary>
+        public bool LANAutoRefreshEnabled
+        {
+            get { return _timer != null; }
+            set
+            {
+                if (value == LANAutoRefreshEnabled)
+                {
+                    return;
+                }
+                if (value)
+                {
+                    _timer = new Timer(delegate { _thread.Post(Refresh); }, null, 0, LANAutoRefreshInterval > 0 ? LANAutoRefreshInterval : Timeout.Infinite);
+                }
+                else
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
+            }
+        }
+
         public int LANAutoRefreshInterval { get; set; }
         public int LANDiscoveryTimeout { get; set; }
+
+        void Refresh()
+        {
+            _discover();
+            EventHandler<RequestCompletedEventArgs> handler = DiscoveryFinished;
+            if (handler != null)
+            {
+                handler(this, new RequestCompletedEventArgs(RequestCompletionStatus.Complete, null));
+            }
+        }
     }
 
     public class ProxySettings

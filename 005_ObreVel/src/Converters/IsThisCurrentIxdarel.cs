@@ -17,7 +17,6 @@ using ObreVel.Utilities;
 using ObreVel.Core;
 using ObreVel.Managers;
 
-using ObreVel.RemoteDownload;
 
 
 namespace ObreVel.Converters

@@ -1,0 +1,12 @@
+namespace ObreVel.Core
+{
+    /// <summary>
+    /// How a PlayerStruct request (open, play, stop, switch user) ended.
+    /// </summary>
+    public enum PlayerRequestStatus
+    {
+        Succeeded,
+        Failed,
+        Cancelled
+    }
+}
