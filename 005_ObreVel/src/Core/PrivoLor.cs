@@ -1,4 +1,6 @@
+using System.Collections.ObjectModel;
 using System.Windows;
+using ObreVel.ZenlaTor;
 
 namespace ObreVel.Core
 {
@@ -8,8 +10,31 @@ namespace ObreVel.Core
     /// </summary>
     public class PrivoLor : DependencyObject
     {
+        private readonly ObservableCollection<IxdarelInfo> _ixdareles = new ObservableCollection<IxdarelInfo>();
+
         public string SessionId { get; set; }
 
         public string UserId { get; set; }
+
+        /// <summary>
+        /// The member's device records (with their stored credentials); empty until login.
+        /// </summary>
+        public ObservableCollection<IxdarelInfo> Ixdareles
+        {
+            get { return _ixdareles; }
+        }
+
+        /// <summary>
+        /// The member's record of the device, by finder id; null when the account has none.
+        /// </summary>
+        public IxdarelInfo GetIxdarelInfo(IxdarelXAML ixdarel)
+        {
+            foreach (IxdarelInfo info in _ixdareles)
+            {
+                if (info.FinderId == ixdarel.FinderID)
+                    return info;
+            }
+            return null;
+        }
     }
 }
