@@ -177,6 +177,10 @@ namespace SelleVan.Stubs
             {
                 return ConfigSet().ToString();
             }
+            if (path.StartsWith(GUIDE_PATH + "/"))
+            {
+                return Guide(verb, path, query);
+            }
             if (path == "/v1/identitypoint" && verb == "POST")
             {
                 Member member = _members.FirstOrDefault(x => x.Email == query["email_address"] && x.Password == query["password"]);
@@ -436,7 +440,7 @@ namespace SelleVan.Stubs
 
         private XElement ConfigSet()
         {
-            return new XElement("configset", new XElement("application", new XAttribute("name", "PrivoLors"),
+            return new XElement("configset", GuideApplication(), new XElement("application", new XAttribute("name", "PrivoLors"),
                 new XElement("base_url", _baseUrl),
                 new XElement("member_device_ixdareles", _baseUrl + "/v1/member/<member-id>/devices"),
                 new XElement("member_ixdarel_binding", _baseUrl + "/v1/member/<member-id>/devices/<member-ixdarel-id>")));

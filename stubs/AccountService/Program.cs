@@ -1,9 +1,10 @@
 /*
  * Stand-in for the account web service: the console entry of AccountService.
- * mono AccountService.exe --port N [--member EMAIL:PASSWORD]...
+ * mono AccountService.exe --port N [--member EMAIL:PASSWORD]... [--guide FILE]...
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Threading;
 
 namespace SelleVan.Stubs
@@ -14,6 +15,7 @@ namespace SelleVan.Stubs
         {
             int port = 8080;
             List<string> members = new List<string>();
+            List<string> guides = new List<string>();
             for (int i = 0; i < args.Length; i += 2)
             {
                 if (i + 1 < args.Length && args[i] == "--port")
@@ -24,9 +26,13 @@ namespace SelleVan.Stubs
                 {
                     members.Add(args[i + 1]);
                 }
+                else if (i + 1 < args.Length && args[i] == "--guide")
+                {
+                    guides.Add(args[i + 1]);
+                }
                 else
                 {
-                    Console.Error.WriteLine("usage: AccountService.exe --port N [--member EMAIL:PASSWORD]...");
+                    Console.Error.WriteLine("usage: AccountService.exe --port N [--member EMAIL:PASSWORD]... [--guide FILE]...");
                     return 1;
                 }
             }
@@ -36,6 +42,14 @@ namespace SelleVan.Stubs
             {
                 int colon = member.IndexOf(':');
                 Console.WriteLine("member {0}: {1}", service.AddMember(member.Substring(0, colon), member.Substring(colon + 1)), member.Substring(0, colon));
+            }
+
+            foreach (string guide in guides)
+            {
+                using (StreamReader reader = File.OpenText(guide))
+                {
+                    service.LoadGuide(reader);
+                }
             }
 
             service.Start();
