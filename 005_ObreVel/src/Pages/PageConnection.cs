@@ -17,7 +17,7 @@ namespace ObreVel.Pages
 
         #region DependencyProperties
 
-        public DependencyProperty ProxyAddressProperty = DependencyProperty.Register(
+        public static DependencyProperty ProxyAddressProperty = DependencyProperty.Register(
                                                                                         "ProxyAddress",
                                                                                         typeof(string),
                                                                                         typeof(PageConnection),
@@ -25,7 +25,7 @@ namespace ObreVel.Pages
                                                                                     );
 
 
-        public DependencyProperty ProxyUsernameProperty = DependencyProperty.Register(
+        public static DependencyProperty ProxyUsernameProperty = DependencyProperty.Register(
                                                                                         "ProxyUsername",
                                                                                         typeof(string),
                                                                                         typeof(PageConnection),
@@ -33,7 +33,7 @@ namespace ObreVel.Pages
                                                                                     );
 
 
-        public DependencyProperty ProxyPasswordProperty = DependencyProperty.Register(
+        public static DependencyProperty ProxyPasswordProperty = DependencyProperty.Register(
                                                                                         "ProxyPassword",
                                                                                         typeof(string),
                                                                                         typeof(PageConnection),
@@ -41,7 +41,7 @@ namespace ObreVel.Pages
                                                                                         );
 
 
-        public DependencyProperty ProxyPortProperty = DependencyProperty.Register(
+        public static DependencyProperty ProxyPortProperty = DependencyProperty.Register(
                                                                                     "ProxyPort",
                                                                                     typeof(uint),
                                                                                     typeof(PageConnection),
@@ -49,7 +49,7 @@ namespace ObreVel.Pages
                                                                                  );
 
 
-        public DependencyProperty ServicesProxyAddressProperty = DependencyProperty.Register(
+        public static DependencyProperty ServicesProxyAddressProperty = DependencyProperty.Register(
                                                                                                 "ServicesProxyAddress",
                                                                                                 typeof(string),
                                                                                                 typeof(PageConnection),
@@ -57,7 +57,7 @@ namespace ObreVel.Pages
                                                                                             );
 
 
-        public DependencyProperty ServicesProxyUsernameProperty = DependencyProperty.Register(
+        public static DependencyProperty ServicesProxyUsernameProperty = DependencyProperty.Register(
                                                                                                 "ServicesProxyUsername",
                                                                                                 typeof(string),
                                                                                                 typeof(PageConnection),
@@ -65,7 +65,7 @@ namespace ObreVel.Pages
                                                                                             );
 
 
-        public DependencyProperty ServicesProxyPasswordProperty = DependencyProperty.Register(
+        public static DependencyProperty ServicesProxyPasswordProperty = DependencyProperty.Register(
                                                                                                 "ServicesProxyPassword",
                                                                                                 typeof(string),
                                                                                                 typeof(PageConnection),
@@ -73,7 +73,7 @@ namespace ObreVel.Pages
                                                                                             );
 
 
-        public DependencyProperty ServicesProxyPortProperty = DependencyProperty.Register(
+        public static DependencyProperty ServicesProxyPortProperty = DependencyProperty.Register(
                                                                                             "ServicesProxyPort",
                                                                                             typeof(uint),
                                                                                             typeof(PageConnection),
