@@ -10,13 +10,11 @@
  */
 using System;
 using System.Windows;
-using ObreVel.Models;
 using ObreVel.PublicEvents;
 using SlingSDK.WebServices;
 using ObreVel.Managers;
 using ObreVel.Utilities;
 using System.Diagnostics;
-using ObreVel.WS_Service_Connector;
 using System.Windows.Forms.Integration;
 using System.Windows.Controls;
 using ObreVel.Pages;
