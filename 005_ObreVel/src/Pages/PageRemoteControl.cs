@@ -856,7 +856,7 @@ namespace ObreVel.Pages
         {
             try
             {
-                if (input.Type == InputType.Tuner)
+                if (input.Type == SlingSDK.Core.InputType.Tuner)
                 {
                     input.Channels.ChannelsLoaded += new TVChannelCollection.ChannelsLoadedEventHandler(Channels_ChannelsLoaded);
                     input.Channels.Load();
@@ -1016,7 +1016,7 @@ namespace ObreVel.Pages
             try
             {
                 // Non-tuner inputs get every key as plain IR.
-                if (Ixdarel.Ixdarel.Inputs.CurrentInput.Type != InputType.Tuner)
+                if (Ixdarel.Ixdarel.Inputs.CurrentInput.Type != SlingSDK.Core.InputType.Tuner)
                 {
                     return false;
                 }
