@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using SlingSDK.Evolution;
 using SlingSDK.Requests;
 using SlingSDK.Requests.Utility;
@@ -67,7 +68,18 @@ namespace SlingSDK.Core
             Inputs = new InputCollection();
             for (int i = 1; settings.ContainsKey("Input" + i); i++)
             {
-                Inputs.Add(new Input(this, Inputs, settings["Input" + i]));
+                Input input = new Input(this, Inputs, settings["Input" + i]);
+                string prefix = "Input" + i + ".";
+                foreach (KeyValuePair<string, string> detail in settings)
+                {
+                    // "InputN.LineupId=..." and the like: a detail of the input that its line does not give.
+                    if (detail.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                    {
+                        PropertyInfo property = typeof(Input).GetProperty(detail.Key.Substring(prefix.Length), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                        property.SetValue(input, Convert.ChangeType(detail.Value, property.PropertyType, CultureInfo.InvariantCulture), null);
+                    }
+                }
+                Inputs.Add(input);
             }
         }
 

@@ -8,6 +8,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using SlingSDK.Requests;
 using SlingSDK.Requests.Utility;
@@ -529,7 +530,8 @@ namespace SlingSDK.Core
             Dictionary<string, string> current = null;
             foreach (string rawLine in File.ReadAllLines(path))
             {
-                string line = rawLine.Trim();
+                // A comment runs from a ';' or '#' at the start or after a blank to the end of the line.
+                string line = Regex.Replace(rawLine, @"(^|\s)[;#].*$", "").Trim();
                 int equals = line.IndexOf('=');
                 if (line.StartsWith("[") && line.EndsWith("]"))
                 {
