@@ -92,7 +92,7 @@ namespace ObreVel.Core
         public void DisposeManagedResources()
         {
             Detach(_slingCore);
-            _directories.Remove(this);
+            _directories.RemoveAll(directory => directory == this);
             IxdarelList.DisposeManagedResources();
         }
 
