@@ -104,5 +104,19 @@ namespace SelleVan.Tests
             Assert.Same(inputs[1], switched);
             Assert.Equal(InputType.Composite, inputs.CurrentInput.Input.Type);
         }
+
+        [Fact]
+        public void GuideNeedsAConfiguredUsInputWithALineup()
+        {
+            SlingDirectoryXAML directory = OpenDirectory(LivingRoom + "Input1.DeviceId=0815\nInput1.LineupId=US-1\nInput1.CountryString=US\n"
+                + Den + "Input1=HDMI\nInput1.DeviceId=0815\nInput1.LineupId=CA-1\nInput1.CountryString=CA\nInput1.DeviceCategoryString=Cable\n");
+            IxdarelXAML livingRoom = directory.GetIxdarel(LivingRoomId);
+            IxdarelXAML den = directory.GetIxdarel(DenId);
+
+            Assert.True(livingRoom.IsEPGAvailable);
+            Assert.True(den.CurrentInputIsConfigured && den.HasLineup && den.DeviceCategorySupportsEPG);
+            Assert.False(den.CountrySupportsEPG);
+            Assert.False(den.IsEPGAvailable);
+        }
     }
 }
