@@ -135,6 +135,7 @@ namespace SelleVan.Stubs
 
         private void Handle(HttpListenerContext context)
         {
+            if (AnswerRemote(context)) return;
             HttpListenerRequest request = context.Request;
             string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
             int status = 200;
@@ -439,7 +440,8 @@ namespace SelleVan.Stubs
             return new XElement("configset", new XElement("application", new XAttribute("name", "PrivoLors"),
                 new XElement("base_url", _baseUrl),
                 new XElement("member_device_ixdareles", _baseUrl + "/v1/member/<member-id>/devices"),
-                new XElement("member_ixdarel_binding", _baseUrl + "/v1/member/<member-id>/devices/<member-ixdarel-id>")));
+                new XElement("member_ixdarel_binding", _baseUrl + "/v1/member/<member-id>/devices/<member-ixdarel-id>")),
+                RemoteControlsApplication());
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 /*
  * Stand-in for the account web service: the console entry of AccountService.
- * mono AccountService.exe --port N [--member EMAIL:PASSWORD]...
+ * mono AccountService.exe --port N [--member EMAIL:PASSWORD]... [--remote LAYOUT.xml]
  */
 using System;
 using System.Collections.Generic;
@@ -14,6 +14,7 @@ namespace SelleVan.Stubs
         {
             int port = 8080;
             List<string> members = new List<string>();
+            string remoteLayout = null;
             for (int i = 0; i < args.Length; i += 2)
             {
                 if (i + 1 < args.Length && args[i] == "--port")
@@ -24,14 +25,19 @@ namespace SelleVan.Stubs
                 {
                     members.Add(args[i + 1]);
                 }
+                else if (i + 1 < args.Length && args[i] == "--remote")
+                {
+                    remoteLayout = args[i + 1];
+                }
                 else
                 {
-                    Console.Error.WriteLine("usage: AccountService.exe --port N [--member EMAIL:PASSWORD]...");
+                    Console.Error.WriteLine("usage: AccountService.exe --port N [--member EMAIL:PASSWORD]... [--remote LAYOUT.xml]");
                     return 1;
                 }
             }
 
             AccountService service = new AccountService(port);
+            service.RemoteLayoutFile = remoteLayout;
             foreach (string member in members)
             {
                 int colon = member.IndexOf(':');

@@ -24,16 +24,6 @@ using ObreVel.Pages;
 
 namespace RemoteDownloadHelpers
 {
-    /// <summary>
-    /// Carries which DownloadAction subscribers should take when new remotes arrive.
-    /// </summary>
-    public class RemoteDownloadArgs : EventArgs
-    {
-        public RemoteDownloadArgs() : base() { }
-        
-        public DownloadAction enAction;
-    }
-
     public class RcDownloaderHelper
     {
         #region constants

@@ -18,7 +18,6 @@ namespace RCXamlSkinGen.XamlWPFGenerator
     using System.Windows.Media;
     using System.Xml;
     using System.Xml.Serialization;
-    using RCXamlSkinGen.PocketPC;
     using RCXamlSkinGen.RemoteLibrary;
     using ObreVel;
 
