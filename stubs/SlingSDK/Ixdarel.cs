@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using SlingSDK.Evolution;
 using SlingSDK.Requests;
 using SlingSDK.Requests.Utility;
@@ -62,11 +63,23 @@ namespace SlingSDK.Core
             LanIPAddress = IniFile.Get(settings, "Address", "");
             LanPort = int.Parse(IniFile.Get(settings, "Port", "0"), CultureInfo.InvariantCulture);
             FirmwareVersion = Version.Parse(IniFile.Get(settings, "Firmware", "0.0"));
+            IsConfigured = !string.Equals(IniFile.Get(settings, "Configured", "yes"), "no", StringComparison.OrdinalIgnoreCase);
             Session = new IxdarelSession(this, IniFile.Get(settings, "AdminPassword", ""), IniFile.Get(settings, "UserPassword", ""));
             Inputs = new InputCollection();
             for (int i = 1; settings.ContainsKey("Input" + i); i++)
             {
-                Inputs.Add(new Input(this, Inputs, settings["Input" + i]));
+                Input input = new Input(this, Inputs, settings["Input" + i]);
+                string prefix = "Input" + i + ".";
+                foreach (KeyValuePair<string, string> detail in settings)
+                {
+                    // "InputN.LineupId=..." and the like: a detail of the input that its line does not give.
+                    if (detail.Key.StartsWith(prefix, StringComparison.OrdinalIgnoreCase))
+                    {
+                        PropertyInfo property = typeof(Input).GetProperty(detail.Key.Substring(prefix.Length), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                        property.SetValue(input, Convert.ChangeType(detail.Value, property.PropertyType, CultureInfo.InvariantCulture), null);
+                    }
+                }
+                Inputs.Add(input);
             }
         }
 
@@ -85,6 +98,11 @@ namespace SlingSDK.Core
         public int LanPort { get; private set; }
 
         public bool IsInProfile { get; set; }
+
+        /// <summary>
+        /// False for a device still as it left the factory (ini: Configured=no).
+        /// </summary>
+        public bool IsConfigured { get; private set; }
 
         // Details that the ini file does not describe: the stand-in leaves them unknown.
         public string FirmwareReleaseDate { get; set; }
