@@ -130,7 +130,7 @@ namespace ObreVel.Core
             return valid;
         }
 
-        private void selleVan_ChannelsLoaded(object sender, EventArgs e)
+        internal void selleVan_ChannelsLoaded(object sender, EventArgs e)
         {
             for (int i = 0; i < this.Count; i++)
             {
