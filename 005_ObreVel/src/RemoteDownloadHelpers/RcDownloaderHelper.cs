@@ -155,7 +155,7 @@ namespace RemoteDownloadHelpers
             if (!ObreVel.SelleVanSettings.Default.IsDirectConnection)
             {
                 _RCDownloader.PopulateProxyInfo(ObreVel.SelleVanSettings.Default.ProxyUsername
-                                               , ObreVel.SelleVanSettings.Default.ProxyPassword, ObreVel.SelleVanSettings.Default.ProxyAddress
+                                               , EncDec.Decrypt(ObreVel.SelleVanSettings.Default.ProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"), ObreVel.SelleVanSettings.Default.ProxyAddress
                                                , (int)ObreVel.SelleVanSettings.Default.ProxyPort, 1);//1 is for MANUAL Proxy Settings
             }
             else
@@ -256,7 +256,7 @@ namespace RemoteDownloadHelpers
             }
             if (dispatcher != null)
             {
-                dispatcher.Invoke(DispatcherPriority.Send, new SimpleDelegate(delegate()
+                dispatcher.Invoke(DispatcherPriority.Send, new Action(delegate()
                 {
                 DownloadProgressEvent(bAnimate);
             }));
