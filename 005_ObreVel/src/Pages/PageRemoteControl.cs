@@ -289,6 +289,21 @@ namespace ObreVel.Pages
             {
                 epgDirectory.SelectedChannelChanged += new EPGDirectory.SelectedChannelChangedDelegate(ePGDirectory_SelectedChannelChanged);
             } 
+
+            // The installed remotes to choose from; the choice goes to the remote through
+            // RcDownloaderHelper.
+            System.Windows.Controls.Primitives.Selector remotesList = GetTemplateChild(XamlPartNames.PART_ListRemoteControls) as System.Windows.Controls.Primitives.Selector;
+            if (remotesList != null && _remote != null)
+            {
+                remotesList.ItemsSource = _remote.Remotes;
+                remotesList.SelectionChanged -= new SelectionChangedEventHandler(ListRemoteControls_SelectionChanged);
+                remotesList.SelectionChanged += new SelectionChangedEventHandler(ListRemoteControls_SelectionChanged);
+            }
+        }
+
+        private void ListRemoteControls_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            RemoteDownloadHelpers.RcDownloaderHelper.RemoteDownloader.OnRemoteSelectionChanged(this, new PageRemoteArgs(((System.Windows.Controls.Primitives.Selector)sender).SelectedItem as string));
         }
 
         /// <summary>
@@ -456,6 +471,7 @@ namespace ObreVel.Pages
                 if (_remote.IntiateDownloadRequest == true)
                 {
                     _remote.RegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
+                    DownloadRemote(remoteConfigString);
                 }
                 // Both viewboxes share the remote's native size so the flat and 3D views line up
                 // during the swap.
@@ -482,6 +498,27 @@ namespace ObreVel.Pages
             }
             catch 
             {
+            }
+        }
+
+        /// <summary>
+        /// Asks the remote-control service for the remote of the current input's IR setup (its
+        /// device type, brand and device id as the IR code, which names the package), telling it
+        /// the installed remotes; OnRemotesAvaialable shows what arrives.
+        /// </summary>
+        private void DownloadRemote(string irCode)
+        {
+            try
+            {
+                if (irCode.Length > 0)
+                {
+                    Input input = Ixdarel.Ixdarel.Inputs.CurrentInput;
+                    RemoteDownloadHelpers.RcDownloaderHelper.RemoteDownloader.InitiateRemotesDownload(irCode, input.DeviceCategoryString, input.DeviceBrand, irCode, new System.Collections.Generic.List<string>(_remote.Remotes));
+                }
+            }
+            catch (Exception e)
+            {
+                Utils.TraceException(e);
             }
         }
 
