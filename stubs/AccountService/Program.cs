@@ -15,8 +15,8 @@ namespace SelleVan.Stubs
         {
             int port = 8080;
             List<string> members = new List<string>();
-            List<string> guides = new List<string>();
             string remoteLayout = null;
+            List<string> guides = new List<string>();
             for (int i = 0; i < args.Length; i += 2)
             {
                 if (i + 1 < args.Length && args[i] == "--port")
@@ -27,13 +27,13 @@ namespace SelleVan.Stubs
                 {
                     members.Add(args[i + 1]);
                 }
-                else if (i + 1 < args.Length && args[i] == "--guide")
-                {
-                    guides.Add(args[i + 1]);
-                }
                 else if (i + 1 < args.Length && args[i] == "--remote")
                 {
                     remoteLayout = args[i + 1];
+                }
+                else if (i + 1 < args.Length && args[i] == "--guide")
+                {
+                    guides.Add(args[i + 1]);
                 }
                 else
                 {
