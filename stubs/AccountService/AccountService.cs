@@ -136,6 +136,7 @@ namespace SelleVan.Stubs
         private void Handle(HttpListenerContext context)
         {
             HttpListenerRequest request = context.Request;
+            if (AnswerSetupAssistant(context)) return;
             string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
             int status = 200;
             string answer;
@@ -175,7 +176,7 @@ namespace SelleVan.Stubs
             Match m;
             if (path.StartsWith(CONFIG_SET_PATH) && verb == "GET")
             {
-                return ConfigSet().ToString();
+                return AddClientAddresses(ConfigSet()).ToString();
             }
             if (path == "/v1/identitypoint" && verb == "POST")
             {
@@ -343,7 +344,7 @@ namespace SelleVan.Stubs
                 }
                 return "";
             }
-            throw new Refusal(404);
+            return ShortcutChannels(verb, path, query);
         }
 
         private string NewId()

@@ -143,7 +143,8 @@ namespace ObreVel.Core
         internal void UploadClip(SlingSDK.Core.Player player, TimeSpan min, TimeSpan max)
         {
             // Get the Config Set Url
-            string myConfigSetUrl = new ConfigSettings().ConfigSetUrl;
+            ConfigSet myConfigSet = Application.Current.TryFindResource("ConfigSet") as ConfigSet;
+            string myConfigSetUrl = (myConfigSet != null ? myConfigSet.ConfigSettings : new ConfigSettings()).ConfigSetUrl;
             _sybeTiaService = new ClipAndSlingService(new Uri(myConfigSetUrl));
             _sybeTiaService.OperationCompleted += new ClipAndSlingService.OperationCompletedEventHandler(_sybeTiaService_OperationCompleted);
             _sybeTiaService.OperationInProgress += new ClipAndSlingService.OperationInProgressEventHandler(_sybeTiaService_OperationInProgress);
@@ -157,14 +158,15 @@ namespace ObreVel.Core
 
             if (myConfigSet != null)
             {
-                // MyClips setup
+                // MyClips setup: the config set's MyClips/base_url, or the given address when it names none
+                string clipsUrl = myConfigSet.GetStringURL("MyClips", "base_url") ?? "http://int.clips.example";
                 _myClipsManager = new ObreVel.ZenlaTor.MyClipsManagerRest();
-                _myClipsManager.Url = "http://int.clips.example";
+                _myClipsManager.Url = clipsUrl;
 
                 // Send clip metadata
                 SendClipMetadata();
 
-                _myClipsManager.Url = "http://int.clips.example";
+                _myClipsManager.Url = clipsUrl;
             }
 
         }

@@ -87,11 +87,7 @@ namespace ObreVel.Core
                     ConfigSet config = System.Windows.Application.Current.TryFindResource("ConfigSet") as ConfigSet;
                     if (config != null)
                     {
-                            // The URL comes from a fresh ConfigSettings instance that is not
-                            // assigned to any settings manager. Its _configSetUrl is therefore
-                            // null, so this is always the built-in default and never a value
-                            // loaded from file.
-                            _clipAndSlingService = new ClipAndSlingService(new System.Uri(new ConfigSettings().ConfigSetUrl));
+                            _clipAndSlingService = new ClipAndSlingService(new System.Uri(config.ConfigSettings.ConfigSetUrl));
                             _clipAndSlingService.TempPath = @"c:\temp\CNS\";
                     }
                     else

@@ -63,7 +63,9 @@ namespace ObreVel.ZenlaTor
       
         private string FormLogosPathNonUSA(int countryID)
         {
-            string retVal = LOGOS_PATH_NON_USA;
+            // The config set's TVServices/shortcut_channels, or the given address when it names none
+            ObreVel.Core.ConfigSet config = System.Windows.Application.Current.TryFindResource("ConfigSet") as ObreVel.Core.ConfigSet;
+            string retVal = (config != null ? config.GetStringURL("TVServices", "shortcut_channels") : null) ?? LOGOS_PATH_NON_USA;
             retVal = retVal.Replace("<country-id>", countryID.ToString());
             return retVal;
         }
