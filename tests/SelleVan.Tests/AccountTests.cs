@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using ObreVel.Core;
+using ObreVel.ZenlaTor;
+using SelleVan.Stubs;
+using SlingSDK.Core;
+using Xunit;
+
+namespace SelleVan.Tests
+{
+    /// <summary>
+    /// The member's account (PrivoLor), against the account service stand-in. PrivoLor reaches
+    /// the service at the address of the App resource "ConfigSet", and AccountManagerRest takes
+    /// the device list addresses from it too: what runs through System.Windows.Application needs
+    /// PresentationFramework, so it is skipped under Mono, which lacks it, and run under .NET
+    /// Framework.
+    /// </summary>
+    public class AccountTests : IDisposable
+    {
+        const string Email = "viewer@example.com";
+        const string FinderId = "0A1B2C3D4E5F60718293A4B5C6D7E8F9";
+
+        sealed class ApplicationFactAttribute : FactAttribute
+        {
+            public ApplicationFactAttribute()
+            {
+                if (Type.GetType("System.Windows.Application, PresentationFramework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=31bf3856ad364e35") == null)
+                {
+                    Skip = "needs PresentationFramework, which Mono lacks";
+                }
+            }
+        }
+
+        readonly AccountService _service = new AccountService(Loopback.FreePort());
+        readonly string _ini = Path.Combine(Path.GetTempPath(), "sbcore-" + Guid.NewGuid().ToString("N") + ".ini");
+        readonly SlingCore _core;
+        readonly IxdarelXAML _device;
+
+        public AccountTests()
+        {
+            _service.AddMember(Email, "secret");
+            _service.Start();
+            File.WriteAllText(_ini, "[Den]\nFinderId=" + FinderId + "\nAlias=Den\nAddress=127.0.0.1\nPort=5001\nAdminPassword=admin-secret\n");
+            // Not the directory's static core, which DeviceTests set up.
+            _core = new SlingCore(_ini);
+            _device = new IxdarelXAML(_core.Ixdareles.Single());
+            _device.Ixdarel.Session.UserAccountType = UserAccountType.Admin;
+            _device.Ixdarel.Session.UserPassword = "admin-secret";
+        }
+
+        public void Dispose()
+        {
+            _device.Dispose();
+            _core.Dispose();
+            File.Delete(_ini);
+            _service.Stop();
+        }
+
+        [Fact]
+        public void WrongPasswordLeavesTheDevicePasswordToThisRunAndLogoutCompletes()
+        {
+            // As PageLogin hands the account service's answer on.
+            AccountManagerRest accounts = new AccountManagerRest();
+            accounts.Url = _service.BaseUrl;
+            PrivoLor account = new PrivoLor();
+            Assert.Equal(ResultCode.UserNotFound, account.ProcessLoginResult(accounts.Login(Email, "wrong", true)));
+            Assert.False(account.UserIsLoggedIn);
+            Assert.Null(account.SessionId);
+
+            // A password saved with no member logged in is what the device is opened with.
+            account.UpdateIxdarelInfo(_device);
+            IxdarelInfo info = account.GetIxdarelInfo(_device);
+            Assert.Equal(new[] { FinderId, "Den", "admin", "admin-secret" }, new[] { info.FinderId, info.Name, info.Username, info.Password });
+
+            int completed = 0;
+            account.LoginComplete += delegate { completed++; };
+            account.Login("", "");
+            Assert.Equal(1, completed);
+            Assert.False(account.UserIsLoggedIn);
+            Assert.Same(info, account.GetIxdarelInfo(_device));
+        }
+
+        [ApplicationFact]
+        public void LoginHoldsTheMembersDevicesUpdatesThemOnTheServiceAndLogsOut()
+        {
+            if (Application.Current == null)
+            {
+                new Application();
+            }
+            ConfigSet config = new ConfigSet();
+            config.ConfigSettings.ConfigSetUrl = _service.ConfigSetUrl;
+            config.Update();
+            Application.Current.Resources["ConfigSet"] = config;
+
+            PrivoLor account = new PrivoLor();
+            account.Login(Email, "wrong");
+            Assert.False(account.UserIsLoggedIn);
+
+            account.Login(Email, "secret");
+            Assert.True(account.UserIsLoggedIn);
+            Assert.Empty(account.Ixdareles);
+
+            // The device's password saved, then changed: one record on the service, as it is now.
+            account.UpdateIxdarelInfo(_device);
+            _device.Ixdarel.Session.UserPassword = "new-secret";
+            account.UpdateIxdarelInfo(_device);
+            IxdarelInfo listed = new AccountManagerRest().GetUserIxdareles(account.UserId, account.SessionId).Data.Single();
+            Assert.Equal(new[] { FinderId, "Den", "admin", "new-secret" }, new[] { listed.FinderId, listed.Name, listed.Username, listed.Password });
+
+            // Logged in again, the member's records are the service's.
+            account.Login(Email, "secret");
+            Assert.Equal(listed.Id, account.GetIxdarelInfo(_device).Id);
+
+            account.Login("", "");
+            Assert.False(account.UserIsLoggedIn);
+            Assert.Null(account.GetIxdarelInfo(_device));
+        }
+    }
+}
