@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using ObreVel.Core;
+using ObreVel.Pages;
 using ObreVel.ZenlaTor;
 using SelleVan.Stubs;
 using SlingSDK.Core;
@@ -11,11 +12,11 @@ using Xunit;
 namespace SelleVan.Tests
 {
     /// <summary>
-    /// The member's account (PrivoLor), against the account service stand-in. PrivoLor reaches
-    /// the service at the address of the App resource "ConfigSet", and AccountManagerRest takes
-    /// the device list addresses from it too: what runs through System.Windows.Application needs
-    /// PresentationFramework, so it is skipped under Mono, which lacks it, and run under .NET
-    /// Framework.
+    /// The member's account (PrivoLor) and the setup wizard's script bridge, against the account
+    /// service stand-in. PrivoLor reaches the service at the address of the App resource
+    /// "ConfigSet", and AccountManagerRest takes the device list addresses from it too: what runs
+    /// through System.Windows.Application needs PresentationFramework, so it is skipped under
+    /// Mono, which lacks it, and run under .NET Framework.
     /// </summary>
     public class AccountTests : IDisposable
     {
@@ -116,6 +117,37 @@ namespace SelleVan.Tests
             account.Login("", "");
             Assert.False(account.UserIsLoggedIn);
             Assert.Null(account.GetIxdarelInfo(_device));
+        }
+
+        [Fact]
+        public void PageReportsThroughTheWizardsBridge()
+        {
+            SetupWizard wizard = new SetupWizard();
+            wizard.SetSessionId("ticket");
+            wizard.SetFinderId(FinderId);
+            string[] reported = null;
+            wizard.UpdateIxdarel += delegate(SetupWizard sender, string ixdarelId, string finderId, string name, string countryId, string username, string password)
+            {
+                reported = new[] { ixdarelId, finderId, name, countryId, username, password };
+            };
+            int closed = 0;
+            wizard.CloseDialogEvent += delegate { closed++; };
+
+            // The page's script object, as the setup-assistant page calls it.
+            SetupWizardExternals page = wizard.GetStartupContext();
+            Assert.Equal(FinderId, page.CallMethod("FinderId", ""));
+            page.CallMethod("SetCanBeClosed", "canBeClosed\tFalse");
+            Assert.False(wizard.CanBeClosed);
+            page.CallMethod("UpdateIxdarel", "ixdarelId\t7\nfinderId\t" + FinderId + "\nname\tDen\ncountryId\t1\nusername\tadmin\npassword\t");
+            Assert.Equal(new[] { "7", FinderId, "Den", "1", "admin", "" }, reported);
+            page.CallMethod("CloseDialog", "");
+            Assert.Equal(1, closed);
+
+            // Closing the page while the wizard is at work cancels it.
+            page.CallMethod("SetCanBeClosed", "canBeClosed\tFalse");
+            wizard.CancelWizard();
+            Assert.True(wizard.CanBeClosed);
+            Assert.Equal(2, closed);
         }
     }
 }

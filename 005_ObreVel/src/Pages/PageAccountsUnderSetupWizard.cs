@@ -13,13 +13,9 @@ using System.Windows.Controls;
 using ObreVel.PublicEvents;
 using ObreVel.Core;
 using ObreVel.Views;
-using ObreVel.ClipNSling;
-using ObreVel.AppUtils;
 using System.Windows.Interop;
 using ObreVel.Utilities;
-using ObreVel.WS_Service_Connector;
 using ObreVel.Views.SetupWizard;
-using ObreVel.Models;
 
 namespace ObreVel.Pages
 {

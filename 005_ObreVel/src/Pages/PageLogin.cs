@@ -46,6 +46,12 @@ namespace ObreVel.Pages
 
         void AccountManager_LoginCompleted(object sender, ObreVel.ZenlaTor.LoginCompletedEventArgs e)
         {
+            // LoginAsync answers on a pool thread; the page's controls are its dispatcher's.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new ObreVel.ZenlaTor.LoginCompletedEventHandler(AccountManager_LoginCompleted), sender, e);
+                return;
+            }
             // Re-enables the inputs first, so the page is usable again whatever the outcome.
             SetInterfaceEnabled(true);
             ProcessLoginCompleted(e.Result);;
