@@ -46,7 +46,8 @@ namespace ObreVel.Core
         public string AccountPassword { get; set; }
 
         /// <summary>
-        /// The member's device records (with their stored credentials); empty until login.
+        /// The member's device records (with their stored credentials), and the records saved
+        /// while no member is logged in.
         /// </summary>
         public ObservableCollection<IxdarelInfo> Ixdareles
         {
