@@ -24,16 +24,6 @@ using ObreVel.Pages;
 
 namespace RemoteDownloadHelpers
 {
-    /// <summary>
-    /// Carries which DownloadAction subscribers should take when new remotes arrive.
-    /// </summary>
-    public class RemoteDownloadArgs : EventArgs
-    {
-        public RemoteDownloadArgs() : base() { }
-        
-        public DownloadAction enAction;
-    }
-
     public class RcDownloaderHelper
     {
         #region constants
@@ -165,7 +155,7 @@ namespace RemoteDownloadHelpers
             if (!ObreVel.SelleVanSettings.Default.IsDirectConnection)
             {
                 _RCDownloader.PopulateProxyInfo(ObreVel.SelleVanSettings.Default.ProxyUsername
-                                               , ObreVel.SelleVanSettings.Default.ProxyPassword, ObreVel.SelleVanSettings.Default.ProxyAddress
+                                               , EncDec.Decrypt(ObreVel.SelleVanSettings.Default.ProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"), ObreVel.SelleVanSettings.Default.ProxyAddress
                                                , (int)ObreVel.SelleVanSettings.Default.ProxyPort, 1);//1 is for MANUAL Proxy Settings
             }
             else
@@ -266,7 +256,7 @@ namespace RemoteDownloadHelpers
             }
             if (dispatcher != null)
             {
-                dispatcher.Invoke(DispatcherPriority.Send, new SimpleDelegate(delegate()
+                dispatcher.Invoke(DispatcherPriority.Send, new Action(delegate()
                 {
                 DownloadProgressEvent(bAnimate);
             }));
