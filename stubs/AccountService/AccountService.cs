@@ -137,6 +137,7 @@ namespace SelleVan.Stubs
         {
             if (AnswerRemote(context)) return;
             HttpListenerRequest request = context.Request;
+            if (AnswerSetupAssistant(context)) return;
             string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
             int status = 200;
             string answer;
@@ -176,7 +177,7 @@ namespace SelleVan.Stubs
             Match m;
             if (path.StartsWith(CONFIG_SET_PATH) && verb == "GET")
             {
-                return ConfigSet().ToString();
+                return AddClientAddresses(ConfigSet()).ToString();
             }
             if (path.StartsWith(GUIDE_PATH + "/"))
             {
@@ -348,7 +349,7 @@ namespace SelleVan.Stubs
                 }
                 return "";
             }
-            throw new Refusal(404);
+            return ShortcutChannels(verb, path, query);
         }
 
         private string NewId()
