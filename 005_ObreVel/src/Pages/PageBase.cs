@@ -184,6 +184,15 @@ namespace ObreVel.Pages
         }
 
         /// <summary>
+        /// Returns the text of a textbox; an empty string when there is no such textbox
+        /// </summary>
+        protected String GetTextBoxText(String elementName)
+        {
+            TextBox textBox = GetTemplateChild(elementName) as TextBox;
+            return textBox != null ? textBox.Text : "";
+        }
+
+        /// <summary>
         /// Sets text to a desired password box
         /// </summary>
         /// <param name="elementName">Password box name</param>

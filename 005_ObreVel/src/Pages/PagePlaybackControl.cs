@@ -204,6 +204,12 @@ namespace ObreVel.Pages
         }
         public static readonly RoutedEvent EncodingOptionsEvent =
             EventManager.RegisterRoutedEvent("EncodingOptions", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(PagePlaybackControl));
+        protected virtual void OnEncodingOptions()
+        {
+            RoutedEventArgs eventArgs = new RoutedEventArgs();
+            eventArgs.RoutedEvent = PagePlaybackControl.EncodingOptionsEvent;
+            RaiseEvent(eventArgs);
+        }
 
         public event RoutedEventHandler SligboxDirectory
         {
@@ -323,6 +329,14 @@ namespace ObreVel.Pages
             }
 
             AddClickHandler("PART_ButtonZoomMode", new RoutedEventHandler(ButtonZoomMode_Click));
+            AddClickHandler("PART_MediaSmartButton", new RoutedEventHandler(buttonMediaSmart_Click));
+
+            ItemsControl menu = GetTemplateChild("PART_menuPlayerSettings") as ItemsControl;
+            MenuItem menuItemEncodingOptions = menu != null ? GetMenuItem("PART_MenuItemEncodingOptions", menu) as MenuItem : null;
+            if (menuItemEncodingOptions != null)
+            {
+                menuItemEncodingOptions.Click += new RoutedEventHandler(menuItemEncodingOptions_Click);
+            }
         }
 
         public override void OnPageEnter()
@@ -577,6 +591,20 @@ namespace ObreVel.Pages
         private void buttonSligboxDirectory_Click(object sender, RoutedEventArgs e)
         {
             OnSligboxDirectory();
+        }
+
+        private void menuItemEncodingOptions_Click(object sender, RoutedEventArgs e)
+        {
+            OnEncodingOptions();
+        }
+
+        private void buttonMediaSmart_Click(object sender, RoutedEventArgs e)
+        {
+            ObreVel.Core.SelleVan selleVan = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
+            if (selleVan != null)
+            {
+                selleVan.SmartMenuLaunch();
+            }
         }
 
         private void checkBoxRemoteControl_Unchecked(object sender, RoutedEventArgs e)

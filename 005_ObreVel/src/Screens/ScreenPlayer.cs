@@ -74,7 +74,25 @@ namespace ObreVel.Screens
 					cnsAssist.CNSSkip += new EventHandler(cnsAssist_CNSSkip);
 				}
 
+				Button btnHelp = pagePlaybackControl.GetChild("PART_ButtonHelp") as Button;
+				if (btnHelp != null)
+				{
+					btnHelp.Click += new RoutedEventHandler(ButtonHelp_Click);
+				}
+
+				ItemsControl menu = pagePlaybackControl.GetChild("PART_menuPlayerSettings") as ItemsControl;
+				if (menu != null)
+				{
+					AddMenuItemHandler(menu, "PART_MenuItemWelcomePage", new RoutedEventHandler(MenuItemWelcomePage_Click));
+					AddMenuItemHandler(menu, "PART_MenuItemAbout", new RoutedEventHandler(MenuItemAbout_Click));
+					AddMenuItemHandler(menu, "PART_MenuItemInputAntenna", delegate { SwitchInput(SlingSDK.Core.InputType.Tuner); });
+					AddMenuItemHandler(menu, "PART_MenuItemInputComponent", delegate { SwitchInput(SlingSDK.Core.InputType.Component); });
+					AddMenuItemHandler(menu, "PART_MenuItemInputComposite", delegate { SwitchInput(SlingSDK.Core.InputType.Composite); });
+					AddMenuItemHandler(menu, "PART_MenuItemInputSVideo", delegate { SwitchInput(SlingSDK.Core.InputType.SVideo); });
+				}
+
 				pagePlaybackControl.EncodingOptions += new RoutedEventHandler(ButtonEncodingOptionsPressed);
+				pagePlaybackControl.SligboxDirectory += new RoutedEventHandler(PagePlaybackControl_SligboxDirectory);
 				pagePlaybackControl.RemoteControlVisibleChanged += new RoutedEventHandler(PagePlaybackControl_RemoteControlVisibleChanged);
 				pagePlaybackControl.VideoPlayChanged += new RoutedEventHandler(PagePlaybackControl_VideoPlayChanged);
 			}
@@ -108,12 +126,23 @@ namespace ObreVel.Screens
 			if (pageEPG != null)
 			{
 				pageEPG.Exit += new RoutedEventHandler(PageEPG_Exit);
+				pageEPG.NavigationButtonClick += new RoutedPropertyChangedEventHandler<string>(Page_NavigationButtonClick);
 			}
 
 			PageMyClips pageMyClips = GetTemplateChild("PART_PageMyClips") as PageMyClips;
 			if (pageMyClips != null)
 			{
 				pageMyClips.Exit += new RoutedEventHandler(PageMyClips_Exit);
+			}
+
+			PageWelcome pageWelcome = GetTemplateChild("PART_PageWelcome") as PageWelcome;
+			if (pageWelcome != null)
+			{
+				pageWelcome.NavigationButtonClick += new RoutedPropertyChangedEventHandler<string>(Page_NavigationButtonClick);
+				if (PageWelcome.welcomePageSettings.ShowWelcomePage)
+				{
+					SetVisible("PART_PageWelcome");
+				}
 			}
 
 			PageMyClipsConditions pageMyClipsConditions = GetTemplateChild("PART_PageMyClipsConditions") as PageMyClipsConditions;
@@ -414,6 +443,22 @@ namespace ObreVel.Screens
 				PlayerStruct playerStruct = PagePlayVideo.PlayersManager.GetPlayerStruct(ixdarel);
 				SetAvailablePlaybackPosition(playerStruct);
 				playerStruct.Player.Paused = !((bool)e.OriginalSource);
+			}
+		}
+		private void PagePlaybackControl_SligboxDirectory(object sender, RoutedEventArgs e)
+		{
+			OnNavigationButtonClick("PART_PageIxdarelDirectory");
+		}
+		/// <summary>
+		/// A page of the screen asks for a page: it is left, and a page other than this screen is
+		/// asked of the page viewer.
+		/// </summary>
+		private void Page_NavigationButtonClick(object sender, RoutedPropertyChangedEventArgs<string> e)
+		{
+			((UIElement)sender).Visibility = Visibility.Hidden;
+			if (e.NewValue != "PART_ScreenPlayer")
+			{
+				OnNavigationButtonClick(e.NewValue);
 			}
 		}
 		private void PageEPG_Exit(object sender, RoutedEventArgs e)
@@ -754,6 +799,35 @@ namespace ObreVel.Screens
 				pageMessageBox.ButtonOk += buttonOk;
 				pageMessageBox.ButtonCancel += buttonCancel;
 				pageMessageBox.ButtonSkip += buttonSkip;
+			}
+		}
+		/// <summary>
+		/// Attaches the handler to the menu item of that name, at any depth of the menu.
+		/// </summary>
+		private void AddMenuItemHandler(ItemsControl menu, string itemName, RoutedEventHandler handler)
+		{
+			MenuItem menuItem = GetMenuItem(itemName, menu) as MenuItem;
+			if (menuItem != null)
+			{
+				menuItem.Click += handler;
+			}
+		}
+		/// <summary>
+		/// Switches the device being watched to its input of that type.
+		/// </summary>
+		private void SwitchInput(SlingSDK.Core.InputType inputType)
+		{
+			IxdarelXAML ixdarel = _ixdarelDirectory.CurrentIxdarel;
+			if (ixdarel != null)
+			{
+				foreach (InputXAML xinput in ixdarel.Inputs)
+				{
+					if (xinput.Input.Type == inputType)
+					{
+						ixdarel.Inputs.CurrentInput = xinput;
+						break;
+					}
+				}
 			}
 		}
 		/// <summary>
