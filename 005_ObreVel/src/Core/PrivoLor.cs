@@ -161,6 +161,21 @@ namespace ObreVel.Core
         }
 
         /// <summary>
+        /// Drops the device's record, and deletes it on the service when a member is logged in.
+        /// </summary>
+        public void RemoveIxdarelInfo(IxdarelXAML ixdarel)
+        {
+            IxdarelInfo info = GetIxdarelInfo(ixdarel);
+            if (info == null)
+                return;
+
+            _ixdareles.Remove(info);
+            _unsaved.Remove(info);
+            if (UserIsLoggedIn && !string.IsNullOrEmpty(info.Id))
+                Accounts().DeleteIxdarel(UserId, SessionId, info.Id);
+        }
+
+        /// <summary>
         /// Sends the records that the service does not have yet; called on exit.
         /// </summary>
         public void SaveIxdareles()
