@@ -84,7 +84,7 @@ namespace ObreVel.Pages
             ixdarel.Ixdarel.IsInProfile = false;
 
             if (directory.SelectIxdarel == ixdarel)
-                directory.SelectIxdarel = null;
+                directory.ClearValue(SlingDirectoryXAML.SelectIxdarelProperty);
             for (int index = directory.IxdarelList.Count - 1; index >= 0; index--)
             {
                 if (directory.IxdarelList[index] == ixdarel)
