@@ -12,10 +12,8 @@ using System.Windows;
 using System.Windows.Controls;
 using ObreVel.PublicEvents;
 using ObreVel.Core;
-using ObreVel.Views;
 using System.Windows.Interop;
 using ObreVel.Utilities;
-using ObreVel.Views.SetupWizard;
 
 namespace ObreVel.Pages
 {
