@@ -160,6 +160,15 @@ namespace ObreVel.Windows
             RaiseEvent(new MouseEventArgs(Mouse.PrimaryDevice, Environment.TickCount) { RoutedEvent = Mouse.MouseMoveEvent });
         }
 
+        protected override void OnStateChanged(EventArgs e)
+        {
+            base.OnStateChanged(e);
+            if (_systemPanel != null)
+            {
+                _systemPanel.IsMaximized = IsMaximized;
+            }
+        }
+
         /// <summary>
         /// The current page may hold the closing back (a wizard at work, unsaved changes); it then
         /// calls CurrentPage_Closed when it is done, and the window closes unless it is told to stay.
