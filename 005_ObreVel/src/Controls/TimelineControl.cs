@@ -896,6 +896,13 @@ namespace ObreVel.Controls
                 this.sliderMakeThumbnail.ValueChanged += new RoutedPropertyChangedEventHandler<double>(sliderMakeThumbnail_ValueChanged);
             }
 
+            CheckBox playPauseButton = this.GetTemplateChild("PART_CheckBoxPlayPause") as CheckBox;
+            if (playPauseButton != null)
+            {
+                playPauseButton.Checked += new RoutedEventHandler(checkBoxPlayPause_Changed);
+                playPauseButton.Unchecked += new RoutedEventHandler(checkBoxPlayPause_Changed);
+            }
+
             StateChanged();
             UpdateMarkerPosition();
         }
@@ -1186,8 +1193,7 @@ namespace ObreVel.Controls
         }
 
         /// <summary>
-        /// Only sets the template's play/pause checkbox; whatever is bound to that checkbox acts on
-        /// it.
+        /// Only sets the template's play/pause checkbox; checkBoxPlayPause_Changed acts on it.
         /// </summary>
         private void ChangePlayPause(bool isPlay)
         {
@@ -1196,6 +1202,15 @@ namespace ObreVel.Controls
             {
                 playPauseButton.IsChecked = isPlay;
             }
+        }
+
+        /// <summary>
+        /// Pauses or resumes the player as the playback control's play check box does: its
+        /// VideoPlayChanged, with the check box's state, bubbles up through the playback control.
+        /// </summary>
+        private void checkBoxPlayPause_Changed(object sender, RoutedEventArgs e)
+        {
+            RaiseEvent(new RoutedEventArgs(PagePlaybackControl.VideoPlayChangedEvent, ((CheckBox)sender).IsChecked == true));
         }
 
         private static void OnStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
