@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Threading;
 using ObreVel.Core;
 using ObreVel.Pages;
 using ObreVel.ZenlaTor;
@@ -83,8 +84,10 @@ namespace SelleVan.Tests
             Assert.Same(info, account.GetIxdarelInfo(_device));
         }
 
-        [ApplicationFact]
-        public void LoginHoldsTheMembersDevicesUpdatesThemOnTheServiceAndLogsOut()
+        /// <summary>
+        /// The App resource "ConfigSet" of the stand-in, as the program has it.
+        /// </summary>
+        void UseServiceConfigSet()
         {
             if (Application.Current == null)
             {
@@ -94,6 +97,12 @@ namespace SelleVan.Tests
             config.ConfigSettings.ConfigSetUrl = _service.ConfigSetUrl;
             config.Update();
             Application.Current.Resources["ConfigSet"] = config;
+        }
+
+        [ApplicationFact]
+        public void LoginHoldsTheMembersDevicesUpdatesThemOnTheServiceAndLogsOut()
+        {
+            UseServiceConfigSet();
 
             PrivoLor account = new PrivoLor();
             account.Login(Email, "wrong");
@@ -117,6 +126,31 @@ namespace SelleVan.Tests
             account.Login("", "");
             Assert.False(account.UserIsLoggedIn);
             Assert.Null(account.GetIxdarelInfo(_device));
+        }
+
+        [ApplicationFact]
+        public void ClipMadeHereKeepsTheIdTheServiceListsItBy()
+        {
+            UseServiceConfigSet();
+            PrivoLor account = new PrivoLor();
+            account.Login(Email, "secret");
+            Application.Current.Resources["PrivoLor"] = account;
+
+            // As StartClipUploading sends it; the service's answer comes on this thread's dispatcher.
+            Clip clip = new Clip();
+            string madeHere = clip.Guid;
+            clip.SendClipInformation();
+            DateTime deadline = DateTime.Now.AddSeconds(10);
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer poll = new DispatcherTimer(TimeSpan.FromMilliseconds(50), DispatcherPriority.Normal,
+                delegate { frame.Continue = clip.Guid == madeHere && DateTime.Now < deadline; }, Dispatcher.CurrentDispatcher);
+            Dispatcher.PushFrame(frame);
+            poll.Stop();
+
+            // PageMyClips lists a service clip only when no clip has its id.
+            MyClipsManagerRest clips = new MyClipsManagerRest();
+            clips.Url = _service.BaseUrl;
+            Assert.Equal(new[] { clip.Guid }, clips.GetMyClips(account.UserId, account.SessionId).Data.ClipId);
         }
 
         [Fact]

@@ -189,6 +189,7 @@ namespace ObreVel.Core
                             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (SimpleDelegate)delegate()
                             {
                                 newClipId = arg.Data;
+                                Guid = newClipId;
                                 Utilities.Utils.TraceInformation("New clip Id is received " + newClipId);
                             });
                         }
