@@ -14,6 +14,8 @@ namespace SelleVan.Tests
     /// and PlayersManager don't load under Mono (PlayerStruct's fields and delegates name
     /// WindowsFormsHost and BitmapSource).
     /// </summary>
+    // Both classes set the static SlingDirectoryXAML.SlingCore, so they do not run side by side.
+    [Collection("SlingCore")]
     public class DeviceTests : IDisposable
     {
         const string LivingRoomId = "0A1B2C3D4E5F60718293A4B5C6D7E8F9";

@@ -18,6 +18,7 @@ namespace SelleVan.Tests
     /// SelleVanSettings can't be saved under Mono: its DependencyObject has no GetHashCode, which
     /// the settings' XmlSerializer calls.
     /// </summary>
+    [Collection("SlingCore")]
     public class PageTests : IDisposable
     {
         const string DenId = "1122334455667788990011223344556F";
