@@ -86,6 +86,34 @@ namespace SelleVan.Tests
             Assert.Empty(channels[0].EPGProgramCollection);
         }
 
+        /// <summary>
+        /// Mono's WindowsBase stores a dependency property's value without calling its changed
+        /// callback, which takes the tick, so this runs where WPF does.
+        /// </summary>
+        [WpfFact]
+        public void TicksOnTheGuideRowsCopiesAreTheTicksTheGroupIsStoredFrom()
+        {
+            Download("NY-ANT");
+            EPGChannelCollection channels = _guide.EPGChannelCollection;
+
+            // A row of EPGControl: a copy laid out, and on scrolling laid out again, as it does.
+            EPGChannel row = new EPGChannel();
+            Action<EPGChannel> layOut = channel =>
+            {
+                row.EPGChannelDataProvider = channel;
+                row.IsFavorite = channel.IsFavorite;
+            };
+            layOut(channels[0]);
+            row.IsFavorite = true;
+            layOut(channels[1]);
+            Assert.False(row.IsFavorite);
+            row.IsFavorite = true;
+            layOut(channels[2]);
+
+            // StoreFavoriteChannels keeps the guide's channels that are ticked.
+            Assert.Equal(new[] { "10002_4.1", "10001_7.1" }, channels.Where(x => x.IsFavorite).Select(x => x.ChannelID_Number));
+        }
+
         class Recorder : TraceListener
         {
             public readonly StringBuilder Text = new StringBuilder();

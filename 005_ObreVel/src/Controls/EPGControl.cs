@@ -364,8 +364,8 @@ namespace ObreVel.Controls
                     clonedChannel.LogoURL = channel.LogoURL;
                     clonedChannel.Network = channel.Network;
                     clonedChannel.Height = ActualHeight / MaxChannelsView;
-                    clonedChannel.IsFavorite = channel.IsFavorite;
                     clonedChannel.EPGChannelDataProvider = channel;
+                    clonedChannel.IsFavorite = channel.IsFavorite;
                     clonedChannel.IsSelected = channel.IsSelected;
                     clonedChannel.Description = (channel.Description.Length > 0) ? channel.Description : channel.StationName;
                     clonedChannel.StationName = channel.StationName;
@@ -477,8 +477,8 @@ namespace ObreVel.Controls
                 clonedChannel.LogoURL = channel.LogoURL;
                 clonedChannel.Network = channel.Network;
                 clonedChannel.Height = ActualHeight / MaxChannelsView;
-                clonedChannel.IsFavorite = channel.IsFavorite;
                 clonedChannel.EPGChannelDataProvider = channel;
+                clonedChannel.IsFavorite = channel.IsFavorite;
                 clonedChannel.IsSelected = channel.IsSelected;
                 clonedChannel.Description = channel.StationName;
                 clonedChannel.StationName = channel.StationName;

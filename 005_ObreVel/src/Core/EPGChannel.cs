@@ -3,7 +3,7 @@
  * service is keyed by its station id (ChannelID) and its number on the lineup; a non-EPG
  * favourite channel (EPGDirectory.ParseNonEPGFavChannelData) by ChannelID_Number_FavId.
  * EPGControl lays out copies of the channels it shows; a copy points at its channel through
- * EPGChannelDataProvider.
+ * EPGChannelDataProvider, which takes a tick of the copy's IsFavorite.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -21,7 +21,7 @@ namespace ObreVel.Core
         public static DependencyProperty DescriptionProperty = DependencyProperty.Register("Description", typeof(string), typeof(EPGChannel), new PropertyMetadata(""));
         public static DependencyProperty LogoURLProperty = DependencyProperty.Register("LogoURL", typeof(string), typeof(EPGChannel));
         public static DependencyProperty HeightProperty = DependencyProperty.Register("Height", typeof(double), typeof(EPGChannel));
-        public static DependencyProperty IsFavoriteProperty = DependencyProperty.Register("IsFavorite", typeof(bool), typeof(EPGChannel));
+        public static DependencyProperty IsFavoriteProperty = DependencyProperty.Register("IsFavorite", typeof(bool), typeof(EPGChannel), new PropertyMetadata(false, IsFavoriteChangedCallback));
         public static DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(EPGChannel));
 
         /// <summary>
@@ -114,6 +114,13 @@ namespace ObreVel.Core
         {
             get { return (bool)GetValue(IsFavoriteProperty); }
             set { SetValue(IsFavoriteProperty, value); }
+        }
+
+        private static void IsFavoriteChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            EPGChannel channel = ((EPGChannel)d).EPGChannelDataProvider;
+            if (channel != null)
+                channel.IsFavorite = (bool)e.NewValue;
         }
 
         public bool IsSelected

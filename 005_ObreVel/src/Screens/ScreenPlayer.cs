@@ -171,6 +171,18 @@ namespace ObreVel.Screens
 			ResetAspectRatio();
 		}
 
+		/// <summary>
+		/// The window asks this screen; the guide shown inside it asks to save a group being edited.
+		/// </summary>
+		public override void OnClosing(System.ComponentModel.CancelEventArgs e, ClosingDelegate exitAction)
+		{
+			PageEPG pageEPG = GetTemplateChild("PART_PageEPG") as PageEPG;
+			if (pageEPG != null)
+			{
+				pageEPG.OnClosing(e, exitAction);
+			}
+		}
+
 		#region Public
 		/// <summary>
 		/// Watches the specified ixdarel xaml.
