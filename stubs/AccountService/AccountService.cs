@@ -4,7 +4,8 @@
  * groups and clips in memory and answers the calls of ObreVel.ZenlaTor's managers in the shapes
  * they parse. As the client's RestRequest sends them, the ticket and the parameters come in the
  * query string and RequestBody is the request body (XML, or form text that the client does not
- * encode). Members are only those added by AddMember.
+ * encode). Members are only those added by AddMember. The account site's create-account and
+ * forgot-password addresses (SelleVan/fb_home_page, PrivoLors/forgot_password) are plain pages here.
  */
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,8 @@ namespace SelleVan.Stubs
         private const string MEMBER = "^/v1/member/([^/]+)";
         private const string EPG_FAVOURITES = MEMBER + "/device/ixdarel/([^/]+)/input/([^/]+)/lineup/([^/]+)/channels/favourites";
         private const string CONFIG_SET_PATH = "/configurationservices/rest/v1/configuration/product/";
+        private const string ACCOUNT_HOME_PAGE = "/account";
+        private const string FORGOT_PASSWORD = "/account/forgot_password";
 
         /// <summary>
         /// Device record fields that the client writes and reads at the record's top level; the
@@ -178,6 +181,10 @@ namespace SelleVan.Stubs
             if (path.StartsWith(CONFIG_SET_PATH) && verb == "GET")
             {
                 return AddClientAddresses(ConfigSet()).ToString();
+            }
+            if ((path == ACCOUNT_HOME_PAGE || path == FORGOT_PASSWORD) && verb == "GET")
+            {
+                return (path == ACCOUNT_HOME_PAGE ? "Create an account" : "Forgot your password") + ": a page of the account service stand-in, not the real site.";
             }
             if (path.StartsWith(GUIDE_PATH + "/"))
             {
@@ -443,10 +450,10 @@ namespace SelleVan.Stubs
         private XElement ConfigSet()
         {
             return new XElement("configset", GuideApplication(), new XElement("application", new XAttribute("name", "PrivoLors"),
-                new XElement("base_url", _baseUrl),
+                new XElement("base_url", _baseUrl), new XElement("forgot_password", _baseUrl + FORGOT_PASSWORD),
                 new XElement("member_device_ixdareles", _baseUrl + "/v1/member/<member-id>/devices"),
                 new XElement("member_ixdarel_binding", _baseUrl + "/v1/member/<member-id>/devices/<member-ixdarel-id>")),
-                RemoteControlsApplication());
+                RemoteControlsApplication(), new XElement("application", new XAttribute("name", "SelleVan"), new XElement("fb_home_page", _baseUrl + ACCOUNT_HOME_PAGE)));
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using ObreVel.Controls;
+using ObreVel.Core;
 using ObreVel.ZenlaTor;
 using SelleVan.ServiceConnector.Rest;
 using SelleVan.Stubs;
@@ -125,6 +126,17 @@ namespace SelleVan.Tests
             AddClipMetadataResult added = clips.AddClipMetadata(_memberId, _ticket, null);
             Assert.Equal(ResultCode.Ok, added.ErrorCode);
             Assert.Equal(new[] { added.Data }, clips.GetMyClips(_memberId, _ticket).Data.ClipId);
+        }
+
+        [Fact]
+        public void ConfigSetNamesTheAccountPagesThatTheStandInAnswers()
+        {
+            ConfigSet config = new ConfigSet();
+            config.ConfigSettings.ConfigSetUrl = _service.ConfigSetUrl;
+            config.Update();
+            WebClient web = new WebClient();
+            Assert.StartsWith("Create an account", web.DownloadString(config.AccountHomePage));
+            Assert.StartsWith("Forgot your password", web.DownloadString(config.ForgotPassword));
         }
 
         class Probe : ManagerRest
