@@ -43,7 +43,12 @@ namespace ObreVel.Pages
         {
             base.OnPageEnter();
 
-            // The device pages may have changed the pick.
+            // The device pages may have changed the pick, or renamed a device (Ixdarel.Alias tells
+            // no change): the items are drawn anew.
+            if (_listBoxIxdarel != null)
+            {
+                _listBoxIxdarel.Items.Refresh();
+            }
             ShowSelection();
         }
 
