@@ -188,7 +188,8 @@ namespace ObreVel.Windows
             if (!cancel)
             {
                 _closeConfirmed = true;
-                Close();
+                // The page may answer inside OnClosing, where Close() is refused: close after it.
+                Dispatcher.BeginInvoke(new Action(Close));
             }
         }
 
