@@ -77,13 +77,18 @@ namespace ObreVel.Navigation
       }
     }
 
+    /// <summary>
+    /// Called once the navigator has opened the wizard: OpenPage stopped the player and kept the
+    /// device that was playing as the suspended box, to resume it after the wizard.
+    /// </summary>
     public void ForceFirmwareUpgrade()
     {
-      IxdarelXAML xbox = GetIxdarelDir().CurrentIxdarel;
+      IxdarelXAML xbox = _suspendedBox;
       if (xbox != null)
       {
         SetVisible("PART_PageSetupWizard");
         ShowConfigurationAssistant(xbox, true);
+        _suspendedBox = xbox;
       }
     }
 
