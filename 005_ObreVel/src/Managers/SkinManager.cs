@@ -1,8 +1,10 @@
 /*
  * Loads a skin into the application's resources. A skin is a folder of XAML resource dictionaries;
  * SetSkin loads the folder's "<configName>.xaml" (which merges the skin's other files by relative
- * Source) and puts it in place of the dictionary loaded earlier under the same name, so the splash
- * skin and the main skin stay side by side and a switch to another folder replaces the main one.
+ * Source). The splash skin and the main skin stay side by side; a file of a name loaded earlier
+ * (the Red or Blue skin's SkinConfig) gives that dictionary only its own resources (the colour,
+ * PrimaryBrush, which the templates use as a DynamicResource), so the templates, and the screens
+ * and pages built from them, stay.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -31,7 +33,11 @@ namespace ObreVel.Managers
                 if (source != null && source.IsAbsoluteUri &&
                     String.Equals(Path.GetFileNameWithoutExtension(source.LocalPath), configName, StringComparison.OrdinalIgnoreCase))
                 {
-                    dictionaries.RemoveAt(i);
+                    foreach (object key in skin.Keys)
+                    {
+                        dictionaries[i][key] = skin[key];
+                    }
+                    return;
                 }
             }
             dictionaries.Add(skin);
