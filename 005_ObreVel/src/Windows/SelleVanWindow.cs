@@ -199,7 +199,7 @@ namespace ObreVel.Windows
             {
                 _pageViewer.OpenPage(oldPage, newPage, isBack && newPage == "PART_ScreenPlayer");
             }
-            UpdateNavigationBar(newPage);
+            UpdateNavigationBar(_navigator.CurrentPage);
         }
 
         /// <summary>
