@@ -48,6 +48,7 @@ namespace ObreVel.Core
 
         public SelleVan()
         {
+            ZoomMode = SelleVanSettings.Default.ZoomMode;
         }
         
 
