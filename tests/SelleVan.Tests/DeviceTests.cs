@@ -88,6 +88,28 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void InputsLoadAgainOverANewSession()
+        {
+            IxdarelXAML livingRoom = OpenDirectory(LivingRoom).GetIxdarel(LivingRoomId);
+            AutoResetEvent loaded = new AutoResetEvent(false);
+            livingRoom.Inputs.InputsLoaded += delegate { loaded.Set(); };
+            Assert.True(OpenSession(livingRoom, UserAccountType.Regular, "guest"));
+            livingRoom.Inputs.LoadConfigurations();
+            Assert.True(loaded.WaitOne(5000), "no inputs loaded");
+
+            ManualResetEventSlim closed = new ManualResetEventSlim();
+            livingRoom.Ixdarel.DeviceClosed += delegate { closed.Set(); };
+            livingRoom.IxdarelSessionClose();
+            Assert.True(closed.Wait(5000), "the device did not close");
+            Assert.True(OpenSession(livingRoom, UserAccountType.Regular, "guest"));
+
+            // As ScreenPlayer.LoadInputs at the next start of play: inputs not loaded load again.
+            Assert.False(livingRoom.Inputs.IsInputsLoaded);
+            livingRoom.Inputs.LoadConfigurations();
+            Assert.True(loaded.WaitOne(5000), "no inputs loaded again");
+        }
+
+        [Fact]
         public void SwitchingTheInputIsReportedWithItsWrapper()
         {
             InputXAMLList inputs = OpenDirectory(LivingRoom + "Input2=Composite\n").GetIxdarel(LivingRoomId).Inputs;

@@ -8,7 +8,8 @@ namespace ObreVel.Core
     /// The inputs of a device. CurrentInput follows the device: setting it switches the device's
     /// input, and CurrentInputSwitched is raised when the device reports the switch.
     /// LoadConfigurations loads each input's configuration from the device, which needs an open
-    /// session, and raises InputsLoaded once all have loaded.
+    /// session, and raises InputsLoaded once all have loaded. IsInputsLoaded holds for that session:
+    /// IxdarelXAML clears it when the session closes, so the next start of play loads them again.
     /// </summary>
     public class InputXAMLList : ObservableCollection<InputXAML>
     {
@@ -32,7 +33,7 @@ namespace ObreVel.Core
             _inputs.CurrentInputSwitched += Inputs_CurrentInputSwitched;
         }
 
-        public bool IsInputsLoaded { get; private set; }
+        public bool IsInputsLoaded { get; internal set; }
 
         public InputXAML CurrentInput
         {

@@ -192,6 +192,8 @@ namespace ObreVel.Core
         private void Ixdarel_SessionChanged(object sender, RequestCompletedEventArgs eventArgs)
         {
             IsOpened = Ixdarel.Session.IsOpened;
+            // The inputs count as loaded for the session they were read over, not after it closes.
+            Inputs.IsInputsLoaded &= IsOpened;
         }
 
         private void Ixdarel_VideoLockChanged(object sender, VideoLockChangeEventArgs eventArgs)
