@@ -304,6 +304,16 @@ namespace ObreVel.Pages
         private void ListRemoteControls_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             RemoteDownloadHelpers.RcDownloaderHelper.RemoteDownloader.OnRemoteSelectionChanged(this, new PageRemoteArgs(((System.Windows.Controls.Primitives.Selector)sender).SelectedItem as string));
+
+            // The chosen layout is sized as InitRemote sizes a generated remote (the 3D view at
+            // none while the remote is hidden), and the Remote check box follows it.
+            _remote3D.Width = _remoteSprite.Width = _remote.NativeWidth;
+            _remote3D.Height = _remoteSprite.Height = _remote.NativeHeight;
+            if (!_checkBoxShowRemote.IsChecked.Value)
+                _remote3D.Width = _remote3D.Height = 0;
+            Update3DTexture();
+            if (_remoteControlGenerated != null)
+                _remoteControlGenerated();
         }
 
         /// <summary>
