@@ -699,16 +699,15 @@ namespace ObreVel.Controls
 
             WeekPosMax = (int)Math.Floor((TimeSpan.FromTicks(EPGDirectory.GMTDateTimeTicksEnd - EPGDirectory.GMTDateTimeTicksStart).TotalDays + dayOfWeek) / 7.0);
 
+            FavoriteGroupPreparation();
             bool paint = true;
             if (ChannelPosition < 1 && EPGDirectory.EPGChannelCount > 0)
             {
-                FavoriteGroupPreparation();
                 ChannelPosition = 1;
                 paint = false;
             }
             if (DateTimeTicksPosition < 1)
             {
-                FavoriteGroupPreparation();
                 DateTimeTicksPosition = EPGDirectory.GMTDateTimeTicksStart;
                 paint = false;
             }
