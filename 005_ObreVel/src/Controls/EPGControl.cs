@@ -839,11 +839,10 @@ namespace ObreVel.Controls
                         else
                             channel.IsFavorite = false;
                     }
-                    ChannelCount = _favoriteChannelList.Count;
+                    ChannelCount = AllChannelList.Count;
                     ChannelPosition = 1;
                     DataPreparation();
-                    if (!IsEditMode)
-                        CalcScrollbarCount(ChannelCount);
+                    CalcScrollbarCount(ChannelCount);
                 }
             }
         }
