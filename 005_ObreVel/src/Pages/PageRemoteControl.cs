@@ -305,13 +305,9 @@ namespace ObreVel.Pages
         {
             RemoteDownloadHelpers.RcDownloaderHelper.RemoteDownloader.OnRemoteSelectionChanged(this, new PageRemoteArgs(((System.Windows.Controls.Primitives.Selector)sender).SelectedItem as string));
 
-            // The chosen layout is sized as InitRemote sizes a generated remote (the 3D view at
-            // none while the remote is hidden), and the Remote check box follows it.
-            _remote3D.Width = _remoteSprite.Width = _remote.NativeWidth;
-            _remote3D.Height = _remoteSprite.Height = _remote.NativeHeight;
-            if (!_checkBoxShowRemote.IsChecked.Value)
-                _remote3D.Width = _remote3D.Height = 0;
-            Update3DTexture();
+            // The chosen layout is sized as InitRemote sizes a generated remote, and the Remote
+            // check box follows it.
+            SizeViewsToRemote();
             if (_remoteControlGenerated != null)
                 _remoteControlGenerated();
         }
@@ -483,32 +479,41 @@ namespace ObreVel.Pages
                     _remote.RegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
                     DownloadRemote(remoteConfigString);
                 }
-                // Both viewboxes share the remote's native size so the flat and 3D views line up
-                // during the swap.
-                _remote3D.Width = _remoteSprite.Width = _remote.NativeWidth;
-                _remote3D.Height = _remoteSprite.Height = _remote.NativeHeight;
-
-                // When the remote is shown, the flat sprite is the visible view. When it is
-                // hidden, the 3D view is kept visible at zero size, ready for the showing
-                // animation to grow it.
-                if (_checkBoxShowRemote.IsChecked.Value)
-                {
-                    _remoteSprite.Visibility = Visibility.Visible;
-                    _remote3D.Visibility = Visibility.Hidden;
-                }
-                else
-                {
-                    _remoteSprite.Visibility = Visibility.Hidden;
-                    _remote3D.Visibility = Visibility.Visible;
-                    _remote3D.Width = 0;
-                    _remote3D.Height = 0;
-                }
-                // Update 3D Texture
-                Update3DTexture();
+                SizeViewsToRemote();
             }
             catch 
             {
             }
+        }
+
+        /// <summary>
+        /// Sizes both views to the remote's native size, picks the view that matches the checkbox
+        /// and refreshes the 3D texture.
+        /// </summary>
+        private void SizeViewsToRemote()
+        {
+            // Both viewboxes share the remote's native size so the flat and 3D views line up
+            // during the swap.
+            _remote3D.Width = _remoteSprite.Width = _remote.NativeWidth;
+            _remote3D.Height = _remoteSprite.Height = _remote.NativeHeight;
+
+            // When the remote is shown, the flat sprite is the visible view. When it is
+            // hidden, the 3D view is kept visible at zero size, ready for the showing
+            // animation to grow it.
+            if (_checkBoxShowRemote.IsChecked.Value)
+            {
+                _remoteSprite.Visibility = Visibility.Visible;
+                _remote3D.Visibility = Visibility.Hidden;
+            }
+            else
+            {
+                _remoteSprite.Visibility = Visibility.Hidden;
+                _remote3D.Visibility = Visibility.Visible;
+                _remote3D.Width = 0;
+                _remote3D.Height = 0;
+            }
+            // Update 3D Texture
+            Update3DTexture();
         }
 
         /// <summary>
