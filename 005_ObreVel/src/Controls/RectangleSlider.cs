@@ -20,7 +20,7 @@ namespace ObreVel.Controls
     //Customised for Tick Bar
     public class SlingTickBar : TickBar
     {
-        public static DependencyProperty LabelsProperty = DependencyProperty.Register("Labels", typeof(string), typeof(RectangleSlider));
+        public static DependencyProperty LabelsProperty = DependencyProperty.Register("Labels", typeof(string), typeof(SlingTickBar), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
 
         public string Labels
@@ -29,8 +29,6 @@ namespace ObreVel.Controls
             set
             {
                 SetValue(LabelsProperty, value);
-                // Bindings and XAML set the dependency property directly and skip this setter, so
-                // the forced redraw happens only when Labels is set from code.
                 InvalidateVisual();
             }
         }
@@ -42,7 +40,7 @@ namespace ObreVel.Controls
         {
             base.OnRender(dc);
 
-            if (Ticks != null)
+            if (Ticks != null && Labels != null)
             {
                 // Label i goes under Ticks[i]: with "0,5,10" and three ticks each tick gets one
                 // label, ticks past the last label get none, and labels past the last tick are
@@ -189,10 +187,10 @@ namespace ObreVel.Controls
             set
             {
                 SetValue(TicksLabelsProperty, value);
-                // The first and last labels become MinLabel and MaxLabel, and an empty array gives
-                // empty strings. Assigning through a binding skips this step.
-                MinLabel = value.Length > 0 ? value[0] : "";
-                MaxLabel = value.Length > 0 ? value[value.Length - 1] : "";
+                // The first and last labels become MinLabel and MaxLabel, and an empty array or null
+                // gives empty strings. Assigning through a binding skips this step.
+                MinLabel = value != null && value.Length > 0 ? value[0] : "";
+                MaxLabel = value != null && value.Length > 0 ? value[value.Length - 1] : "";
             }
         }
 
@@ -288,28 +286,27 @@ namespace ObreVel.Controls
 
             if (Orientation == Orientation.Horizontal)
             {
-                // Clamps the pointer to [0, Width]. Width is the set size, not the rendered one:
-                // if Width is unset (NaN), both comparisons and the check below are false, and
-                // ExpectedValue keeps its old value.
+                // Clamps the pointer to [0, ActualWidth], the rendered width, which a slider sized
+                // by layout has too.
                 if (p.X < 0) p.X = 0;//Bug#2224, Security_Field_NegativeInteger_002, corrected								
-                if (p.X > Width) p.X = Width;
+                if (p.X > ActualWidth) p.X = ActualWidth;
 
-                if (Width > 0)
+                if (ActualWidth > 0)
                 {
-                    // Linear mapping. With Min 0, Max 100, Width 200 and X 50, the preview is 25.
-                    ExpectedValue = ((Maximum - Minimum) * p.X / Width) + Minimum;
+                    // Linear mapping. With Min 0, Max 100, width 200 and X 50, the preview is 25.
+                    ExpectedValue = ((Maximum - Minimum) * p.X / ActualWidth) + Minimum;
                 }
             }
             else
             {
                 if (p.Y < 0) p.Y = 0;//Bug#2224, Security_Field_NegativeInteger_002, corrected								
-                if (p.Y > Height) p.Y = Height;
+                if (p.Y > ActualHeight) p.Y = ActualHeight;
 
-                if (Height > 0)
+                if (ActualHeight > 0)
                 {
-                    // The mapping is measured from the top, so Y 0 gives Minimum and Y equal to
-                    // Height gives Maximum.
-                    ExpectedValue = (((Maximum - Minimum) * p.Y / Height) + Minimum);
+                    // Minimum is at the bottom, so the mapping is measured from there: Y equal to
+                    // the height gives Minimum and Y 0 gives Maximum.
+                    ExpectedValue = (((Maximum - Minimum) * (ActualHeight - p.Y) / ActualHeight) + Minimum);
                 }
             }
 
@@ -359,11 +356,11 @@ namespace ObreVel.Controls
             {
                 // Pixel length of the preview fill along the slider, for example 0.25 of a 200
                 // wide slider gives 50.
-                ExpectedLengthValue = CalcRelationFactor(Minimum, ExpectedValue, Maximum) * Width;
+                ExpectedLengthValue = CalcRelationFactor(Minimum, ExpectedValue, Maximum) * ActualWidth;
             }
             else
             {
-                ExpectedLengthValue = CalcRelationFactor(Minimum, ExpectedValue, Maximum) * Height;
+                ExpectedLengthValue = CalcRelationFactor(Minimum, ExpectedValue, Maximum) * ActualHeight;
             }
 
             base.OnMouseMove(e);
@@ -429,12 +426,12 @@ namespace ObreVel.Controls
             {
                 if (Orientation == Orientation.Horizontal)
                 {
-                    LengthValue = Width * CalcRelationFactor(Minimum, newValue, Maximum);
+                    LengthValue = ActualWidth * CalcRelationFactor(Minimum, newValue, Maximum);
 
                 }
                 else
                 {
-                    LengthValue = Height * CalcRelationFactor(Minimum, newValue, Maximum);
+                    LengthValue = ActualHeight * CalcRelationFactor(Minimum, newValue, Maximum);
                 }
             }
         }
@@ -485,16 +482,16 @@ namespace ObreVel.Controls
         //bug#473 - bug fix for changing orientation of seek bar after mouse selects seek bar
         public void UpdateLengthValue()
         {
-            // Same recalculation as in OnApplyTemplate. Callers use it after the slider's size or
-            // orientation changes, since LengthValue depends on Width or Height.
+            // Recomputes the label and the fill length from the rendered width or height; callers
+            // use it after the slider's size or orientation changes.
             ValueLabel = ValueToLabel(Value);
             if (Orientation == Orientation.Horizontal)
             {
-                LengthValue = Width * CalcRelationFactor(Minimum, Value, Maximum);
+                LengthValue = ActualWidth * CalcRelationFactor(Minimum, Value, Maximum);
             }
             else
             {
-                LengthValue = Height * CalcRelationFactor(Minimum, Value, Maximum);
+                LengthValue = ActualHeight * CalcRelationFactor(Minimum, Value, Maximum);
             }
         }
 
