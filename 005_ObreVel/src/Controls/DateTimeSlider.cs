@@ -2,8 +2,9 @@
  * Slider that shows a moving window of time. Value is a position in DateTime ticks, and
  * FrameLengthInTicks is the span shown across the control's width. DataPreparation recomputes the
  * labels, the shaded out-of-range edges and the width of one interval whenever size, template,
- * value or interval changes. Dragging is handled here rather than by the thumb: preview mouse
- * handlers start and end a drag, and OnMouseMove converts horizontal movement into a tick offset.
+ * value, interval, frame length or label frequency changes. Dragging is handled here rather than
+ * by the thumb: preview mouse handlers start and end a drag, and OnMouseMove converts horizontal
+ * movement into a tick offset.
  * The new target is either animated through a cloned template Storyboard or written to
  * AnimatedValue, whose change callback copies it into Value, which in turn reruns DataPreparation.
  */
@@ -19,12 +20,12 @@ namespace ObreVel.Controls
     public class DateTimeSlider : Slider
     {
         /// <summary>
-        /// Label items used by the template. DataPreparation reuses and grows this collection in
-        /// place.
+        /// Label items used by the template. DataPreparation reuses, grows and trims this collection
+        /// in place.
         /// </summary>
         public static DependencyProperty DateTimeSliderValuesProperty = DependencyProperty.Register("DateTimeSliderValues", typeof(DateTimeSliderValues), typeof(DateTimeSlider));
-        public static DependencyProperty FrameLengthInTicksProperty = DependencyProperty.Register("FrameLengthInTicks", typeof(long), typeof(DateTimeSlider));
-        public static DependencyProperty ValueFrequencyProperty = DependencyProperty.Register("ValueFrequency", typeof(long), typeof(DateTimeSlider));
+        public static DependencyProperty FrameLengthInTicksProperty = DependencyProperty.Register("FrameLengthInTicks", typeof(long), typeof(DateTimeSlider), new FrameworkPropertyMetadata(TimeIntervalMinutesChangedCallback));
+        public static DependencyProperty ValueFrequencyProperty = DependencyProperty.Register("ValueFrequency", typeof(long), typeof(DateTimeSlider), new FrameworkPropertyMetadata(TimeIntervalMinutesChangedCallback));
         public static DependencyProperty LeftShadowProperty = DependencyProperty.Register("LeftShadow", typeof(double), typeof(DateTimeSlider));
         public static DependencyProperty RightShadowProperty = DependencyProperty.Register("RightShadow", typeof(double), typeof(DateTimeSlider));
         public static DependencyProperty AnimatedValueProperty = DependencyProperty.Register("AnimatedValue", typeof(double), typeof(DateTimeSlider), new FrameworkPropertyMetadata(AnimatedValueChangedCallback));
@@ -123,7 +124,8 @@ namespace ObreVel.Controls
         }
 
         /// <summary>
-        /// A new interval changes ZoomerWidth and the right shadow, so the layout is recomputed.
+        /// A new interval, frame length or label frequency changes ZoomerWidth, the shadows or the
+        /// labels, so the layout is recomputed.
         /// </summary>
         private static void TimeIntervalMinutesChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -185,7 +187,7 @@ namespace ObreVel.Controls
 
             // Integer division gives the number of label steps in the frame. The loop fills
             // countValues + 1 items because the first label starts at or before the left edge.
-            // Items left from an earlier, larger count stay in the collection.
+            // Items left from an earlier, larger count are removed after it.
             int countValues = Convert.ToInt32(FrameLengthInTicks / ValueFrequency);
             for (int i = 0; i <= countValues; i++)
             {
@@ -220,6 +222,8 @@ namespace ObreVel.Controls
                     margin.Left = w * (value.DateTime.Ticks - tmp) / FrameLengthInTicks;
                 value.Margin = margin;
             }
+            while (DateTimeSliderValues.Count > countValues + 1)
+                DateTimeSliderValues.RemoveAt(DateTimeSliderValues.Count - 1);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
