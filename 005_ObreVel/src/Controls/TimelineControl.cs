@@ -481,8 +481,8 @@ namespace ObreVel.Controls
         /// <summary>
         /// Gate for all seeks. While a request is in flight, the new position is only stored,
         /// replacing any earlier waiting one, and the timer tick sends it after the gate opens.
-        /// Otherwise it seeks now and closes the gate. On an exception it calls itself again with
-        /// the same position, so it returns only when the seek call goes through.
+        /// Otherwise it seeks now and closes the gate. On an exception the position is kept
+        /// waiting, so the next timer tick tries it again.
         /// </summary>
         private void NewPositionRequest(long position)
         {
@@ -502,7 +502,8 @@ namespace ObreVel.Controls
             }
             catch
             {
-                NewPositionRequest(position);
+                _newPositionRequestValue = position;
+                _newPositionRequestRecieved = true;
             }
         }
 
