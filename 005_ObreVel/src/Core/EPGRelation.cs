@@ -20,12 +20,15 @@ namespace ObreVel.Core
         }
 
         /// <summary>
-        /// Called from the property callback each time ListBox changes; list boxes assigned earlier
-        /// keep their handler.
+        /// Called from the property callback each time ListBox changes; the list box assigned
+        /// before loses its handler, and a null ListBox gets none.
         /// </summary>
-        private void SetListBox()
+        private void SetListBox(ListBox oldListBox)
         {
-            ListBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ListBox_SelectionChanged);
+            if (oldListBox != null)
+                oldListBox.SelectionChanged -= ListBox_SelectionChanged;
+            if (ListBox != null)
+                ListBox.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ListBox_SelectionChanged);
             
         }
 
@@ -38,7 +41,7 @@ namespace ObreVel.Core
 
         private static void ListBoxChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as EPGRelation).SetListBox();
+            (d as EPGRelation).SetListBox(e.OldValue as ListBox);
         }
 
 
