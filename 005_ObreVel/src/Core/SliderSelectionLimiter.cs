@@ -59,11 +59,15 @@ namespace ObreVel.Core
             }
         }
 
-        private void SliderPropertyChanged(Slider slider)
+        private void SliderPropertyChanged(Slider oldSlider, Slider slider)
         {
-            // Only subscribes. The selection is not recalculated here, so it is first applied on
-            // the next value or bound change.
-            slider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider_ValueChanged);            
+            // Only moves the subscription from the slider before, if any, to the new one. The
+            // selection is not recalculated here, so it is first applied on the next value or
+            // bound change.
+            if (oldSlider != null)
+                oldSlider.ValueChanged -= slider_ValueChanged;
+            if (slider != null)
+                slider.ValueChanged += new RoutedPropertyChangedEventHandler<double>(slider_ValueChanged);            
         }
 
         void slider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
@@ -87,7 +91,7 @@ namespace ObreVel.Core
 
         private static void SliderPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as SliderSelectionLimiter).SliderPropertyChanged(e.NewValue as Slider);
+            (d as SliderSelectionLimiter).SliderPropertyChanged(e.OldValue as Slider, e.NewValue as Slider);
         }
 
         #endregion Public methods
@@ -97,7 +101,7 @@ namespace ObreVel.Core
         #endregion Private properties
         #region Public dependency properties
         /// <summary>
-        /// Setting this attaches the value-changed handler to the new slider through
+        /// Setting this moves the value-changed handler to the new slider through
         /// SliderPropertyChangedCallback.
         /// </summary>
         public static DependencyProperty SliderProperty =
