@@ -1119,6 +1119,8 @@ namespace ObreVel.Controls
             }
             catch (Exception ex)
             {
+                Utils.TraceException(ex);
+                IsFavoriteGroupsLoadingInProgress = false;
             }
         }
 

@@ -120,6 +120,8 @@ namespace ObreVel.Core
                 }
                 catch
                 {
+                    // Channels that cannot be checked are kept, as when there are no inputs.
+                    valid = true;
                 }
             }
             else // Ixdarel is in Framework, it means, there are NO ANY inputs, so EPG channel must be valid for all ixdarel Input
