@@ -109,6 +109,7 @@ namespace SelleVan.Tests
                     + "<application name=\"PrivoLors\"><base_url>" + prefix + "accounts</base_url><forgot_password>" + prefix + "forgot</forgot_password>"
                     + "<member_device_ixdareles>" + prefix + "members/&lt;member-id&gt;/devices</member_device_ixdareles></application>"
                     + "<application name=\"RemoteControls\"><rc_download>" + prefix + "remotes</rc_download></application>"
+                    + "<application name=\"SAC\"><epg_base>" + prefix + "epg</epg_base><epg_service>" + prefix + "epgservice</epg_service></application>"
                     + "<application name=\"Other\"><base_url>wrong</base_url></application></configset>");
                 context.Response.ContentType = "text/xml";
                 context.Response.OutputStream.Write(body, 0, body.Length);
@@ -126,6 +127,8 @@ namespace SelleVan.Tests
             Assert.Equal(prefix + "forgot", configSet.ForgotPassword);
             Assert.Equal(prefix + "members/<member-id>/devices", configSet.MemberIxdarelesUrl);
             Assert.Equal(prefix + "remotes", configSet.RemotesDownloadURL);
+            Assert.Equal(prefix + "epg", configSet.EpgBase);
+            Assert.Equal(prefix + "epgservice", configSet.EpgService);
             Assert.Equal("", configSet.RelayRequestURL);
         }
 

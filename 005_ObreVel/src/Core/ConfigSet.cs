@@ -189,7 +189,7 @@ namespace ObreVel.Core
         private void ParseApplicationSAC(System.Xml.XmlNode appNode)
 		{
 			EpgBase             = DataHelpers.GetChildNodeText(appNode, "epg_base");
-            EpgService          = DataHelpers.GetChildNodeText(appNode, "epg_base");
+            EpgService          = DataHelpers.GetChildNodeText(appNode, "epg_service");
             Login               = DataHelpers.GetChildNodeText(appNode, "login");
             IrRepositotyService = DataHelpers.GetChildNodeText(appNode, "ir_repository_service");
             EpgGridRest = DataHelpers.GetChildNodeText(appNode, "epg_grid_rest");
