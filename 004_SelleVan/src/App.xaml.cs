@@ -339,7 +339,10 @@ namespace SelleVan
 			{
 				_settingsManager.SaveToFile();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				Utils.TraceException(ex);
+			}
 
 			// This will take care of disposing all the players
 			try

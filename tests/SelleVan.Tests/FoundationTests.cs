@@ -76,6 +76,17 @@ namespace SelleVan.Tests
             Assert.Equal("http://127.0.0.1:2/", check.GetNameField("GlobalSettings", "ConfigSetUrl", null));
             Assert.Equal("fallback", check.GetNameField("PrivoLor", "Password", "fallback"));
         }
+
+        [Fact]
+        public void SaveThatCannotWriteTheFileFails()
+        {
+            // a file stands where the settings' folder would be made
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "data"), "");
+            SettingsManager manager = new SettingsManager(Path.Combine(_folder, "data", "GlobalSettings.xml"));
+
+            Assert.ThrowsAny<IOException>(delegate() { manager.SaveToFile(); });
+        }
     }
 
     public class EncDecTests

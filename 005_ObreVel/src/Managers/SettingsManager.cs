@@ -161,31 +161,25 @@ namespace ObreVel.Managers
 
         public void SaveToFile(string FileName)
         {
-            try
+            // Every group writes into the storage first, so the file receives all registered
+            // values. Handlers must not register or unregister objects here: changing the
+            // dictionary during enumeration throws.
+            foreach (KeyValuePair<object, SettingsGroup> item in groups)
             {
-                // Every group writes into the storage first, so the file receives all registered
-                // values. Handlers must not register or unregister objects here: changing the
-                // dictionary during enumeration throws, and the catch below swallows the
-                // exception.
-                foreach (KeyValuePair<object, SettingsGroup> item in groups)
-                {
-                    item.Value.OnSave(storage);                    
-                }
-
-                // A missing file and its directory are created empty first. In both branches the
-                // storage then writes into the file.
-                if (!System.IO.File.Exists(FileName))
-                {
-                    CreateGlobalSettingFile(FileName);
-                    storage.SaveToFile(FileName);
-                }
-                else
-                {
-                    storage.SaveToFile(FileName);
-                }                
+                item.Value.OnSave(storage);                    
             }
-            catch (Exception ex)
-            { }
+
+            // A missing file and its directory are created empty first. In both branches the
+            // storage then writes into the file.
+            if (!System.IO.File.Exists(FileName))
+            {
+                CreateGlobalSettingFile(FileName);
+                storage.SaveToFile(FileName);
+            }
+            else
+            {
+                storage.SaveToFile(FileName);
+            }                
         }
 
         public void SaveToFile()
