@@ -93,7 +93,7 @@ namespace ObreVel.Core
                     }
                     else
                     {
-                        _clipAndSlingService = new ClipAndSlingService(new System.Uri(""));
+                        _clipAndSlingService = new ClipAndSlingService(new System.Uri(new ConfigSettings().ConfigSetUrl));
                     }
                 }
                 return _clipAndSlingService;
