@@ -356,7 +356,7 @@ namespace ObreVel.Core
         /// that never sets MyClips shares that same collection.
         /// </summary>
         public static DependencyProperty MyClipsProperty =
-            DependencyProperty.Register("MyClipsProperty", typeof(ClipsCollection), typeof(SelleVan),
+            DependencyProperty.Register("MyClips", typeof(ClipsCollection), typeof(SelleVan),
                                         new UIPropertyMetadata(new ClipsCollection()));
 
         /// <summary>
