@@ -100,7 +100,7 @@ namespace ObreVel.Core
     public bool NoVideoSignalDetected
     {
       get { return _vwhost_no_videosignal; }
-      set { ShowViewportHost(!value); _vwhost_no_videosignal = value; }
+      set { _vwhost_no_videosignal = value; ShowViewportHost(!value); }
     }
 
     public bool InitViewportHost()
