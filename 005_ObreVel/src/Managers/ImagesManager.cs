@@ -108,8 +108,9 @@ namespace ObreVel.Managers
                 fileStream.Flush();
                 fileStream.Close();
 
+                // The handlers set dependency properties, so they run on the UI thread.
                 if (s_imageLoaded != null)
-                    s_imageLoaded(_cachedImageName);
+                    Dispatcher.BeginInvoke(s_imageLoaded, _cachedImageName);
             }
             catch { }
         }
