@@ -107,6 +107,8 @@ namespace ObreVel.Managers
                 }
                 fileStream.Flush();
                 fileStream.Close();
+                // Closing the response closes its stream and frees the connection.
+                response.Close();
 
                 // The handlers set dependency properties, so they run on the UI thread.
                 if (s_imageLoaded != null)
