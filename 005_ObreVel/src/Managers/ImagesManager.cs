@@ -24,7 +24,15 @@ namespace ObreVel.Managers
 
         public ImagesManager()
         {
-            s_imageLoaded += new ImageLoadedDelegate(ImagesManager_ImageLoaded);
+            // Listens only while in the tree, as the static event would keep every instance alive;
+            // a logo that arrived meanwhile is taken from the cache when loaded again.
+            Loaded += delegate
+            {
+                s_imageLoaded += new ImageLoadedDelegate(ImagesManager_ImageLoaded);
+                if (BaseUri != null)
+                    BaseUriChanged();
+            };
+            Unloaded += delegate { s_imageLoaded -= new ImageLoadedDelegate(ImagesManager_ImageLoaded); };
         }
 
         #region Public Properties
