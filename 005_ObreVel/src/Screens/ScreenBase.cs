@@ -150,8 +150,8 @@ namespace ObreVel.Screens
 
                 // Cloned so that the Completed handler attaches to a copy for this one switch
                 // rather than to the shared resource.
-                Storyboard showStoryboard = GetCurrentStoryboard(ElementName, "PART_StoryboardScreenVisible").Clone();
-                Storyboard hideStoryboard = GetCurrentStoryboard(_currentElementName, "PART_StoryboardScreenHide").Clone();
+                Storyboard showStoryboard = GetCurrentStoryboard(ElementName, "PART_StoryboardScreenVisible")?.Clone();
+                Storyboard hideStoryboard = GetCurrentStoryboard(_currentElementName, "PART_StoryboardScreenHide")?.Clone();
 
                 if (showStoryboard != null || hideStoryboard != null)
                 {
