@@ -172,6 +172,7 @@ namespace ObreVel.Screens
                             _storyboardStack.Push(hideStoryboard);
                             hideStoryboard.Completed += new EventHandler(StoryboardHideCompleted);
                             hideElement.IsHitTestVisible = false;
+                            hideStoryboard.Begin(hideElement);
                         }
                     }
 
@@ -183,6 +184,7 @@ namespace ObreVel.Screens
                         if (showStoryboard != null)
                         {
                             showElement.IsHitTestVisible = true;
+                            showStoryboard.Begin(showElement);
                         }
                     }
                 }
@@ -211,6 +213,11 @@ namespace ObreVel.Screens
         
         protected void StoryboardHideCompleted(object sender, EventArgs e)
         {
+            // A storyboard whose switch a later SetVisible already finished may still complete
+            // while it runs; with no switch pending there is nothing to finish.
+            if (_storyboardStack.Count == 0)
+                return;
+
             // Pops this storyboard before showing the target, so a later SetVisible does not try
             // to finish it a second time.
             _storyboardStack.Pop();
