@@ -191,7 +191,7 @@ namespace ObreVel.Screens
                 else
                 {
                     // Without storyboards the switch finishes at once through SetVisibleElement.
-                    _currentElementName = _newElementName;
+                    _newElementName = ElementName;
                     SetVisibleElement(ElementName);
                 }
             }
