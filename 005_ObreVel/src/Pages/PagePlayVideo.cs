@@ -290,11 +290,8 @@ namespace ObreVel.Pages
 
         private void SetVideoCropAnamorphic()
         {
-            var aspectRatio = Player.Player.AspectRatio;
-            if (aspectRatio == PlayerAspectRatio.Source)
-            {
-                aspectRatio = Player.Player.PlaybackInfo.VideoAspectRatio;
-            }
+            // The source's own ratio, as the player's becomes the 16:9 set below for a 4:3 source.
+            var aspectRatio = Player.Player.PlaybackInfo.VideoAspectRatio;
 
             if (aspectRatio == PlayerAspectRatio.Ratio_4_3)
             {
