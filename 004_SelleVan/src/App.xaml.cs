@@ -200,8 +200,13 @@ namespace SelleVan
 						ResourcesInitComplete(this, new EventArgs());
 				}));
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Utils.TraceException(ex);
+
+				// Done all the same, so that the splash window closes or can be closed
+				if (!_isInitialized && ResourcesInitComplete != null)
+					ResourcesInitComplete(this, new EventArgs());
 			}
 		}
 
