@@ -1033,6 +1033,7 @@ namespace ObreVel.Screens
 			playerStruct.DeviceTakenOver -= new PlayerStruct.DeviceTakenOverHandler(PlayerStruct_DeviceTakenOver);
 			playerStruct.DeviceError -= new PlayerStruct.DeviceErrorHandler(PlayerStruct_DeviceError);
 			playerStruct.PlayerStarted -= new PlayerStruct.PlayerStartedHandler(PlayerStruct_PlayerStarted);
+			playerStruct.PlayerAspectRatioChanged -= new PlayerStruct.PlayerStateChangedHandler(PlayerStruct_AspectRatioChanged);
 			playerStruct.StopAndClose(null);
 
 			_ixdarelDirectory.CurrentIxdarel = null;
