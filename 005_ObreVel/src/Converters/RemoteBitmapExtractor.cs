@@ -64,14 +64,15 @@ namespace ObreVel.Converters
 
                     try
                     {
-                        Stream stream = CurrPackage.GetStreamFromPackage(newUri);
-
-                        bitmap.BeginInit();
-                        // OnLoad reads the whole stream during EndInit, so the image no longer
-                        // depends on the stream once this returns.
-                        bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                        bitmap.StreamSource = stream;
-                        bitmap.EndInit();
+                        using (Stream stream = CurrPackage.GetStreamFromPackage(newUri))
+                        {
+                            bitmap.BeginInit();
+                            // OnLoad reads the whole stream during EndInit, so the image no longer
+                            // depends on the stream once this returns.
+                            bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                            bitmap.StreamSource = stream;
+                            bitmap.EndInit();
+                        }
                     }
                     catch (Exception ex)
                     {
