@@ -200,8 +200,13 @@ namespace SelleVan
 						ResourcesInitComplete(this, new EventArgs());
 				}));
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				Utils.TraceException(ex);
+
+				// Done all the same, so that the splash window closes or can be closed
+				if (!_isInitialized && ResourcesInitComplete != null)
+					ResourcesInitComplete(this, new EventArgs());
 			}
 		}
 
@@ -339,7 +344,10 @@ namespace SelleVan
 			{
 				_settingsManager.SaveToFile();
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				Utils.TraceException(ex);
+			}
 
 			// This will take care of disposing all the players
 			try
