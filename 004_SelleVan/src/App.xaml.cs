@@ -344,10 +344,7 @@ namespace SelleVan
 			{
 				_settingsManager.SaveToFile();
 			}
-			catch (Exception ex)
-			{
-				Utils.TraceException(ex);
-			}
+			catch { }
 
 			// This will take care of disposing all the players
 			try

@@ -161,25 +161,34 @@ namespace ObreVel.Managers
 
         public void SaveToFile(string FileName)
         {
-            // Every group writes into the storage first, so the file receives all registered
-            // values. Handlers must not register or unregister objects here: changing the
-            // dictionary during enumeration throws.
-            foreach (KeyValuePair<object, SettingsGroup> item in groups)
+            try
             {
-                item.Value.OnSave(storage);                    
-            }
+                // Every group writes into the storage first, so the file receives all registered
+                // values. Handlers must not register or unregister objects here: changing the
+                // dictionary during enumeration throws. A failure is traced and passed on to the
+                // caller.
+                foreach (KeyValuePair<object, SettingsGroup> item in groups)
+                {
+                    item.Value.OnSave(storage);                    
+                }
 
-            // A missing file and its directory are created empty first. In both branches the
-            // storage then writes into the file.
-            if (!System.IO.File.Exists(FileName))
-            {
-                CreateGlobalSettingFile(FileName);
-                storage.SaveToFile(FileName);
+                // A missing file and its directory are created empty first. In both branches the
+                // storage then writes into the file.
+                if (!System.IO.File.Exists(FileName))
+                {
+                    CreateGlobalSettingFile(FileName);
+                    storage.SaveToFile(FileName);
+                }
+                else
+                {
+                    storage.SaveToFile(FileName);
+                }                
             }
-            else
+            catch (Exception ex)
             {
-                storage.SaveToFile(FileName);
-            }                
+                Utils.TraceException(ex);
+                throw;
+            }
         }
 
         public void SaveToFile()
