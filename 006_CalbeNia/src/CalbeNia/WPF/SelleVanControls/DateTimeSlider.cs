@@ -223,7 +223,7 @@ namespace CalbeNia.WPF.SelleVanControls
             LeftShadow = (Value - FrameLengthInTicks / 2 > Minimum) ? 0 : width * (Minimum - (Value - FrameLengthInTicks / 2)) / FrameLengthInTicks;
             // RightShadow stays 0 until the window's right edge reaches Maximum; only then is the
             // formula used.
-            RightShadow = (Value + FrameLengthInTicks / 2 < Maximum) ? 0 : width * ((Value - Maximum) - tim + FrameLengthInTicks / 2 ) / FrameLengthInTicks;
+            RightShadow = (Value + FrameLengthInTicks / 2 < Maximum) ? 0 : width * ((Value - Maximum) + FrameLengthInTicks / 2 ) / FrameLengthInTicks;
 
             // Integer division gives one slot per ValueFrequency; the loop makes frameCount + 1
             // items because the first slot starts at or before the left edge. Example: 216e9 /
