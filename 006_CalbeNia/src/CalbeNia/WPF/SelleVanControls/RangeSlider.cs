@@ -148,12 +148,20 @@ namespace CalbeNia.WPF.SelleVanControls
             SetMaxMarkPositions();
         }
 
+        // ActualWidth is still 0 when the template is applied; the marks are placed once it is known.
+        protected override void OnRenderSizeChanged(SizeChangedInfo sizeInfo)
+        {
+            base.OnRenderSizeChanged(sizeInfo);
+            SetMinMarkPositions();
+            SetMaxMarkPositions();
+        }
+
         private void thumbMaxPos_DragDelta(object sender, DragDeltaEventArgs e)
         {
             MaxMarkPosition += e.HorizontalChange;
-            if (MaxMarkPosition > Width)
+            if (MaxMarkPosition > ActualWidth)
             {
-                MaxMarkPosition = Width;
+                MaxMarkPosition = ActualWidth;
             }
 
             if (MaxMarkPosition < (MinMarkPosition + MinRangeWidth))
@@ -190,30 +198,30 @@ namespace CalbeNia.WPF.SelleVanControls
 
         private void CalcMarksValues()
         {
-            if (Width > 0)
+            if (ActualWidth > 0)
             {
                 double length = Maximum - Minimum;
-                MaxMarkValue = Minimum + (length * MaxMarkPosition / Width);
-                MinMarkValue = Minimum + (length * MinMarkPosition / Width);
+                MaxMarkValue = Minimum + (length * MaxMarkPosition / ActualWidth);
+                MinMarkValue = Minimum + (length * MinMarkPosition / ActualWidth);
             }
         }
 
         private void SetMinMarkPositions()
         {
-            if (Width > 0)
+            if (ActualWidth > 0)
             {
                 double length = Maximum - Minimum;
-                MinMarkPosition = Width * (MinMarkValue - Minimum) / length;
+                MinMarkPosition = ActualWidth * (MinMarkValue - Minimum) / length;
                 SelectionWidth = MaxMarkPosition - MinMarkPosition;
             }
         }
 
         private void SetMaxMarkPositions()
         {
-            if (Width > 0)
+            if (ActualWidth > 0)
             {
                 double length = Maximum - Minimum;
-                MaxMarkPosition = Width * (MaxMarkValue - Minimum) / length;
+                MaxMarkPosition = ActualWidth * (MaxMarkValue - Minimum) / length;
                 SelectionWidth = MaxMarkPosition - MinMarkPosition;
             }
         }
@@ -223,10 +231,10 @@ namespace CalbeNia.WPF.SelleVanControls
             get
             {
                 double pos = 0;
-                if (Width > 0)
+                if (ActualWidth > 0)
                 {
                     double length = Maximum - Minimum;
-                    pos = Width * MinRangeValue / length;
+                    pos = ActualWidth * MinRangeValue / length;
                 }
                 return pos;
             }
@@ -237,10 +245,10 @@ namespace CalbeNia.WPF.SelleVanControls
             get
             {
                 double pos = 0;
-                if (Width > 0)
+                if (ActualWidth > 0)
                 {
                     double length = Maximum - Minimum;
-                    pos = Width * MaxRangeValue / length;
+                    pos = ActualWidth * MaxRangeValue / length;
                 }
                 return pos;
             }
@@ -274,6 +282,7 @@ namespace CalbeNia.WPF.SelleVanControls
         // Raise the event from OnMinMarkValueChanged
         void OnMinMarkValueChanged(double value)
         {
+            SetMinMarkPositions();
             RoutedEventArgs args = new RoutedEventArgs();
             args.RoutedEvent = MinMarkValueChangedEvent;
             args.Source = value;
@@ -282,6 +291,7 @@ namespace CalbeNia.WPF.SelleVanControls
         // Raise the event from OnMaxMarkValueChanged
         void OnMaxMarkValueChanged(double value)
         {
+            SetMaxMarkPositions();
             RoutedEventArgs args = new RoutedEventArgs();
             args.RoutedEvent = MaxMarkValueChangedEvent;
             args.Source = value;
