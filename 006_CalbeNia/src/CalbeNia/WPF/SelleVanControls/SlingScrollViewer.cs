@@ -52,7 +52,7 @@ namespace CalbeNia.WPF.SelleVanControls
             if (scrollBar != null)
             {
                 scrollBar.SmallChange = 0.01;
-                double tempvalue=100;
+                double tempvalue=itemX;
                 double tempduration=1500;
 
                 scrollBar.BeginAnimation(System.Windows.Controls.Primitives.ScrollBar.ValueProperty, MakeAnimation(tempvalue, tempduration, null));
@@ -64,7 +64,7 @@ namespace CalbeNia.WPF.SelleVanControls
             System.Windows.Media.Animation.DoubleAnimation newAnim = new System.Windows.Media.Animation.DoubleAnimation(to,
                                                                                                                          System.TimeSpan.FromMilliseconds(duration));
             // With the 1500 ms run, the first 20% (300 ms) speeds up and the last 70% (1050 ms)
-            // slows down, leaving 150 ms at constant speed toward Value 100.
+            // slows down, leaving 150 ms at constant speed toward the target Value.
             newAnim.AccelerationRatio = 0.2;
             newAnim.DecelerationRatio = 0.7;
             if (endEvent != null)
