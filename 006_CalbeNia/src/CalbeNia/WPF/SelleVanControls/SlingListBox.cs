@@ -94,7 +94,9 @@ namespace CalbeNia.WPF.SelleVanControls
 		public SlingListBox()
 		{
 			scrollingTimer.Elapsed += new ElapsedEventHandler(scrollingTimer_Elapsed);
-			scrollingTimer.Start();
+			// Runs only while the list box is loaded, so an unloaded one is not kept alive.
+			Loaded += delegate { scrollingTimer.Start(); };
+			Unloaded += delegate { scrollingTimer.Stop(); };
 		}
 
 		public override void OnApplyTemplate()
@@ -261,7 +263,7 @@ namespace CalbeNia.WPF.SelleVanControls
 				Thickness th = RunningFrame.Margin;
 				// E.g. index 3, width 240, grid left margin 70: itemX = 790, and the frame's left
 				// margin becomes 845 with FrameShifting 55.
-				double itemX = SelectedIndex * itemWidth + ItemsGrid.Margin.Left;
+				double itemX = SelectedIndex * itemWidth + (ItemsGrid != null ? ItemsGrid.Margin.Left : 0);
 				th.Left = itemX + FrameShifting;
 				RunningFrame.BeginAnimation(FrameworkElement.MarginProperty, MakeAnimation(th, AnimationDuration, null));
 				ChangeScroll(itemX, itemWidth);
