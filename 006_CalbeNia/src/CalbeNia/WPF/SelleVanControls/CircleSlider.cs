@@ -84,11 +84,12 @@ namespace CalbeNia.WPF.SelleVanControls
             : base()
         {
             // A Windows Forms timer raises Tick on the thread that started it, so the handler can
-            // read layout and set dependency properties; nothing in this class stops it.
+            // read layout and set dependency properties; it runs only while the slider is loaded.
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 100;
             timer.Tick += new EventHandler(timer_Tick);
-            timer.Start();
+            Loaded += delegate { timer.Start(); };
+            Unloaded += delegate { timer.Stop(); };
         }
 
         private void timer_Tick(object sender, EventArgs e)
@@ -99,11 +100,16 @@ namespace CalbeNia.WPF.SelleVanControls
             double dx = myPosition.X - this.ActualWidth / 2;
             double dy = myPosition.Y - this.ActualHeight / 2;
             double R = Math.Sqrt(dx * dx + dy * dy);
+            // At the centre there is no angle; expectedValue stays as it is.
+            if (R == 0)
+            {
+                return;
+            }
             // The arc cosine of |dx|/R gives a reference angle of 0–90; the three quadrant fixes
             // turn it into 0–360 degrees clockwise from the positive X axis, since Y grows
             // downward. Example: dx −10 and dy 10 give 45, then 180 − 45 = 135.
             double alpha = Math.Acos( Math.Abs(dx/R)) / Math.PI * 180;
-            if (dx < 0 && dy > 0)
+            if (dx < 0 && dy >= 0)
             {
                 alpha = 180 - alpha;
             }
@@ -111,7 +117,7 @@ namespace CalbeNia.WPF.SelleVanControls
             {
                 alpha += 180;
             }
-            if (dx > 0 && dy < 0)
+            if (dx >= 0 && dy < 0)
             {
                 alpha = 360 - alpha;
             }
@@ -197,8 +203,13 @@ namespace CalbeNia.WPF.SelleVanControls
             Point myPosition = e.GetPosition(this);
             double x = myPosition.X - this.ActualWidth / 2;
             double y = myPosition.Y - this.ActualHeight / 2;
+            // At the centre there is no angle, so the value stays where it is.
+            if (x == 0 && y == 0)
+            {
+                return Value;
+            }
             double alpha = Math.Acos(Math.Abs(x / Math.Sqrt(x * x + y * y))) / Math.PI * 180;
-            if (x < 0 && y > 0)
+            if (x < 0 && y >= 0)
             {
                 alpha = 180 - alpha;
             }
@@ -206,7 +217,7 @@ namespace CalbeNia.WPF.SelleVanControls
             {
                 alpha += 180;
             }
-            if (x > 0 && y < 0)
+            if (x >= 0 && y < 0)
             {
                 alpha = 360 - alpha;
             }
