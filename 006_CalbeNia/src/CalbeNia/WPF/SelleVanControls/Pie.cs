@@ -116,12 +116,13 @@ namespace CalbeNia.WPF.SelleVanControls
         {
             get
             {
-                // Maps values to degrees as a share of maxValue − minValue. Example: angleBegin 0,
+                // Maps each value's distance above minValue to degrees as a share of maxValue −
+                // minValue. Example: angleBegin 0,
                 // angleEnd 180, minValue 0, maxValue 100, value 50 and value2 0 give a slice from
                 // 0 to 90 degrees; WPF's Y axis points down, so angles grow clockwise from the
                 // positive X axis.
-                double angle = angleBegin + (angleEnd - angleBegin) * value2 / (maxValue - minValue);
-                double e = angleBegin + (angleEnd - angleBegin) * value / (maxValue - minValue);
+                double angle = angleBegin + (angleEnd - angleBegin) * (value2 - minValue) / (maxValue - minValue);
+                double e = angleBegin + (angleEnd - angleBegin) * (value - minValue) / (maxValue - minValue);
 
                 PathGeometry lines = new PathGeometry();
                 EllipseGeometry cir = new EllipseGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
@@ -158,11 +159,11 @@ namespace CalbeNia.WPF.SelleVanControls
         }
 
         /// <summary>
-        /// Asks for the whole available size.
+        /// Asks for the whole available size, and for none along an unbounded side.
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
-            return new Size(constraint.Width, constraint.Height);
+            return new Size(double.IsInfinity(constraint.Width) ? 0 : constraint.Width, double.IsInfinity(constraint.Height) ? 0 : constraint.Height);
         }
 
         #endregion
