@@ -94,7 +94,7 @@ namespace CalbeNia.WPF.SelleVanControls
 				SetValue(TicksLabelsProperty, value);
 				// E.g. "Low,Mid,High" gives MinLabel "Low" and MaxLabel "High"; like the check
 				// above, this runs only when the CLR setter is used.
-				string[] L = TicksLabels.Split(',');
+				string[] L = (TicksLabels ?? "").Split(',');
 				MinLabel = L.Length > 0 ? L[0] : "";
 				MaxLabel = L.Length > 0 ? L[L.Length - 1] : "";
 			}
@@ -189,7 +189,7 @@ namespace CalbeNia.WPF.SelleVanControls
 					if (ExpectedValue > Ticks[Ticks.Count - 1]) i = Ticks.Count;
 					double a = i == 0 && ExpectedValue < Ticks[i] ? Minimum : (i < Ticks.Count ? Ticks[i] : Ticks[Ticks.Count - 1]);
 					double b = i == 0 && ExpectedValue < Ticks[i] ? Ticks[i] : (i + 1 < Ticks.Count ? Ticks[i + 1] : Maximum);
-					ExpectedValue = a == b ? 0 : ((ExpectedValue - a) / (b - a) < .5 ? a : b);
+					ExpectedValue = a == b ? a : ((ExpectedValue - a) / (b - a) < .5 ? a : b);
 				}
 				else if (TickFrequency > 0)
 				{
