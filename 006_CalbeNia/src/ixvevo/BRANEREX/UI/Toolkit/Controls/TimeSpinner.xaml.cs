@@ -213,11 +213,12 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
                     }
                     else
                     {
-                        // Shifts the index by 12 for PM and adds one, for example index 2 ("3") in
-                        // PM gives 14, then 15, that is 3 PM.
+                        // Adds one, wraps "12" to 0 and shifts by 12 for PM, for example index 2
+                        // ("3") in PM gives 3, then 15, that is 3 PM, and index 11 ("12") in AM
+                        // gives 0, midnight.
                         h = selectedI;//1, 12
+                        h = (h + 1) % 12; //12 is hour 0 of its half
                         h += (12 * ampm); //0, 12
-                        h = (h + 1) % 24; //to make all for right: 0, 12 only
                         
                     }
                     break;
