@@ -35,7 +35,7 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
         /// </summary>
         public static readonly DependencyProperty ChildSizeProperty =
             DependencyProperty.Register("ChildSize", typeof(Size), typeof(TouchScroller),
-            new FrameworkPropertyMetadata(new Size(200, 200), OnSizeChanged));
+            new FrameworkPropertyMetadata(new Size(200, 200), FrameworkPropertyMetadataOptions.AffectsMeasure, OnSizeChanged));
 
         /// <summary>
         /// Identifies the <see cref="VerticalTearOffThreshold"/> dependency property.
@@ -246,7 +246,7 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
                         child.SetValue(ChildTargetLocationProperty, p);
                     }
                 }
-                else
+                else if (InternalChildren.Count > 0)
                 {
                     Point firstP = (Point)InternalChildren[0].GetValue(ChildTargetLocationProperty);
                     firstP.X += e.GetPosition(this).X - _previousLoc.X;
@@ -399,7 +399,7 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
                 {
                     try
                     {
-                        if (RespondToLaunchRequests)
+                        if (RespondToLaunchRequests && e.Source is InfoViewContainer)
                         {
                             InitiateLaunchSequence(e.Source as InfoViewContainer);
                         }
