@@ -92,8 +92,8 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
         /// </summary>
         Point _startPosition;
         /// <summary>
-        /// Set true by the frame handler once the pointer leaves the threshold box, and it stays
-        /// true until the next press resets it.
+        /// Set true by the frame handler once the pointer leaves the threshold box, or when it
+        /// leaves the control, and it stays true until the next press resets it.
         /// </summary>
         bool _moved;
         /// <summary>
@@ -122,6 +122,10 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
 
             CompositionTarget_RenderingHandler = new EventHandler(CompositionTarget_Rendering);
             this.Loaded += new RoutedEventHandler(DirectManipulationListSelector_Loaded);
+            // A release outside the control never reaches it, so the movement check also stops
+            // when the pointer leaves, which counts as a drag, or when the control is unloaded.
+            this.MouseLeave += delegate { _moved = true; CompositionTarget.Rendering -= CompositionTarget_RenderingHandler; };
+            this.Unloaded += delegate { CompositionTarget.Rendering -= CompositionTarget_RenderingHandler; };
         }
 
         /// <summary>
@@ -208,10 +212,11 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
 
             _startPosition = Mouse.GetPosition(this);
             // The Rendering subscription that follows runs the movement check once per frame until
-            // the release unsubscribes it.
+            // the release, the pointer's leaving or the unloading unsubscribes it.
             _moved = false;
 
-            // Start listening for movement.
+            // Start listening for movement, once however many presses came before.
+            CompositionTarget.Rendering -= CompositionTarget_RenderingHandler;
             CompositionTarget.Rendering += CompositionTarget_RenderingHandler;
         }
 
