@@ -45,6 +45,8 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
             CompositionTarget_RenderingHandler = new EventHandler(CompositionTarget_Rendering);
             this.MouseLeftButtonDown += new MouseButtonEventHandler(SpinnerScrollPanel_MouseLeftButtonDown);
             this.MouseLeftButtonUp += new MouseButtonEventHandler(SpinnerScrollPanel_MouseLeftButtonUp);
+            // With the capture gone the button-up may never come, so the drag ends here too.
+            this.LostMouseCapture += delegate { stopDragging(); };
 
             var binding = new Binding("SelectedIndex");
             binding.Source = this;
