@@ -179,11 +179,10 @@ namespace ObreVel.Controls
 
             // The shadows are the pixel widths of the frame that lie outside the range. With Value
             // a quarter frame above Minimum, a quarter of the frame lies below it, so LeftShadow
-            // is w/4, which is 150 for w 600. The right side also subtracts one interval, so at
-            // Value = Maximum with a one-hour frame and a 10-minute interval it is 600 × (30 −
-            // 10)/60 = 200.
+            // is w/4, which is 150 for w 600. The right side mirrors it, so at Value = Maximum
+            // with a one-hour frame it is 600 × 30/60 = 300.
             LeftShadow = Value - FrameLengthInTicks / 2 > Minimum ? 0 : w * (Minimum - Value + FrameLengthInTicks / 2) / FrameLengthInTicks;
-            RightShadow = Value + FrameLengthInTicks / 2 < Maximum ? 0 : w * (Value - Maximum - intervalTicks + FrameLengthInTicks / 2) / FrameLengthInTicks;
+            RightShadow = Value + FrameLengthInTicks / 2 < Maximum ? 0 : w * (Value - Maximum + FrameLengthInTicks / 2) / FrameLengthInTicks;
 
             // Integer division gives the number of label steps in the frame. The loop fills
             // countValues + 1 items because the first label starts at or before the left edge.
