@@ -640,7 +640,9 @@ namespace SlingSDKProxy
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginGetRequestStreamCallback()");
             try
             {
-                m_requestStream = m_request.EndGetRequestStream(asyncResult);
+                // the request comes as the context, since Abort clears m_request
+                HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
+                m_requestStream = request.EndGetRequestStream(asyncResult);
 
                 // write the content into the request stream
                 ASCIIEncoding encoding = new ASCIIEncoding();
@@ -678,7 +680,7 @@ namespace SlingSDKProxy
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginGetResponseCallback()");
             try
             {
-                m_response = (HttpWebResponse)m_request.EndGetResponse(asyncResult);
+                m_response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
             }
             catch (WebException e)
             {
@@ -786,7 +788,7 @@ namespace SlingSDKProxy
             // keep in mind that some exception might be thrown...
             IAsyncResult asyncResult = m_request.BeginGetResponse(
                             new AsyncCallback(OnBeginGetResponseCallback),
-                            null);        // context
+                            m_request);   // context: the request, which Abort clears from m_request
 
             if (true == asyncResult.CompletedSynchronously)
                 return false;

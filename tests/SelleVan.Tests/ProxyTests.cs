@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using SlingSDK.Core;
@@ -17,6 +19,7 @@ namespace SelleVan.Tests
         readonly string _baseUrl;
         string _postedBody;
         string _postedType;
+        System.Collections.Specialized.NameValueCollection _headers;
 
         public XmlHttpRequestTests()
         {
@@ -39,14 +42,19 @@ namespace SelleVan.Tests
                 while (true)
                 {
                     HttpListenerContext context = _listener.GetContext();
+                    string path = context.Request.Url.AbsolutePath;
+                    _headers = context.Request.Headers;
                     if (context.Request.HttpMethod == "POST")
                     {
                         _postedType = context.Request.ContentType;
                         _postedBody = new StreamReader(context.Request.InputStream).ReadToEnd();
                     }
-                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
+                    if (path == "/slow")
+                        Thread.Sleep(2000);
+                    context.Response.StatusCode = path == "/missing" ? 404 : 200;
                     context.Response.Headers.Add("X-Test", "yes");
-                    byte[] body = Encoding.ASCII.GetBytes("hello");
+                    context.Response.ContentType = "text/plain; charset=utf-8";
+                    byte[] body = Encoding.UTF8.GetBytes(path == "/utf8" ? "gr\u00fc\u00dfe" : "hello");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -57,7 +65,26 @@ namespace SelleVan.Tests
             }
         }
 
-        static XmlHttpRequest.CompletionResult Run(XmlHttpRequest request, string method, string url, string content, List<XmlHttpRequest.State> states)
+        /// <summary>
+        /// Accepts one connection, reads the start of the request, writes the reply and drops the connection.
+        /// </summary>
+        static string ServeOnce(string reply)
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(delegate()
+            {
+                using (Socket client = server.AcceptSocket())
+                {
+                    client.Receive(new byte[4096]);
+                    client.Send(Encoding.ASCII.GetBytes(reply));
+                }
+                server.Stop();
+            }) { IsBackground = true }.Start();
+            return "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+        }
+
+        static XmlHttpRequest.CompletionResult Run(XmlHttpRequest request, string method, string url, string content, List<XmlHttpRequest.State> states, params string[] headers)
         {
             ManualResetEvent done = new ManualResetEvent(false);
             XmlHttpRequest.CompletionResult completion = XmlHttpRequest.CompletionResult.UnknownError;
@@ -65,6 +92,8 @@ namespace SelleVan.Tests
             request.Completed += delegate(XmlHttpRequest sender, XmlHttpRequest.CompletionResult result) { completion = result; done.Set(); };
             Assert.True(request.Open(method, url, null, null));
             Assert.True(request.SetRequestHeader("Content-Type", "text/plain"));
+            for (int i = 0; i < headers.Length; i += 2)
+                Assert.True(request.SetRequestHeader(headers[i], headers[i + 1]));
             Assert.True(request.Send(content));
             Assert.True(done.WaitOne(10000), "no Completed event");
             return completion;
@@ -83,6 +112,23 @@ namespace SelleVan.Tests
             Assert.Equal("OK", request.StatusText);
             Assert.Equal("yes", request.GetResponseHeader("X-Test"));
             Assert.Equal("hello", request.ResponseText);
+        }
+
+        [Fact]
+        public void AbortWhileTheResponseIsPendingCompletesAsCanceled()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            ManualResetEvent done = new ManualResetEvent(false);
+            XmlHttpRequest.CompletionResult completion = XmlHttpRequest.CompletionResult.UnknownError;
+            request.Completed += delegate(XmlHttpRequest sender, XmlHttpRequest.CompletionResult result) { completion = result; done.Set(); };
+            Assert.True(request.Open("GET", _baseUrl + "slow", null, null));
+            Assert.True(request.Send(null));
+
+            request.Abort();
+
+            Assert.True(done.WaitOne(10000), "no Completed event");
+            Assert.Equal(XmlHttpRequest.CompletionResult.RequestCanceled, completion);
+            Assert.Equal(XmlHttpRequest.State.Uninitialized, request.ReadyState);
         }
 
         [Fact]
