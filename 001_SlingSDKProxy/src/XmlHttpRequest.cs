@@ -651,7 +651,7 @@ namespace SlingSDKProxy
                 m_contentToSend = null;
                 // push the data to the write stream
                 m_requestStream.BeginWrite(contentBuffer, 0, contentBuffer.Length
-                    , new AsyncCallback(OnBeginWriteRequestStreamCallback), 0);
+                    , new AsyncCallback(OnBeginWriteRequestStreamCallback), request);
             }
             catch (WebException e)
             {
@@ -666,9 +666,21 @@ namespace SlingSDKProxy
         {
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginWriteRequestStreamCallback()");
 
-            m_requestStream.EndWrite(asyncResult);
-            // close the request stream as we don't need it anymore
-            m_requestStream.Close();
+            try
+            {
+                m_requestStream.EndWrite(asyncResult);
+                // close the request stream as we don't need it anymore
+                m_requestStream.Close();
+            }
+            catch (Exception e) // an IOException or a WebException: the network failed
+            {
+                // drop the request (the context) with its stream
+                ((HttpWebRequest)asyncResult.AsyncState).Abort();
+                SetState(State.Uninitialized);
+                // notify the caller that the request has failed
+                RaiseCompletionEvent(e is WebException ? (CompletionResult)((WebException)e).Status : CompletionResult.SendFailure);
+                return;
+            }
 
             // proceed to sending the request 
             StartRequest();
@@ -724,7 +736,19 @@ namespace SlingSDKProxy
         {
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginReadResponseStreamCallback()");
             Stream stream = m_response.GetResponseStream();
-            int bytesRead = stream.EndRead(asyncResult);
+            int bytesRead;
+            try
+            {
+                bytesRead = stream.EndRead(asyncResult);
+            }
+            catch (Exception e) // an IOException or a WebException: the connection dropped
+            {
+                m_response.Close();
+                SetState(State.Uninitialized);
+                // notify the caller that the request has failed
+                RaiseCompletionEvent(e is WebException ? (CompletionResult)((WebException)e).Status : CompletionResult.ReceiveFailure);
+                return;
+            }
             if (0 != bytesRead)
             {
                 // is not the end of stream, push the data to the buffer

@@ -132,6 +132,17 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void AConnectionDroppedInTheBodyCompletesWithAFailure()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            string url = ServeOnce("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nhello\r\n");
+
+            Assert.NotEqual(XmlHttpRequest.CompletionResult.Success, Run(request, "GET", url, null, new List<XmlHttpRequest.State>()));
+
+            Assert.Equal(XmlHttpRequest.State.Uninitialized, request.ReadyState);
+        }
+
+        [Fact]
         public void PostSendsTheBodyAndItsHeader()
         {
             XmlHttpRequest request = new XmlHttpRequest();
