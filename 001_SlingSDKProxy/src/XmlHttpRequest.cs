@@ -318,17 +318,26 @@ namespace SlingSDKProxy
 
             SetState(State.Sent);
 
-            if (null != (m_contentToSend = content))
+            try
             {
-                // if request has a payload
+                if (null != (m_contentToSend = content))
+                {
+                    // if request has a payload
 
-                // create request write stream
-                m_request.BeginGetRequestStream(new AsyncCallback(OnBeginGetRequestStreamCallback), m_request);
+                    // create request write stream
+                    m_request.BeginGetRequestStream(new AsyncCallback(OnBeginGetRequestStreamCallback), m_request);
+                }
+                else
+                {
+                    // if it doesn't have, simply launch the request
+                    StartRequest();
+                }
             }
-            else
+            catch (ProtocolViolationException)
             {
-                // if it doesn't have, simply launch the request
-                StartRequest();
+                // not a request to send (a payload on a GET or HEAD): nothing was sent, the request stays open
+                SetState(State.Open);
+                return false;
             }
             return true;
         }

@@ -115,6 +115,17 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void ContentOnAGetIsRefusedAndTheRequestStaysOpen()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            Assert.True(request.Open("GET", _baseUrl + "hello", null, null));
+
+            Assert.False(request.Send("a=1"));
+
+            Assert.Equal(XmlHttpRequest.State.Open, request.ReadyState);
+        }
+
+        [Fact]
         public void AbortWhileTheResponseIsPendingCompletesAsCanceled()
         {
             XmlHttpRequest request = new XmlHttpRequest();
