@@ -90,7 +90,9 @@ namespace SlingSDKProxy
 
             internal object InvokePropertySetter(HttpWebRequest instance, string headerValue)
             {
-                object[] parameters = new object[1] { headerValue };
+                // the value in the property's type (a long for Content-Length, a DateTime for If-Modified-Since)
+                object[] parameters = new object[1] { Convert.ChangeType(headerValue,
+                    m_propertySetter.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
                 return m_propertySetter.Invoke(instance, parameters);
             }
 

@@ -165,6 +165,18 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void ContentLengthAndIfModifiedSinceAreSet()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "echo", "a=1&b=2", new List<XmlHttpRequest.State>(),
+                "Content-Length", "7", "If-Modified-Since", "Sat, 01 Mar 2025 18:00:00 GMT"));
+
+            Assert.Equal("a=1&b=2", _postedBody);
+            Assert.Equal("Sat, 01 Mar 2025 18:00:00 GMT", _headers["If-Modified-Since"]);
+        }
+
+        [Fact]
         public void NotFoundCompletesWithProtocolErrorAndItsStatus()
         {
             XmlHttpRequest request = new XmlHttpRequest();
