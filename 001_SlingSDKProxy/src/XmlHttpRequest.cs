@@ -368,15 +368,16 @@ namespace SlingSDKProxy
             else
             {
                 // if the header is a restricted header, 
-                // find a corresponding property and invoke it.
+                // find a corresponding property and invoke it; fail if there is none.
                 for (int i = 0; i != m_headerPropertyBinders.Length; ++i)
                 {
-                    if (headerName.Equals(m_headerPropertyBinders[i].HeaderName))
+                    if (headerName.Equals(m_headerPropertyBinders[i].HeaderName, StringComparison.OrdinalIgnoreCase))
                     {
                         m_headerPropertyBinders[i].InvokePropertySetter(m_request, headerValue);
-                        break;
+                        return true;
                     }
                 }
+                return false;
             }
 
             return true;

@@ -177,6 +177,18 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void RestrictedHeadersMatchInAnyCaseAndOthersAreRefused()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "echo", "a=1", new List<XmlHttpRequest.State>(), "content-type", "text/xml"));
+            Assert.True(request.Open("GET", _baseUrl + "hello", null, null));
+
+            Assert.Equal("text/xml", _postedType);
+            Assert.False(request.SetRequestHeader("Range", "bytes=0-1"));
+        }
+
+        [Fact]
         public void NotFoundCompletesWithProtocolErrorAndItsStatus()
         {
             XmlHttpRequest request = new XmlHttpRequest();
