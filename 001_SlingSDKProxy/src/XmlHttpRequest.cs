@@ -477,7 +477,7 @@ namespace SlingSDKProxy
             {
                 if (null != m_responseBody)
                 {
-                    ASCIIEncoding encoding = new ASCIIEncoding();
+                    Encoding encoding = GetCharsetEncoding(m_response.ContentType);
                     return encoding.GetString(m_responseBody);
                 }
                 return null;
@@ -657,7 +657,7 @@ namespace SlingSDKProxy
                 m_requestStream = request.EndGetRequestStream(asyncResult);
 
                 // write the content into the request stream
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                Encoding encoding = GetCharsetEncoding(request.ContentType);
                 byte[] contentBuffer = encoding.GetBytes(m_contentToSend);
 
                 m_contentToSend = null;
@@ -830,6 +830,23 @@ namespace SlingSDKProxy
                 return false;
 
             return true;
+        }
+
+
+        /// <summary>
+        /// Returns the encoding of the charset that a content type declares, UTF-8 if it declares none.
+        /// </summary>
+        private static Encoding GetCharsetEncoding(string contentType)
+        {
+            try
+            {
+                string charset = new System.Net.Mime.ContentType(contentType).CharSet;
+                return null == charset ? Encoding.UTF8 : Encoding.GetEncoding(charset);
+            }
+            catch (Exception) // no or a malformed content type, or a charset not known
+            {
+                return Encoding.UTF8;
+            }
         }
 
 

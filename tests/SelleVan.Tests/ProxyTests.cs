@@ -154,6 +154,17 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void NonAsciiTextIsSentAndReadAsUtf8()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "utf8", "\u00e9t\u00e9", new List<XmlHttpRequest.State>()));
+
+            Assert.Equal("\u00e9t\u00e9", _postedBody);
+            Assert.Equal("gr\u00fc\u00dfe", request.ResponseText);
+        }
+
+        [Fact]
         public void PostSendsTheBodyAndItsHeader()
         {
             XmlHttpRequest request = new XmlHttpRequest();
