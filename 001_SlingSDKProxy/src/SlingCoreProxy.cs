@@ -266,6 +266,7 @@ namespace SlingSDKProxy
 		sOk     = 0x00000000,
 		
 		eAbort      = 0x80004004,
+		eFail       = 0x80004005,
 		eNoInterface    = 0x80004002,
         eNoPointer      = 0x80004003,
     }

@@ -568,7 +568,11 @@ namespace SlingSDKProxy
             out int enabledOptions
         )
         {
-            return IObjectSafetyImpl.GetInterfaceSafetyOptions(out supportedOptions, out enabledOptions);
+            // it requests any host (an intranet's too) and hands the responses to the page that
+            // scripts it, whatever its origin: it is safe neither for untrusted callers nor for untrusted data
+            supportedOptions = 0;
+            enabledOptions = 0;
+            return (int)HResult.sOk;
         }
 
 
@@ -579,7 +583,8 @@ namespace SlingSDKProxy
             int enabledOptions
         )
         {
-            return IObjectSafetyImpl.SetInterfaceSafetyOptions();
+            // no safety option can be turned on (see above)
+            return (0 == optionSetMask) ? (int)HResult.sOk : unchecked((int)HResult.eFail);
         }
 
         #endregion

@@ -216,6 +216,18 @@ namespace SelleVan.Tests
 
             Assert.Equal(XmlHttpRequest.CompletionResult.ConnectFailure, Run(request, "GET", "http://127.0.0.1:" + Loopback.FreePort() + "/", null, new List<XmlHttpRequest.State>()));
         }
+
+        [Fact]
+        public void IsNotSafeForUntrustedCallersOrData()
+        {
+            IObjectSafety safety = new XmlHttpRequest();
+            Guid iid = typeof(IXmlHttpRequest).GUID;
+            int supported, enabled;
+
+            Assert.NotEqual(0, safety.SetInterfaceSafetyOptions(ref iid, 3, 3));
+            Assert.Equal(0, safety.GetInterfaceSafetyOptions(ref iid, out supported, out enabled));
+            Assert.Equal(0, enabled);
+        }
     }
 
     public class ProxyDeviceTests : IDisposable
