@@ -256,8 +256,7 @@ namespace SlingSDKProxy
         [MethodImpl(MethodImplOptions.PreserveSig)]
         int GetSite(
                 ref Guid riid, 
-            [MarshalAs(UnmanagedType.IUnknown)] 
-                out object siteIUnknown);
+                out IntPtr siteIUnknown);
 
     }
 
@@ -284,12 +283,12 @@ namespace SlingSDKProxy
           return 0;
        }
 
-       internal int GetSite(ref Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object siteIUnknown) {
+       internal int GetSite(ref Guid riid, out IntPtr siteIUnknown) {
           IntPtr punk     = Marshal.GetIUnknownForObject(m_site);
           IntPtr ppvSite  = IntPtr.Zero;
           int retCode     = Marshal.QueryInterface (punk, ref riid, out ppvSite);
           Marshal.Release (punk);
-          siteIUnknown    = punk;
+          siteIUnknown    = ppvSite;    // the queried interface; its reference is the caller's to release
           return retCode;
        }
     }

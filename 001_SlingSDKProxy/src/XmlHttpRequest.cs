@@ -596,7 +596,7 @@ namespace SlingSDKProxy
             return m_objectWithSiteImpl.SetSite(site);
         }
 
-        int IObjectWithSite.GetSite(ref Guid riid, out object siteIUnknownPtr)
+        int IObjectWithSite.GetSite(ref Guid riid, out IntPtr siteIUnknownPtr)
         {
             return m_objectWithSiteImpl.GetSite(ref riid, out siteIUnknownPtr);
         }

@@ -228,6 +228,23 @@ namespace SelleVan.Tests
             Assert.Equal(0, safety.GetInterfaceSafetyOptions(ref iid, out supported, out enabled));
             Assert.Equal(0, enabled);
         }
+
+        [Fact]
+        public void GetSiteGivesTheQueriedInterfaceOfTheSite()
+        {
+            IObjectWithSite withSite = new XmlHttpRequest();
+            XmlHttpRequest site = new XmlHttpRequest();
+            Guid iid = typeof(IXmlHttpRequest).GUID;
+            IntPtr expected = Marshal.GetComInterfaceForObject(site, typeof(IXmlHttpRequest));
+            IntPtr ppvSite;
+            Assert.Equal(0, withSite.SetSite(site));
+
+            Assert.Equal(0, withSite.GetSite(ref iid, out ppvSite));
+
+            Assert.Equal(expected, ppvSite);
+            Marshal.Release(expected);
+            Marshal.Release(ppvSite);
+        }
     }
 
     public class ProxyDeviceTests : IDisposable
