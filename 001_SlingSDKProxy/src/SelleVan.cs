@@ -229,6 +229,7 @@ namespace SlingSDKProxy
             }
             catch (Exception)
             {
+                throw; // the registration tool reports the failure
             }
         }
 
@@ -249,6 +250,7 @@ namespace SlingSDKProxy
             }
             catch (Exception)
             {
+                throw; // the registration tool reports the failure
             }
         }
 
