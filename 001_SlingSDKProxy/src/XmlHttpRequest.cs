@@ -90,7 +90,9 @@ namespace SlingSDKProxy
 
             internal object InvokePropertySetter(HttpWebRequest instance, string headerValue)
             {
-                object[] parameters = new object[1] { headerValue };
+                // the value in the property's type (a long for Content-Length, a DateTime for If-Modified-Since)
+                object[] parameters = new object[1] { Convert.ChangeType(headerValue,
+                    m_propertySetter.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
                 return m_propertySetter.Invoke(instance, parameters);
             }
 
@@ -318,17 +320,26 @@ namespace SlingSDKProxy
 
             SetState(State.Sent);
 
-            if (null != (m_contentToSend = content))
+            try
             {
-                // if request has a payload
+                if (null != (m_contentToSend = content))
+                {
+                    // if request has a payload
 
-                // create request write stream
-                m_request.BeginGetRequestStream(new AsyncCallback(OnBeginGetRequestStreamCallback), m_request);
+                    // create request write stream
+                    m_request.BeginGetRequestStream(new AsyncCallback(OnBeginGetRequestStreamCallback), m_request);
+                }
+                else
+                {
+                    // if it doesn't have, simply launch the request
+                    StartRequest();
+                }
             }
-            else
+            catch (ProtocolViolationException)
             {
-                // if it doesn't have, simply launch the request
-                StartRequest();
+                // not a request to send (a payload on a GET or HEAD): nothing was sent, the request stays open
+                SetState(State.Open);
+                return false;
             }
             return true;
         }
@@ -357,15 +368,16 @@ namespace SlingSDKProxy
             else
             {
                 // if the header is a restricted header, 
-                // find a corresponding property and invoke it.
+                // find a corresponding property and invoke it; fail if there is none.
                 for (int i = 0; i != m_headerPropertyBinders.Length; ++i)
                 {
-                    if (headerName.Equals(m_headerPropertyBinders[i].HeaderName))
+                    if (headerName.Equals(m_headerPropertyBinders[i].HeaderName, StringComparison.OrdinalIgnoreCase))
                     {
                         m_headerPropertyBinders[i].InvokePropertySetter(m_request, headerValue);
-                        break;
+                        return true;
                     }
                 }
+                return false;
             }
 
             return true;
@@ -465,7 +477,7 @@ namespace SlingSDKProxy
             {
                 if (null != m_responseBody)
                 {
-                    ASCIIEncoding encoding = new ASCIIEncoding();
+                    Encoding encoding = GetCharsetEncoding(m_response.ContentType);
                     return encoding.GetString(m_responseBody);
                 }
                 return null;
@@ -556,7 +568,11 @@ namespace SlingSDKProxy
             out int enabledOptions
         )
         {
-            return IObjectSafetyImpl.GetInterfaceSafetyOptions(out supportedOptions, out enabledOptions);
+            // it requests any host (an intranet's too) and hands the responses to the page that
+            // scripts it, whatever its origin: it is safe neither for untrusted callers nor for untrusted data
+            supportedOptions = 0;
+            enabledOptions = 0;
+            return (int)HResult.sOk;
         }
 
 
@@ -567,7 +583,8 @@ namespace SlingSDKProxy
             int enabledOptions
         )
         {
-            return IObjectSafetyImpl.SetInterfaceSafetyOptions();
+            // no safety option can be turned on (see above)
+            return (0 == optionSetMask) ? (int)HResult.sOk : unchecked((int)HResult.eFail);
         }
 
         #endregion
@@ -579,7 +596,7 @@ namespace SlingSDKProxy
             return m_objectWithSiteImpl.SetSite(site);
         }
 
-        int IObjectWithSite.GetSite(ref Guid riid, out object siteIUnknownPtr)
+        int IObjectWithSite.GetSite(ref Guid riid, out IntPtr siteIUnknownPtr)
         {
             return m_objectWithSiteImpl.GetSite(ref riid, out siteIUnknownPtr);
         }
@@ -640,16 +657,18 @@ namespace SlingSDKProxy
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginGetRequestStreamCallback()");
             try
             {
-                m_requestStream = m_request.EndGetRequestStream(asyncResult);
+                // the request comes as the context, since Abort clears m_request
+                HttpWebRequest request = (HttpWebRequest)asyncResult.AsyncState;
+                m_requestStream = request.EndGetRequestStream(asyncResult);
 
                 // write the content into the request stream
-                ASCIIEncoding encoding = new ASCIIEncoding();
+                Encoding encoding = GetCharsetEncoding(request.ContentType);
                 byte[] contentBuffer = encoding.GetBytes(m_contentToSend);
 
                 m_contentToSend = null;
                 // push the data to the write stream
                 m_requestStream.BeginWrite(contentBuffer, 0, contentBuffer.Length
-                    , new AsyncCallback(OnBeginWriteRequestStreamCallback), 0);
+                    , new AsyncCallback(OnBeginWriteRequestStreamCallback), request);
             }
             catch (WebException e)
             {
@@ -664,9 +683,21 @@ namespace SlingSDKProxy
         {
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginWriteRequestStreamCallback()");
 
-            m_requestStream.EndWrite(asyncResult);
-            // close the request stream as we don't need it anymore
-            m_requestStream.Close();
+            try
+            {
+                m_requestStream.EndWrite(asyncResult);
+                // close the request stream as we don't need it anymore
+                m_requestStream.Close();
+            }
+            catch (Exception e) // an IOException or a WebException: the network failed
+            {
+                // drop the request (the context) with its stream
+                ((HttpWebRequest)asyncResult.AsyncState).Abort();
+                SetState(State.Uninitialized);
+                // notify the caller that the request has failed
+                RaiseCompletionEvent(e is WebException ? (CompletionResult)((WebException)e).Status : CompletionResult.SendFailure);
+                return;
+            }
 
             // proceed to sending the request 
             StartRequest();
@@ -678,7 +709,7 @@ namespace SlingSDKProxy
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginGetResponseCallback()");
             try
             {
-                m_response = (HttpWebResponse)m_request.EndGetResponse(asyncResult);
+                m_response = (HttpWebResponse)((HttpWebRequest)asyncResult.AsyncState).EndGetResponse(asyncResult);
             }
             catch (WebException e)
             {
@@ -722,7 +753,19 @@ namespace SlingSDKProxy
         {
             Trace.WriteInformation(0, "XmlHttpRequest::OnBeginReadResponseStreamCallback()");
             Stream stream = m_response.GetResponseStream();
-            int bytesRead = stream.EndRead(asyncResult);
+            int bytesRead;
+            try
+            {
+                bytesRead = stream.EndRead(asyncResult);
+            }
+            catch (Exception e) // an IOException or a WebException: the connection dropped
+            {
+                m_response.Close();
+                SetState(State.Uninitialized);
+                // notify the caller that the request has failed
+                RaiseCompletionEvent(e is WebException ? (CompletionResult)((WebException)e).Status : CompletionResult.ReceiveFailure);
+                return;
+            }
             if (0 != bytesRead)
             {
                 // is not the end of stream, push the data to the buffer
@@ -786,12 +829,29 @@ namespace SlingSDKProxy
             // keep in mind that some exception might be thrown...
             IAsyncResult asyncResult = m_request.BeginGetResponse(
                             new AsyncCallback(OnBeginGetResponseCallback),
-                            null);        // context
+                            m_request);   // context: the request, which Abort clears from m_request
 
             if (true == asyncResult.CompletedSynchronously)
                 return false;
 
             return true;
+        }
+
+
+        /// <summary>
+        /// Returns the encoding of the charset that a content type declares, UTF-8 if it declares none.
+        /// </summary>
+        private static Encoding GetCharsetEncoding(string contentType)
+        {
+            try
+            {
+                string charset = new System.Net.Mime.ContentType(contentType).CharSet;
+                return null == charset ? Encoding.UTF8 : Encoding.GetEncoding(charset);
+            }
+            catch (Exception) // no or a malformed content type, or a charset not known
+            {
+                return Encoding.UTF8;
+            }
         }
 
 

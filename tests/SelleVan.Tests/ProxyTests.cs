@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using SlingSDK.Core;
@@ -17,6 +19,7 @@ namespace SelleVan.Tests
         readonly string _baseUrl;
         string _postedBody;
         string _postedType;
+        System.Collections.Specialized.NameValueCollection _headers;
 
         public XmlHttpRequestTests()
         {
@@ -39,14 +42,19 @@ namespace SelleVan.Tests
                 while (true)
                 {
                     HttpListenerContext context = _listener.GetContext();
+                    string path = context.Request.Url.AbsolutePath;
+                    _headers = context.Request.Headers;
                     if (context.Request.HttpMethod == "POST")
                     {
                         _postedType = context.Request.ContentType;
                         _postedBody = new StreamReader(context.Request.InputStream).ReadToEnd();
                     }
-                    context.Response.StatusCode = context.Request.Url.AbsolutePath == "/missing" ? 404 : 200;
+                    if (path == "/slow")
+                        Thread.Sleep(2000);
+                    context.Response.StatusCode = path == "/missing" ? 404 : 200;
                     context.Response.Headers.Add("X-Test", "yes");
-                    byte[] body = Encoding.ASCII.GetBytes("hello");
+                    context.Response.ContentType = "text/plain; charset=utf-8";
+                    byte[] body = Encoding.UTF8.GetBytes(path == "/utf8" ? "gr\u00fc\u00dfe" : "hello");
                     context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
@@ -57,7 +65,26 @@ namespace SelleVan.Tests
             }
         }
 
-        static XmlHttpRequest.CompletionResult Run(XmlHttpRequest request, string method, string url, string content, List<XmlHttpRequest.State> states)
+        /// <summary>
+        /// Accepts one connection, reads the start of the request, writes the reply and drops the connection.
+        /// </summary>
+        static string ServeOnce(string reply)
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            new Thread(delegate()
+            {
+                using (Socket client = server.AcceptSocket())
+                {
+                    client.Receive(new byte[4096]);
+                    client.Send(Encoding.ASCII.GetBytes(reply));
+                }
+                server.Stop();
+            }) { IsBackground = true }.Start();
+            return "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port + "/";
+        }
+
+        static XmlHttpRequest.CompletionResult Run(XmlHttpRequest request, string method, string url, string content, List<XmlHttpRequest.State> states, params string[] headers)
         {
             ManualResetEvent done = new ManualResetEvent(false);
             XmlHttpRequest.CompletionResult completion = XmlHttpRequest.CompletionResult.UnknownError;
@@ -65,6 +92,8 @@ namespace SelleVan.Tests
             request.Completed += delegate(XmlHttpRequest sender, XmlHttpRequest.CompletionResult result) { completion = result; done.Set(); };
             Assert.True(request.Open(method, url, null, null));
             Assert.True(request.SetRequestHeader("Content-Type", "text/plain"));
+            for (int i = 0; i < headers.Length; i += 2)
+                Assert.True(request.SetRequestHeader(headers[i], headers[i + 1]));
             Assert.True(request.Send(content));
             Assert.True(done.WaitOne(10000), "no Completed event");
             return completion;
@@ -86,6 +115,56 @@ namespace SelleVan.Tests
         }
 
         [Fact]
+        public void ContentOnAGetIsRefusedAndTheRequestStaysOpen()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            Assert.True(request.Open("GET", _baseUrl + "hello", null, null));
+
+            Assert.False(request.Send("a=1"));
+
+            Assert.Equal(XmlHttpRequest.State.Open, request.ReadyState);
+        }
+
+        [Fact]
+        public void AbortWhileTheResponseIsPendingCompletesAsCanceled()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            ManualResetEvent done = new ManualResetEvent(false);
+            XmlHttpRequest.CompletionResult completion = XmlHttpRequest.CompletionResult.UnknownError;
+            request.Completed += delegate(XmlHttpRequest sender, XmlHttpRequest.CompletionResult result) { completion = result; done.Set(); };
+            Assert.True(request.Open("GET", _baseUrl + "slow", null, null));
+            Assert.True(request.Send(null));
+
+            request.Abort();
+
+            Assert.True(done.WaitOne(10000), "no Completed event");
+            Assert.Equal(XmlHttpRequest.CompletionResult.RequestCanceled, completion);
+            Assert.Equal(XmlHttpRequest.State.Uninitialized, request.ReadyState);
+        }
+
+        [Fact]
+        public void AConnectionDroppedInTheBodyCompletesWithAFailure()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+            string url = ServeOnce("HTTP/1.1 200 OK\r\nTransfer-Encoding: chunked\r\n\r\n5\r\nhello\r\n");
+
+            Assert.NotEqual(XmlHttpRequest.CompletionResult.Success, Run(request, "GET", url, null, new List<XmlHttpRequest.State>()));
+
+            Assert.Equal(XmlHttpRequest.State.Uninitialized, request.ReadyState);
+        }
+
+        [Fact]
+        public void NonAsciiTextIsSentAndReadAsUtf8()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "utf8", "\u00e9t\u00e9", new List<XmlHttpRequest.State>()));
+
+            Assert.Equal("\u00e9t\u00e9", _postedBody);
+            Assert.Equal("gr\u00fc\u00dfe", request.ResponseText);
+        }
+
+        [Fact]
         public void PostSendsTheBodyAndItsHeader()
         {
             XmlHttpRequest request = new XmlHttpRequest();
@@ -94,6 +173,30 @@ namespace SelleVan.Tests
 
             Assert.Equal("a=1&b=2", _postedBody);
             Assert.Equal("text/plain", _postedType);
+        }
+
+        [Fact]
+        public void ContentLengthAndIfModifiedSinceAreSet()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "echo", "a=1&b=2", new List<XmlHttpRequest.State>(),
+                "Content-Length", "7", "If-Modified-Since", "Sat, 01 Mar 2025 18:00:00 GMT"));
+
+            Assert.Equal("a=1&b=2", _postedBody);
+            Assert.Equal("Sat, 01 Mar 2025 18:00:00 GMT", _headers["If-Modified-Since"]);
+        }
+
+        [Fact]
+        public void RestrictedHeadersMatchInAnyCaseAndOthersAreRefused()
+        {
+            XmlHttpRequest request = new XmlHttpRequest();
+
+            Assert.Equal(XmlHttpRequest.CompletionResult.Success, Run(request, "POST", _baseUrl + "echo", "a=1", new List<XmlHttpRequest.State>(), "content-type", "text/xml"));
+            Assert.True(request.Open("GET", _baseUrl + "hello", null, null));
+
+            Assert.Equal("text/xml", _postedType);
+            Assert.False(request.SetRequestHeader("Range", "bytes=0-1"));
         }
 
         [Fact]
@@ -112,6 +215,35 @@ namespace SelleVan.Tests
             XmlHttpRequest request = new XmlHttpRequest();
 
             Assert.Equal(XmlHttpRequest.CompletionResult.ConnectFailure, Run(request, "GET", "http://127.0.0.1:" + Loopback.FreePort() + "/", null, new List<XmlHttpRequest.State>()));
+        }
+
+        [Fact]
+        public void IsNotSafeForUntrustedCallersOrData()
+        {
+            IObjectSafety safety = new XmlHttpRequest();
+            Guid iid = typeof(IXmlHttpRequest).GUID;
+            int supported, enabled;
+
+            Assert.NotEqual(0, safety.SetInterfaceSafetyOptions(ref iid, 3, 3));
+            Assert.Equal(0, safety.GetInterfaceSafetyOptions(ref iid, out supported, out enabled));
+            Assert.Equal(0, enabled);
+        }
+
+        [Fact]
+        public void GetSiteGivesTheQueriedInterfaceOfTheSite()
+        {
+            IObjectWithSite withSite = new XmlHttpRequest();
+            XmlHttpRequest site = new XmlHttpRequest();
+            Guid iid = typeof(IXmlHttpRequest).GUID;
+            IntPtr expected = Marshal.GetComInterfaceForObject(site, typeof(IXmlHttpRequest));
+            IntPtr ppvSite;
+            Assert.Equal(0, withSite.SetSite(site));
+
+            Assert.Equal(0, withSite.GetSite(ref iid, out ppvSite));
+
+            Assert.Equal(expected, ppvSite);
+            Marshal.Release(expected);
+            Marshal.Release(ppvSite);
         }
     }
 
