@@ -735,6 +735,8 @@ namespace ObreVel.Pages
             {
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.CancelProxyTest();
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.TestProxyCompleted -= TestProxyCompletedHandler;
+                proxyTestinProgress = false;
+                RestoreOldSettings();
             }
         }
 

@@ -687,6 +687,7 @@ namespace ObreVel.Pages
                 Thread.Sleep(2000);
                 Mouse.OverrideCursor = null;                
             }
+            bDisconnectAfterGettingProperties = false;
         }
 
         /// <summary>

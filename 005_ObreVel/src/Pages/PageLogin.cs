@@ -283,7 +283,10 @@ namespace ObreVel.Pages
                 _passwordBox.Password = "";
                 // Hides the error label too, so a stale message does not show when the page
                 // returns.
-                _errorLabel.Visibility = Visibility.Hidden;
+                if (_errorLabel != null)
+                {
+                    _errorLabel.Visibility = Visibility.Hidden;
+                }
             }
         }
 

@@ -386,7 +386,7 @@ namespace ObreVel.Pages
                 else if (systemKeys && altPressed)
                 {
                     // This branch handles Alt with a letter.
-                    orgShortcutString = "Alt+" + e.Key.ToString();
+                    orgShortcutString = "Alt+" + e.SystemKey.ToString();
                 }
                 else if (numKeys)
                 {
