@@ -5,6 +5,7 @@ using System.Xml;
 using ObreVel.Core;
 using ObreVel.RemoteDownload;
 using ObreVel.Utilities;
+using RCXamlSkinGen;
 using RCXamlSkinGen.XamlWPFGenerator;
 using SelleVan.Stubs;
 using SlingSDK.Core;
@@ -53,6 +54,15 @@ namespace SelleVan.Tests
                 Directory.Delete(Path.Combine(Temp, _name), true);
             }
             File.Delete(Installed);
+        }
+
+        /// <summary>
+        /// The skin generator's XamlHelpers.ParseInt takes the first integer of a text.
+        /// </summary>
+        [Fact]
+        public void FirstIntegerIsTakenFromTheText()
+        {
+            Assert.Equal(new[] { 12, 5, -3 }, new[] { XamlHelpers.ParseInt("12, 34"), XamlHelpers.ParseInt("5-7"), XamlHelpers.ParseInt("x=-3") });
         }
 
         [WpfFact]

@@ -97,10 +97,10 @@ namespace RCXamlSkinGen
         // Just pulls the first integer out of the passed in string - minus will parse into a negative int
         public static System.Int32 ParseInt(object obj)
         {
-            // This pattern ignores all non numeric characters as spaces
-            System.Text.RegularExpressions.Regex numbersRE = new System.Text.RegularExpressions.Regex("[^-0-9]");
+            // This pattern takes the first run of digits, with a minus sign right before it
+            System.Text.RegularExpressions.Regex numbersRE = new System.Text.RegularExpressions.Regex("-?[0-9]+");
 
-            string toConvert = numbersRE.Replace(GetString(obj), "");
+            string toConvert = numbersRE.Match(GetString(obj)).Value;
 
             if (toConvert != "")
             {
@@ -116,22 +116,22 @@ namespace RCXamlSkinGen
         {
 
             // Smaller than zero reset to zero
-            if (left[0] == '0' || left[0] == '-')
+            if (left[0] == '-')
             {
                 left = "0";
             }
 
-            if (right[0] == '0' || right[0] == '-')
+            if (right[0] == '-')
             {
                 right = "0";
             }
 
-            if (top[0] == '0' || top[0] == '-')
+            if (top[0] == '-')
             {
                 top = "0";
             }
 
-            if (bottom[0] == '0' || bottom[0] == '-')
+            if (bottom[0] == '-')
             {
                 bottom = "0";
             }

@@ -122,7 +122,7 @@ namespace RemoteDownloadHelpers
                 szRemoteSprFile = Path.GetFileNameWithoutExtension(filename) + ".spr";
                 // The entry is looked up under the Remotes folder. An unreadable package gives an
                 // empty version, and the downloader then fetches that package regardless.
-                szVersionInfo = GetVersionInfo(filename);
+                szVersionInfo = GetVersionInfo(szRemoteSprFile);
                 _RCDownloader.AddOneRemoteToRCInfo(szRemoteSprFile, szVersionInfo);
             }
 
