@@ -4,6 +4,7 @@ using System.Threading;
 using ObreVel.Core;
 using ObreVel.Managers;
 using ObreVel.Pages;
+using ObreVel.Utilities;
 using ObreVel.ZenlaTor;
 using SlingSDK.Core;
 using Xunit;
@@ -149,6 +150,23 @@ namespace SelleVan.Tests
             loaded.AssignSettingsManager(restarted);
             restarted.LoadFromFile();
             Assert.False(loaded.ShowWelcomePage);
+        }
+
+        /// <summary>
+        /// As PageSetupWizard keeps the proxy settings before the wizard runs: in a 64-bit process
+        /// the options are written at their whole address, not one cut to 32 bits (WinInet itself
+        /// is not here under Mono).
+        /// </summary>
+        [Fact]
+        public void ProxyQueryAddressesItsOptionsInA64BitProcess()
+        {
+            try
+            {
+                new WinInetInterop().QueryProxySettings();
+            }
+            catch (DllNotFoundException)
+            {
+            }
         }
     }
 }

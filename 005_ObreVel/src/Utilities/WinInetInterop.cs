@@ -235,7 +235,7 @@ namespace ObreVel.Utilities
             {
                 // Entry i starts i * optSize bytes past the base, so with optSize 12 entry 2
                 // begins at base + 24.
-                IntPtr opt = new IntPtr(optionsPtr.ToInt32() + (i * optSize));
+                IntPtr opt = new IntPtr(optionsPtr.ToInt64() + (i * optSize));
                 // The target memory is newly allocated and holds nothing to release, hence false
                 // for fDeleteOld.
                 Marshal.StructureToPtr(m_InternetOptions[i], opt, false);
@@ -311,7 +311,7 @@ namespace ObreVel.Utilities
 
                 for (int i = 0; i < Options.Length; i++)
                 {
-                    IntPtr opt = new IntPtr(optionsPtr.ToInt32() + (i * optSize));
+                    IntPtr opt = new IntPtr(optionsPtr.ToInt64() + (i * optSize));
                     Marshal.StructureToPtr(Options[i], opt, false);
                 }
 
@@ -357,7 +357,7 @@ namespace ObreVel.Utilities
 
                 for (int i = 0; i < Options.Length; i++)
                 {
-                    IntPtr opt = new IntPtr(optionsPtr.ToInt32() + (i * optSize));
+                    IntPtr opt = new IntPtr(optionsPtr.ToInt64() + (i * optSize));
                     Marshal.StructureToPtr(Options[i], opt, false);
                 }
 
