@@ -3,8 +3,8 @@
  * small HttpListener server on 127.0.0.1 that keeps members, tickets, device records, favourite
  * groups and clips in memory and answers the calls of ObreVel.ZenlaTor's managers in the shapes
  * they parse. As the client's RestRequest sends them, the ticket and the parameters come in the
- * query string and RequestBody is the request body (XML, or form text that the client does not
- * encode). Members are only those added by AddMember. The account site's create-account and
+ * query string and RequestBody is the request body (XML, or form text). Members are only those
+ * added by AddMember. The account site's create-account and
  * forgot-password addresses (SelleVan/fb_home_page, PrivoLors/forgot_password) are plain pages here.
  */
 using System;

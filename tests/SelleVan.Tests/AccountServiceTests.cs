@@ -100,7 +100,7 @@ namespace SelleVan.Tests
         {
             FavoritesManagerRest favourites = Manager<FavoritesManagerRest>();
             FavoriteGroup group = new FavoriteGroup();
-            group.Name = "Films";
+            group.Name = "Films & TV=100%";
             group.Id = Wait<AddFavoriteGroupResult>(set =>
                 favourites.AddFavoritesGroupAsync_NonUSA(_memberId, _ticket, FinderId, "1", "L1", group, (sender, result, epg) => set(result))).Id;
             // The body EPGControl.AddChannelAsyncNonUSA sends for one channel.
@@ -110,7 +110,7 @@ namespace SelleVan.Tests
             MemberShortcutFavourite listed = Wait<GetMemberShortcutFavouritesResult>(set =>
                 favourites.GetFavoritesGroupsAsyncNON_USA(_memberId, _ticket, (sender, result) => set(result))).Data.MemberShortcutFavourite.Single();
             MembershortcutFavouriteChannel channel = listed.MemberShortcutFavouriteChannels.MembershortcutFavouriteChannel.Single();
-            Assert.Equal(new[] { group.Id, "Films", "7", "107", "Seven", "Cinema" },
+            Assert.Equal(new[] { group.Id, "Films & TV=100%", "7", "107", "Seven", "Cinema" },
                 new[] { listed.MemberShortcutFavouriteId, listed.Description, channel.ShortcutChannelId, channel.Command, channel.Caption, channel.Description });
 
             Wait<RequestResult>(set => favourites.RemoveFavoritesGroupAsync_NonUSA(_memberId, _ticket, FinderId, "1", "L1", group, (sender, result) => set(result)));

@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text;
 using System.Windows;
 using System.Windows.Threading;
 using ObreVel.Core;
@@ -82,6 +85,20 @@ namespace SelleVan.Tests
             Assert.Equal(1, completed);
             Assert.False(account.UserIsLoggedIn);
             Assert.Same(info, account.GetIxdarelInfo(_device));
+        }
+
+        /// <summary>
+        /// A record the service lists without a user name is the admin's, with the admin password.
+        /// </summary>
+        [Fact]
+        public void RecordWithoutUserNameIsOpenedAsAdminWithTheAdminPassword()
+        {
+            string records = "<memberixdareles><memberixdarel><username/><adminPassword>" + SlingCore.EncodeString(null, "admin-secret")
+                + "</adminPassword><userPassword/><ixdaRel><finderId>" + FinderId + "</finderId></ixdaRel></memberixdarel></memberixdareles>";
+            // GetUserIxdareles takes its address from the App resource, so its parser is called as it does.
+            MethodInfo parse = typeof(AccountManagerRest).GetMethod("ParseUserIxdareles", BindingFlags.Instance | BindingFlags.NonPublic);
+            IxdarelInfo info = ((List<IxdarelInfo>)parse.Invoke(new AccountManagerRest(), new object[] { new MemoryStream(Encoding.UTF8.GetBytes(records)) })).Single();
+            Assert.Equal(new[] { FinderId, "admin", "admin-secret" }, new[] { info.FinderId, info.Username, info.Password });
         }
 
         /// <summary>

@@ -372,7 +372,7 @@ namespace ObreVel.ZenlaTor
                 IxdarelInfo.Name = IxdarelInfoData.displayName;
                 IxdarelInfo.Username = string.IsNullOrEmpty(IxdarelInfoData.username) ? "admin" : IxdarelInfoData.username;
 
-                string sPwd = (IxdarelInfoData.username == "admin") ? IxdarelInfoData.adminPassword : IxdarelInfoData.userPassword;
+                string sPwd = (IxdarelInfo.Username == "admin") ? IxdarelInfoData.adminPassword : IxdarelInfoData.userPassword;
                 if (sPwd == null)
                 {
                     sPwd = String.Empty;

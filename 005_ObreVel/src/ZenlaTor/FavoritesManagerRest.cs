@@ -433,7 +433,7 @@ namespace ObreVel.ZenlaTor
         {
             if (group != null)
             {
-                reqst.RequestBody = "description=" + group.Name;
+                reqst.RequestBody = "description=" + Uri.EscapeDataString(group.Name);
             }
 
             return reqst;
