@@ -32,11 +32,11 @@ namespace ObreVel.Pages
         {
             ImageBrush imageBrush = null;
             int width = (int)source.ActualWidth;
-            int heigth = (int)source.ActualHeight;
+            int height = (int)source.ActualHeight;
 
-            RenderTargetBitmap mBitmap = new RenderTargetBitmap(width, heigth, 0.0, 0.0, PixelFormats.Pbgra32);
-            source.Measure(new Size(width, heigth));
-            source.Arrange(new Rect(0, 0, width, heigth));
+            RenderTargetBitmap mBitmap = new RenderTargetBitmap(width, height, 0.0, 0.0, PixelFormats.Pbgra32);
+            source.Measure(new Size(width, height));
+            source.Arrange(new Rect(0, 0, width, height));
             mBitmap.Render(source);
 
             mBitmap.Freeze();
@@ -44,7 +44,7 @@ namespace ObreVel.Pages
             imageBrush = new ImageBrush(mBitmap);
 
             destination.Width = width;
-            destination.Height = heigth;
+            destination.Height = height;
 
             source.Visibility = System.Windows.Visibility.Hidden;
             destination.Background = imageBrush;
@@ -68,11 +68,11 @@ namespace ObreVel.Pages
         {
             string DShowRenderingPartName = "PART_DShowRendering";
             string ViewboxBackgroundPartName = "PART_ViewboxBackground";
-            string DShowPlayerContorlPartName = "PART_DShowPlayer";
+            string DShowPlayerControlPartName = "PART_DShowPlayer";
 
             Viewbox viewboxDirectShowRendering = this.GetTemplateChild(DShowRenderingPartName) as Viewbox;
             Viewbox viewboxGDIRendering = this.GetTemplateChild(ViewboxBackgroundPartName) as Viewbox;
-            CalbeNiaElement directShowPlayer = this.GetTemplateChild(DShowPlayerContorlPartName) as CalbeNiaElement;
+            CalbeNiaElement directShowPlayer = this.GetTemplateChild(DShowPlayerControlPartName) as CalbeNiaElement;
 
             if (directShowPlayer != null)
             {
