@@ -62,10 +62,10 @@ namespace ObreVel.Pages
                 }
             }
 
-            ComboBox comboBoxFavaroriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
-            if(comboBoxFavaroriteGroups != null)
+            ComboBox comboBoxFavoriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
+            if(comboBoxFavoriteGroups != null)
             {
-                comboBoxFavaroriteGroups.SelectionChanged += new SelectionChangedEventHandler(ComboBoxFavoriteGroups_SelectionChanged);
+                comboBoxFavoriteGroups.SelectionChanged += new SelectionChangedEventHandler(ComboBoxFavoriteGroups_SelectionChanged);
             }
 
             Button buttonGotoRealTime = GetTemplateChild("PART_ButtonGotoRealTime") as Button;
@@ -104,10 +104,10 @@ namespace ObreVel.Pages
                 buttonAddFavGroup.Click += new RoutedEventHandler(ButtonAddFavoriteGroup_Click);
             }
 
-            Button buttonEdtiFavGroup = GetTemplateChild("PART_ButtonEditFavoriteGroup") as Button;
-            if(buttonEdtiFavGroup != null)
+            Button buttonEditFavGroup = GetTemplateChild("PART_ButtonEditFavoriteGroup") as Button;
+            if(buttonEditFavGroup != null)
             {
-                buttonEdtiFavGroup.Click += new RoutedEventHandler(ButtonEditFavoriteGroup_Click);
+                buttonEditFavGroup.Click += new RoutedEventHandler(ButtonEditFavoriteGroup_Click);
             }
 
             Button buttonRemoveFavGroup = GetTemplateChild("PART_ButtonRemoveFavoriteGroup") as Button;
@@ -294,8 +294,8 @@ namespace ObreVel.Pages
 
        private void MessageBoxTakenOver_ButtonOk(object sender, RoutedEventArgs e)
        {
-           var msgBown = (PageMessageBox)sender;
-           msgBown.Visibility = Visibility.Collapsed;
+           var msgBox = (PageMessageBox)sender;
+           msgBox.Visibility = Visibility.Collapsed;
            DiscardChanges();
            ObreVel.Core.SelleVan player = (ObreVel.Core.SelleVan)Application.Current.Resources["SelleVan"];
            player.RaiseDisconnect();
@@ -397,11 +397,11 @@ namespace ObreVel.Pages
             EPGControl epgControl = GetTemplateChild("PART_EPGControl") as EPGControl;
             if (epgControl != null)
             {
-                ComboBox comboBoxFavaroriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
-                if ((comboBoxFavaroriteGroups != null) && (comboBoxFavaroriteGroups.SelectedItem != null))
+                ComboBox comboBoxFavoriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
+                if ((comboBoxFavoriteGroups != null) && (comboBoxFavoriteGroups.SelectedItem != null))
                 {
-                    epgControl.RemoveFavoriteGroup(comboBoxFavaroriteGroups.SelectedIndex);
-                    comboBoxFavaroriteGroups.SelectedIndex = 0;
+                    epgControl.RemoveFavoriteGroup(comboBoxFavoriteGroups.SelectedIndex);
+                    comboBoxFavoriteGroups.SelectedIndex = 0;
                 }
             }
         }
@@ -447,7 +447,7 @@ namespace ObreVel.Pages
                     ChannelName = searchChannelTextBox.Text.ToLower();
                     int iNumber = 0;
                     bool bFindNumber = Int32.TryParse(ChannelName, out iNumber);
-                    int iFindedFirstBestMatch = -1;
+                    int iFirstBestMatch = -1;
                     float fNumber = 0;
                     if (!bFindNumber)
                     {
@@ -460,22 +460,22 @@ namespace ObreVel.Pages
                         {
                             ChannelName = channels[i].CallSign.ToLower();
                             epgControl.ChannelPosition = (i + 1);
-                            FindandSelectChannelinList(ref ChannelName);
+                            FindAndSelectChannelInList(ref ChannelName);
                             return;
                         }
-                        else if (iFindedFirstBestMatch == -1)
+                        else if (iFirstBestMatch == -1)
                         {
                             if (channels[i].CallSign.ToLower().IndexOf(ChannelName) == 0)
                             {
-                                iFindedFirstBestMatch = i;
+                                iFirstBestMatch = i;
                             }
                         }
                     }
-                    if (iFindedFirstBestMatch != -1)
+                    if (iFirstBestMatch != -1)
                     {
-                        ChannelName = channels[iFindedFirstBestMatch].CallSign.ToLower();
-                        epgControl.ChannelPosition = (iFindedFirstBestMatch + 1);
-                        FindandSelectChannelinList(ref ChannelName);
+                        ChannelName = channels[iFirstBestMatch].CallSign.ToLower();
+                        epgControl.ChannelPosition = (iFirstBestMatch + 1);
+                        FindAndSelectChannelInList(ref ChannelName);
                         return;
                     }
                 }
@@ -486,7 +486,7 @@ namespace ObreVel.Pages
            DoSearch();
         }
 
-        private void FindandSelectChannelinList(ref string searchString)
+        private void FindAndSelectChannelInList(ref string searchString)
         {
             EPGControl epgControl = (EPGControl)GetTemplateChild("PART_EPGControl");
             EPGChannelCollection channels = epgControl.FormedEPGChannelCollection;
@@ -555,10 +555,10 @@ namespace ObreVel.Pages
                 epgControl.Favorites.Add(favoriteGroup);
 
                 // set newly added favorite group as a selected group
-                ComboBox comboBoxFavaroriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
-                if(comboBoxFavaroriteGroups != null)
+                ComboBox comboBoxFavoriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
+                if(comboBoxFavoriteGroups != null)
                 {
-                    comboBoxFavaroriteGroups.SelectedItem = favoriteGroup;
+                    comboBoxFavoriteGroups.SelectedItem = favoriteGroup;
                 }
                 _savedFavoriteGroupName = favoriteGroup.Name;
                 _isAddNewFavoriteGroup = true;
@@ -769,11 +769,11 @@ namespace ObreVel.Pages
 
         private void RemoveFavoriteGroup(EPGControl epgControl)
         {
-            ComboBox comboBoxFavaroriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
-            if ((comboBoxFavaroriteGroups != null) && (comboBoxFavaroriteGroups.SelectedItem != null))
+            ComboBox comboBoxFavoriteGroups = GetTemplateChild("PART_ComboBoxFavoriteGroups") as ComboBox;
+            if ((comboBoxFavoriteGroups != null) && (comboBoxFavoriteGroups.SelectedItem != null))
             {
-                epgControl.RemoveFavoriteGroup(comboBoxFavaroriteGroups.SelectedIndex);
-                comboBoxFavaroriteGroups.SelectedIndex = 0;
+                epgControl.RemoveFavoriteGroup(comboBoxFavoriteGroups.SelectedIndex);
+                comboBoxFavoriteGroups.SelectedIndex = 0;
             }
         }
 
