@@ -150,7 +150,7 @@ namespace ObreVel.Pages
              {
                  pageConnection.ServicesProxyAddress = pageConnection.ProxyAddress;
              }
-             pageConnection.RaiserErrorPropertyChanged();
+             pageConnection.RaiseErrorPropertyChanged();
         }
 
 
@@ -161,7 +161,7 @@ namespace ObreVel.Pages
             {
                 pageConnection.ServicesProxyPassword = pageConnection.ProxyPassword;
             }
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
 
@@ -172,7 +172,7 @@ namespace ObreVel.Pages
             {
                 pageConnection.ServicesProxyPort = pageConnection.ProxyPort;
             }
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
 
@@ -183,7 +183,7 @@ namespace ObreVel.Pages
             {
                 pageConnection.ServicesProxyUsername = pageConnection.ProxyUsername;
             }
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
         public string ProxyUsername
@@ -350,7 +350,7 @@ namespace ObreVel.Pages
 
         private void Port_TextChanged(object sender, TextChangedEventArgs e)
         {
-            RaiserErrorPropertyChanged();
+            RaiseErrorPropertyChanged();
         }
 
         private void servicesPasswdChanged(object sender, RoutedEventArgs e)
@@ -470,7 +470,7 @@ namespace ObreVel.Pages
                 }
             }
 
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
         private static void IsServicesSameProxyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -489,7 +489,7 @@ namespace ObreVel.Pages
                 pageConnection.IsServicesDirectConnection = false;
                 pageConnection.IsServicesProxyConnection = false;
             }
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
         private static void IsServicesDirectConnectionChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
@@ -508,7 +508,7 @@ namespace ObreVel.Pages
                 pageConnection.IsServicesSameProxy = false;
                 pageConnection.IsServicesProxyConnection = false;
             }
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
 
 
@@ -614,7 +614,7 @@ namespace ObreVel.Pages
 
         private void ButtonTestProxy_Click(object sender, RoutedEventArgs e)
         {
-            if (proxyTestinProgress == false)
+            if (proxyTestInProgress == false)
             {
                 originalIsApplyEnabled = IsApplyEnabled;
                 IsDefaultEnabled = false;
@@ -646,7 +646,7 @@ namespace ObreVel.Pages
                 // Apply the page's current settings to the player
                 ApplySettings();
                 
-                proxyTestinProgress = true;
+                proxyTestInProgress = true;
 
                 string status = Messages.GetMessage("PageConnection/Connecting");
                
@@ -656,7 +656,7 @@ namespace ObreVel.Pages
             else
             {
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.CancelProxyTest();
-                proxyTestinProgress = false;
+                proxyTestInProgress = false;
             }
 
             
@@ -675,7 +675,7 @@ namespace ObreVel.Pages
         private void CurrentProxyTimer_Elapsed(object sender, EventArgs e)
         {
             _TestProxyTimeoutTimer.Stop();
-            if (proxyTestinProgress == true)
+            if (proxyTestInProgress == true)
             {
                 testRequestTimeOut = true;
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.CancelProxyTest();
@@ -712,7 +712,7 @@ namespace ObreVel.Pages
         public delegate void SetStatusTextDelegate(string message);
         private void ShowTestErrorSuccessInUI(string error)
         {
-            proxyTestinProgress = false;
+            proxyTestInProgress = false;
             Dispatcher.BeginInvoke(DispatcherPriority.Background, new SetStatusTextDelegate(SetStatus), error);
         }
 
@@ -731,11 +731,11 @@ namespace ObreVel.Pages
             {
                 _TestProxyTimeoutTimer.Stop();
             }
-            if (proxyTestinProgress == true) 
+            if (proxyTestInProgress == true) 
             {
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.CancelProxyTest();
                 Core.SlingDirectoryXAML.SlingCore.NetworkSettings.TestProxyCompleted -= TestProxyCompletedHandler;
-                proxyTestinProgress = false;
+                proxyTestInProgress = false;
                 RestoreOldSettings();
             }
         }
@@ -752,7 +752,7 @@ namespace ObreVel.Pages
 
             if(ButtonTest != null)
             {
-                if (proxyTestinProgress == true)
+                if (proxyTestInProgress == true)
                 {
                     ButtonTest.Content = Messages.GetMessage("PageConnection/CancelTest");
                 }
@@ -931,9 +931,9 @@ namespace ObreVel.Pages
         private static void OnPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             PageConnection pageConnection = (PageConnection)d;
-            pageConnection.RaiserErrorPropertyChanged();
+            pageConnection.RaiseErrorPropertyChanged();
         }
-        private void RaiserErrorPropertyChanged()
+        private void RaiseErrorPropertyChanged()
         {
             if (PropertyChanged != null)
             {
@@ -949,7 +949,7 @@ namespace ObreVel.Pages
         private TextBox _streamingServerAddTextBox;
         private TextBox _servicesServerAddTextBox;
         //test proxy members
-        private bool proxyTestinProgress;
+        private bool proxyTestInProgress;
         private DispatcherTimer _TestProxyTimeoutTimer;
         private string originalProxyAddress;
         private string originalProxyUsername;
