@@ -416,10 +416,10 @@ namespace ObreVel.Pages
 
         private void Port_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            int port;
+            int digit;
             TextBox txt = (TextBox)sender;
           
-            if (!int.TryParse(e.Text, out port) || (txt.Text.Length == 0 && e.Text == "0"))
+            if (!int.TryParse(e.Text, out digit) || (txt.Text.Length == 0 && e.Text == "0"))
             {
                 e.Handled = true;
             }
@@ -442,8 +442,8 @@ namespace ObreVel.Pages
             if (txtbox.Name == "PART_TextBoxPortStreaming")
             {
                 if(txtbox.Text == "" && IsServicesSameProxy == true) {
-                    TextBox IsServicesProxyPort = this.GetTemplateChild("PART_TextBoxPortServices") as TextBox;
-                    IsServicesProxyPort.Text = "";
+                    TextBox servicesPortTextBox = this.GetTemplateChild("PART_TextBoxPortServices") as TextBox;
+                    servicesPortTextBox.Text = "";
                 }
             }
         }
