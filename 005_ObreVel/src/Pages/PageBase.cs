@@ -201,11 +201,11 @@ namespace ObreVel.Pages
         protected PasswordBox SetTextToPasswordBox(String elementName, String elementText)
         {
             // Returns null when no PasswordBox has that name.
-            PasswordBox textBox = GetTemplateChild(elementName) as PasswordBox;
-            if (textBox != null)
+            PasswordBox passwordBox = GetTemplateChild(elementName) as PasswordBox;
+            if (passwordBox != null)
             {
-                textBox.Password = elementText;
-                return textBox;
+                passwordBox.Password = elementText;
+                return passwordBox;
             }
             return null;
         }
@@ -217,10 +217,10 @@ namespace ObreVel.Pages
         /// <returns>Returns the password</returns>
         protected String GetPasswordBoxText(String elementName)
         {
-            PasswordBox textBox = GetTemplateChild(elementName) as PasswordBox;
-            if (textBox != null)
+            PasswordBox passwordBox = GetTemplateChild(elementName) as PasswordBox;
+            if (passwordBox != null)
             {
-                return textBox.Password;
+                return passwordBox.Password;
             }
             // A missing box yields an empty string, the same as an empty password.
             return "";
