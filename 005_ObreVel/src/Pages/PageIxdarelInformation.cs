@@ -148,7 +148,7 @@ namespace ObreVel.Pages
             }
         }
 
-        private const string PROPPERTY_UNACCESIBLE = "";
+        private const string PROPERTY_INACCESSIBLE = "";
 
         //---------------------------------- LAN --------------------
         public string IPType
