@@ -28,7 +28,7 @@ namespace SlingSDKProxy
         /// </summary>
         object _syncRoot = new object();
 
-        delegate void RereshDelegate();
+        delegate void RefreshDelegate();
 
         /// <summary>
         /// Tracks the media player object that the control wraps.
@@ -532,7 +532,7 @@ namespace SlingSDKProxy
             // Update the native window content when the player is stopped.
             if (this.IsHandleCreated)
             {
-                this.Invoke(new RereshDelegate(this.Refresh));
+                this.Invoke(new RefreshDelegate(this.Refresh));
             }
         }
     }
