@@ -46,8 +46,7 @@ namespace SlingSDKProxy
         public SelleVan()
         {
             // Create a new native media player object.
-            var player = new Player();
-            this.Player = player;
+            this.Player = new Player();
 
             // Subscribe to the events that should we should pass through.
             this.SubscribePlayerEvents();

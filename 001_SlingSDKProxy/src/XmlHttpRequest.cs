@@ -49,8 +49,7 @@ namespace SlingSDKProxy
 
             NetworkCredential ICredentials.GetCredential(System.Uri uri, string authType)
             {
-                NetworkCredential cred = new NetworkCredential(m_userName, m_password);
-                return cred;
+                return new NetworkCredential(m_userName, m_password);
             }
 
             #endregion
@@ -285,8 +284,7 @@ namespace SlingSDKProxy
                 if (null != userName)
                 {
                     // if the user name is specified, save credentials
-                    NetworkCredential cred = new NetworkCredential(userName, password);
-                    m_request.Credentials = cred;
+                    m_request.Credentials = new NetworkCredential(userName, password);
                 }
 
                 if (null != m_proxy)
@@ -362,8 +360,7 @@ namespace SlingSDKProxy
             {
                 // if HTTP header is not a restricted header, 
                 // simply add it to the header collection
-                WebHeaderCollection headers = m_request.Headers;
-                headers.Add(headerName, headerValue);
+                m_request.Headers.Add(headerName, headerValue);
             }
             else
             {
