@@ -891,7 +891,7 @@ namespace SlingSDKProxy
         private byte[] m_responseBody = null;
         private WebProxy m_proxy = null;
         private Credentials m_credentials = null;
-        private int m_timeout = 100000;         // in millis, 100 seconds
+        private int m_timeout = DefaultTimeout;         // in millis, 100 seconds
         private HttpWebRequest m_request = null;
         private string m_contentToSend = null;
         private Stream m_requestStream = null;
