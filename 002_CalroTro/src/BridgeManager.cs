@@ -11,7 +11,7 @@ namespace CalroTro
 
     public class BridgeManager
     {
-        public delegate void LoadBridgeCallback(GraphInfo ptrGraph);
+        public delegate void LoadBridgeCallback(GraphInfo info);
         static private Dictionary<string, LoadBridgeCallback> m_hash = new 
             Dictionary<string, LoadBridgeCallback>();
 
