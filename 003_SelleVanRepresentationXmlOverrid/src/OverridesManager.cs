@@ -224,45 +224,45 @@ namespace SelleVan.Representation.XmlOverrides
 		}
 		#endregion GetContextNode()
 
-		#region GetRootAttributes(OverrideProperty p, bool isArray)
+		#region GetRootAttributes(OverrideProperty property, bool isArray)
 
-		XmlAttributes GetRootAttributes(OverrideProperty p, bool isArray)
+		XmlAttributes GetRootAttributes(OverrideProperty property, bool isArray)
 		{
-			XmlAttributes x = new XmlAttributes();
-			x.Xmlns = false;
+			XmlAttributes attributes = new XmlAttributes();
+			attributes.Xmlns = false;
 
-			string name = isArray ? p.ArrayName : p.ElementName;
+			string name = isArray ? property.ArrayName : property.ElementName;
 
 			if (name != null)
-				x.XmlType = new XmlTypeAttribute(name);
+				attributes.XmlType = new XmlTypeAttribute(name);
 			
-			return x;
+			return attributes;
 		}
-		#endregion GetRootAttributes(OverrideProperty p, bool isArray)
+		#endregion GetRootAttributes(OverrideProperty property, bool isArray)
 
-		#region GetAttributes(OverrideProperty p)
+		#region GetAttributes(OverrideProperty property)
 
-		XmlAttributes GetAttributes(OverrideProperty p)
+		XmlAttributes GetAttributes(OverrideProperty property)
 		{
-			XmlAttributes x = new XmlAttributes();
+			XmlAttributes attributes = new XmlAttributes();
 			
-			x.XmlIgnore = p.XmlIgnore;
-			if (!x.XmlIgnore)
+			attributes.XmlIgnore = property.XmlIgnore;
+			if (!attributes.XmlIgnore)
 			{
-				if (p.ArrayName != null)
+				if (property.ArrayName != null)
 				{
 					//array
-					x.XmlArray = new XmlArrayAttribute(p.ArrayName);
-					x.XmlArrayItems.Add(new XmlArrayItemAttribute(p.ElementName));
+					attributes.XmlArray = new XmlArrayAttribute(property.ArrayName);
+					attributes.XmlArrayItems.Add(new XmlArrayItemAttribute(property.ElementName));
 				}
-				else if (p.ElementName != null)
+				else if (property.ElementName != null)
 				{
 					//not array, serialize same as one item in array
-					x.XmlElements.Add(new XmlElementAttribute(p.ElementName));
+					attributes.XmlElements.Add(new XmlElementAttribute(property.ElementName));
 				}
 			}
-			return x;
+			return attributes;
 		}
-		#endregion GetAttributes(OverrideProperty p)
+		#endregion GetAttributes(OverrideProperty property)
 	}
 }
