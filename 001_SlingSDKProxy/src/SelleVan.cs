@@ -28,7 +28,7 @@ namespace SlingSDKProxy
         /// </summary>
         object _syncRoot = new object();
 
-        delegate void RereshDelegate();
+        delegate void RefreshDelegate();
 
         /// <summary>
         /// Tracks the media player object that the control wraps.
@@ -46,8 +46,7 @@ namespace SlingSDKProxy
         public SelleVan()
         {
             // Create a new native media player object.
-            var player = new Player();
-            this.Player = player;
+            this.Player = new Player();
 
             // Subscribe to the events that should we should pass through.
             this.SubscribePlayerEvents();
@@ -532,7 +531,7 @@ namespace SlingSDKProxy
             // Update the native window content when the player is stopped.
             if (this.IsHandleCreated)
             {
-                this.Invoke(new RereshDelegate(this.Refresh));
+                this.Invoke(new RefreshDelegate(this.Refresh));
             }
         }
     }
