@@ -346,17 +346,17 @@ namespace ObreVel.Pages
             }
 
             // Keys that need special handling regarding shortcuts
-            bool numPad = (e.Key >= Key.D0 && e.Key <= Key.D9);  // Digit keys
+            bool digitKey = (e.Key >= Key.D0 && e.Key <= Key.D9);  // Digit keys
             // Top-row and numeric keypad digits both give the bare digit, so either one presses
             // the same remote button.
-            bool numPad2 = (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9);  // Num pad keys
-            if (numPad)
+            bool numPadKey = (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9);  // Num pad keys
+            if (digitKey)
             {
                 // Key enum values for D0 to D9 are consecutive, so the difference is the digit;
                 // for example Key.D5 minus Key.D0 gives 5, which becomes "5".
                 orgShortcutString = (e.Key - Key.D0).ToString();
             }
-            else if (numPad2)
+            else if (numPadKey)
             {
                 orgShortcutString = (e.Key - Key.NumPad0).ToString();
             }
@@ -368,27 +368,27 @@ namespace ObreVel.Pages
                 bool shiftPressed = (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift));
 
                 // Build shortcut key string
-                bool numKeys = (e.Key >= Key.A && e.Key <= Key.Z);     // A-Z
+                bool letterKey = (e.Key >= Key.A && e.Key <= Key.Z);     // A-Z
                 // With Alt held, WPF reports the key as Key.System and puts the real key in
                 // SystemKey, so Alt combinations are recognised through SystemKey.
-                bool systemKeys = (e.SystemKey >= Key.A && e.SystemKey <= Key.Z);     // A-Z
+                bool systemLetterKey = (e.SystemKey >= Key.A && e.SystemKey <= Key.Z);     // A-Z
 
                 // The order of tests matters: Ctrl+Shift is checked before plain Ctrl, otherwise a
                 // Ctrl+Shift+letter press would match the Ctrl-only shortcut.
-                if (ctrlPressed && shiftPressed && numKeys)
+                if (ctrlPressed && shiftPressed && letterKey)
                 {
                     orgShortcutString = "Ctrl+Shift+" + e.Key.ToString();
                 }
-                else if (ctrlPressed && numKeys)
+                else if (ctrlPressed && letterKey)
                 {
                     orgShortcutString = "Ctrl+" + e.Key.ToString();
                 }
-                else if (systemKeys && altPressed)
+                else if (systemLetterKey && altPressed)
                 {
                     // This branch handles Alt with a letter.
                     orgShortcutString = "Alt+" + e.SystemKey.ToString();
                 }
-                else if (numKeys)
+                else if (letterKey)
                 {
                     orgShortcutString = e.Key.ToString();
                 }
