@@ -542,9 +542,9 @@ namespace ObreVel.Pages
         /// to rebuild the remote, then moves the download registration off and turns download
         /// requests back on.
         /// </summary>
-        public void OnRemotesAvaialable(object source, RemoteDownloadHelpers.RemoteDownloadArgs dwnldArgs)
+        public void OnRemotesAvaialable(object source, RemoteDownloadHelpers.RemoteDownloadArgs downloadArgs)
         {
-            if (dwnldArgs.enAction == RemoteDownloadHelpers.DownloadAction.ReloadRemotes)
+            if (downloadArgs.enAction == RemoteDownloadHelpers.DownloadAction.ReloadRemotes)
             {
                 // Forcibly reload the remotes
                 _remote.DeviceId = "";
@@ -925,8 +925,8 @@ namespace ObreVel.Pages
         /// </summary>
         private static void IxdarelPropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            PageRemoteControl pageChannelGuide = (PageRemoteControl)d;
-            pageChannelGuide.IxdarelChanged(e.OldValue as IxdarelXAML, e.NewValue as IxdarelXAML);
+            PageRemoteControl page = (PageRemoteControl)d;
+            page.IxdarelChanged(e.OldValue as IxdarelXAML, e.NewValue as IxdarelXAML);
         }
 
         /// <summary>
@@ -1148,10 +1148,10 @@ namespace ObreVel.Pages
         /// Maps a remote control id to a channel command and runs it; it returns false for ids that
         /// are not channel controls and true after running one.
         /// </summary>
-        private bool SetChannel(string nCmdId, int number, int numberMinor)
+        private bool SetChannel(string commandId, int number, int numberMinor)
         {
             teChannelCtrl eChanCtrl;
-            switch (nCmdId)
+            switch (commandId)
             {
                 case ID_CTRL_CHANNEL_NUMBER:
                     {
