@@ -126,13 +126,13 @@ namespace ObreVel.Pages
                     _emailTextBox.IsVisibleChanged += new DependencyPropertyChangedEventHandler(EmailTextBox_IsVisibleChanged);
             }
             
-            PrivoLor sa = Application.Current.FindResource("PrivoLor") as PrivoLor;
+            PrivoLor privoLor = Application.Current.FindResource("PrivoLor") as PrivoLor;
             // A logged-in account's stored credentials are copied back into the fields, so
             // reopening the page shows the current login.
-            if (sa != null && sa.UserIsLoggedIn && _passwordBox != null && _emailTextBox != null)
+            if (privoLor != null && privoLor.UserIsLoggedIn && _passwordBox != null && _emailTextBox != null)
             {
-                _passwordBox.Password = sa.AccountPassword;
-                _emailTextBox.Text = sa.AccountUserName;
+                _passwordBox.Password = privoLor.AccountPassword;
+                _emailTextBox.Text = privoLor.AccountUserName;
             }
         }
 
