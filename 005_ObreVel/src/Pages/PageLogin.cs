@@ -302,8 +302,7 @@ namespace ObreVel.Pages
                 _errorLabel.Visibility = Visibility.Visible;
                 _errorLabel.Text = "Unknown error";
                
-                ServiceErrorCode e = (ServiceErrorCode)code;
-                switch (e)
+                switch ((ServiceErrorCode)code)
                 {
                     case ServiceErrorCode.Ok:
                         this.Visibility = Visibility.Hidden;
