@@ -40,8 +40,7 @@ namespace ObreVel.Pages
             PlayersManager = new PlayersManager();
 
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PagePlayVideo), new FrameworkPropertyMetadata(typeof(PagePlayVideo)));
-            ControlTemplate _defaultTemplate = CreateDefaultControlTemplate();
-            TemplateProperty.OverrideMetadata(typeof(PagePlayVideo), new FrameworkPropertyMetadata(_defaultTemplate));
+            TemplateProperty.OverrideMetadata(typeof(PagePlayVideo), new FrameworkPropertyMetadata(CreateDefaultControlTemplate()));
         }
 
         public PagePlayVideo()
