@@ -47,13 +47,13 @@ namespace ObreVel.Pages
         {
             get
             {
-                bool isRemoteEnabled = false;
+                bool isRemoteChecked = false;
                 CheckBox remoteControl = GetTemplateChild("PART_checkBoxRemoteControl") as CheckBox;
                 if (remoteControl != null)
                 {
-                    isRemoteEnabled = remoteControl.IsChecked.Value;
+                    isRemoteChecked = remoteControl.IsChecked.Value;
                 }
-                return isRemoteEnabled;
+                return isRemoteChecked;
             }
             set
             {
@@ -253,16 +253,16 @@ namespace ObreVel.Pages
                 checkBoxPlayButton.Unchecked += new RoutedEventHandler(checkBoxPlay_Unchecked);
             }
 
-            Button getPlayButton = GetTemplateChild("PART_buttonPlay") as Button;
-            if (getPlayButton != null)
+            Button playButton = GetTemplateChild("PART_buttonPlay") as Button;
+            if (playButton != null)
             {
-                getPlayButton.Click += new RoutedEventHandler(checkBoxPlay_Checked);
+                playButton.Click += new RoutedEventHandler(checkBoxPlay_Checked);
             }
 
-            Button getStopButton = GetTemplateChild("PART_buttonStop") as Button;
-            if (getStopButton != null)
+            Button stopButton = GetTemplateChild("PART_buttonStop") as Button;
+            if (stopButton != null)
             {
-                getStopButton.Click += new RoutedEventHandler(checkBoxPlay_Unchecked);
+                stopButton.Click += new RoutedEventHandler(checkBoxPlay_Unchecked);
             }
 
             CheckBox remoteControl = GetTemplateChild("PART_checkBoxRemoteControl") as CheckBox;
