@@ -71,7 +71,7 @@ namespace ObreVel.Pages
                     _passwordBox.IsVisibleChanged += new DependencyPropertyChangedEventHandler(PasswordBox_IsVisibleChanged);
                 }
 
-                _passwordBox.PasswordChanged += new RoutedEventHandler(PasswordBox__PasswordChanged);
+                _passwordBox.PasswordChanged += new RoutedEventHandler(PasswordBox_PasswordChanged);
             }
             if (Ixdarel != null)
             {
@@ -80,7 +80,7 @@ namespace ObreVel.Pages
             }
         }
 
-        private void PasswordBox__PasswordChanged(object sender, RoutedEventArgs e)
+        private void PasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
         {
             Button okButton = GetTemplateChild("PART_ButtonOk") as Button;
             okButton.IsEnabled = Password.Length > 0;
