@@ -118,7 +118,7 @@ namespace ObreVel.Pages
             set { SetValue(IsMaximizedProperty, value); }
         }
 
-        public Visibility TitleVisiblity
+        public Visibility TitleVisibility
         {
             get { return (Visibility)GetValue(TitleVisibilityProperty); }
             set { SetValue(TitleVisibilityProperty, value); }
