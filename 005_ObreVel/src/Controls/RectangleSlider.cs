@@ -142,7 +142,7 @@ namespace ObreVel.Controls
             set
             {
                 // A negative length is dropped and the previous length stays.
-                if ((double)value >= 0)
+                if (value >= 0)
                 {
                     base.SetValue(LengthValueProperty, value);
                 }
@@ -325,13 +325,13 @@ namespace ObreVel.Controls
                     // tick1 and tick2 bracket the value: Minimum and the first tick below the
                     // first tick, neighbouring ticks between them, and the last tick and Maximum
                     // past the end.
-                    double tick1 = i == 0 && ExpectedValue < Convert.ToDouble(Ticks[i]) ?
+                    double tick1 = i == 0 && ExpectedValue < Ticks[i] ?
                         Minimum :
                         i < Ticks.Count ? Ticks[i] : Ticks[Ticks.Count - 1];
 
-                    double tick2 = i == 0 && ExpectedValue < Convert.ToDouble(Ticks[i]) ?
-                        Convert.ToDouble(Ticks[i]) :
-                        i + 1 < Ticks.Count ? Convert.ToDouble(Ticks[i + 1]) : Maximum;
+                    double tick2 = i == 0 && ExpectedValue < Ticks[i] ?
+                        Ticks[i] :
+                        i + 1 < Ticks.Count ? Ticks[i + 1] : Maximum;
 
                     // Snaps to the nearer end, and a value exactly halfway goes to tick2. With
                     // ticks 10, 20, 30 and Maximum 40, a value of 24 lies in [20, 30] at 0.4 and
@@ -381,8 +381,7 @@ namespace ObreVel.Controls
                 {
                     // Without tick labels the number itself is shown, rounded to
                     // AutoToolTipPrecision: 3.14159 with precision 2 shows "3.14".
-                    double nvalue = Math.Round(value, AutoToolTipPrecision);
-                    label = "" + nvalue;
+                    label = "" + Math.Round(value, AutoToolTipPrecision);
                 }
             }
             else
