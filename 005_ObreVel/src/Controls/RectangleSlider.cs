@@ -66,9 +66,9 @@ namespace ObreVel.Controls
                             // width. For example Min 0, Max 10, tick 5, ActualWidth 210 and
                             // ReservedSpace 10 give 105 minus half the text width. Labels are
                             // always drawn 50 units down.
-                            double Textwidth = ((Ticks[i] - Minimum) / (Maximum - Minimum)) * (ActualWidth - ReservedSpace) + ReservedSpace / 2 - (formattedText.Width / 2);
+                            double textLeft = ((Ticks[i] - Minimum) / (Maximum - Minimum)) * (ActualWidth - ReservedSpace) + ReservedSpace / 2 - (formattedText.Width / 2);
 
-                            dc.DrawText(formattedText, new Point(Textwidth, 50));
+                            dc.DrawText(formattedText, new Point(textLeft, 50));
                         }
                         catch
                         {
