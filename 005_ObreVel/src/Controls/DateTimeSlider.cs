@@ -201,12 +201,12 @@ namespace ObreVel.Controls
                     value = DateTimeSliderValues[i];
                 }
 
-                // tmp is the tick at the frame's left edge.
-                long tmp = (long)Value - FrameLengthInTicks / 2;
+                // frameStart is the tick at the frame's left edge.
+                long frameStart = (long)Value - FrameLengthInTicks / 2;
 
-                // Labels start at tmp rounded down to a multiple of ValueFrequency: with tmp 1,050
+                // Labels start at frameStart rounded down to a multiple of ValueFrequency: with frameStart 1,050
                 // and a frequency of 100 they are 1,000, 1,100, 1,200 and so on.
-                value.DateTime = new DateTime(tmp - tmp % ValueFrequency + i * ValueFrequency);
+                value.DateTime = new DateTime(frameStart - frameStart % ValueFrequency + i * ValueFrequency);
                 // Parity of the label's step number counted from tick zero, so neighbours
                 // alternate and the pattern stays tied to times while scrolling.
                 value.IsEven = (int)(value.DateTime.Ticks / ValueFrequency) % 2 == 0;
@@ -215,10 +215,10 @@ namespace ObreVel.Controls
 
                 Thickness margin = new Thickness();
                 // Only the first label is shifted, by how far its time lies from the left edge;
-                // the following labels line up behind it. With tmp 1,050, first label 1,000, frame
+                // the following labels line up behind it. With frameStart 1,050, first label 1,000, frame
                 // 1,000 and w 600, the margin is 600 × (−50)/1,000 = −30 pixels.
                 if (i == 0)
-                    margin.Left = w * (value.DateTime.Ticks - tmp) / FrameLengthInTicks;
+                    margin.Left = w * (value.DateTime.Ticks - frameStart) / FrameLengthInTicks;
                 value.Margin = margin;
             }
             while (DateTimeSliderValues.Count > countValues + 1)
