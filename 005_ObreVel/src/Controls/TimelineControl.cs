@@ -140,14 +140,14 @@ namespace ObreVel.Controls
         private long _bufferEndInTicks;
 
         /// <summary>
-        /// Seek gate: Processing is true while a request is in flight, Recieved marks a newer
-        /// request waiting, Value holds that newer position, and FramesRecieved counts timer ticks
+        /// Seek gate: Processing is true while a request is in flight, Received marks a newer
+        /// request waiting, Value holds that newer position, and FramesReceived counts timer ticks
         /// since the player last reported a position change.
         /// </summary>
-        private bool _newPositionRequestRecieved = false;
+        private bool _newPositionRequestReceived = false;
         private bool _newPositionRequestProcessing = false;
         private long _newPositionRequestValue = 0;
-        private int _newPositionFramesRecieved = 0;
+        private int _newPositionFramesReceived = 0;
         /// <summary>
         /// True while StartClipPreview's playback of the marked range runs; CheckForEndOfClip
         /// clears it at the range end and StateChanged clears it when the clip mode is off.
@@ -470,7 +470,7 @@ namespace ObreVel.Controls
                 Player player = _player.Player;
                 player.SetPlaybackPosition(TimeSpan.FromTicks(position), true);
                 _newPositionRequestProcessing = true;
-                _newPositionRequestRecieved = false;
+                _newPositionRequestReceived = false;
             }
             catch
             {
@@ -489,7 +489,7 @@ namespace ObreVel.Controls
             if (_newPositionRequestProcessing)
             {
                 _newPositionRequestValue = position;
-                _newPositionRequestRecieved = true;
+                _newPositionRequestReceived = true;
                 return;
             }
 
@@ -498,12 +498,12 @@ namespace ObreVel.Controls
                 Player player = _player.Player;
                 player.SetPlaybackPosition(TimeSpan.FromTicks(position), false);
                 _newPositionRequestProcessing = true;
-                _newPositionRequestRecieved = false;
+                _newPositionRequestReceived = false;
             }
             catch
             {
                 _newPositionRequestValue = position;
-                _newPositionRequestRecieved = true;
+                _newPositionRequestReceived = true;
             }
         }
 
@@ -513,7 +513,7 @@ namespace ObreVel.Controls
         /// </summary>
         private void _player_PlaybackPositionChanged(object sender, RequestCompletedEventArgs eventArgs)
         {
-            _newPositionFramesRecieved = 0;
+            _newPositionFramesReceived = 0;
         }
 
         /// <summary>
@@ -546,7 +546,7 @@ namespace ObreVel.Controls
                     delegate
                     {
                         // call these a few times to give ixdarel a chance to refresh
-                        if (_newPositionFramesRecieved++ > FRAMES_BETWEEN_NEWPOSITION)
+                        if (_newPositionFramesReceived++ > FRAMES_BETWEEN_NEWPOSITION)
                         {
                             // For example, after a position report resets the count to 0, the
                             // first tick compares 0 and keeps the gate closed, and the second
@@ -555,7 +555,7 @@ namespace ObreVel.Controls
 
                             // Sends the latest seek that arrived while the gate was closed;
                             // earlier ones were overwritten.
-                            if (_newPositionRequestRecieved)
+                            if (_newPositionRequestReceived)
                             {
                                 NewPositionRequest(_newPositionRequestValue);
                             }
@@ -785,7 +785,7 @@ namespace ObreVel.Controls
             CurThumbPos = 0;
             AbsMinPosTime = 0;
             AbsMaxPosTime = 0;
-            _newPositionRequestRecieved = false;
+            _newPositionRequestReceived = false;
             _newPositionRequestProcessing = false;
             _newPositionRequestValue = 0;
             ResetPlayerBufferSize();
