@@ -589,7 +589,7 @@ namespace ObreVel.Controls
                     long maxInTicks = player.MaxPlaybackPosition.Ticks;
                     // This local starts from the maximum position, not the current one, and
                     // becomes the padded right end of the scale.
-                    long curInTicks = player.MaxPlaybackPosition.Ticks;
+                    long scaleEndInTicks = player.MaxPlaybackPosition.Ticks;
                     long curPosInTicks = player.CurrentPlaybackPosition.Ticks;
 
                     // Check if we hit the buffer size and need to enalrge
@@ -599,16 +599,16 @@ namespace ObreVel.Controls
                     // Pads the scale so the timeline always spans at least one buffer window; for
                     // example, with PlayerBufferSize 10 (6,000,000,000 ticks), min 0 and max
                     // 3,000,000,000, the scale ends at 6,000,000,000.
-                    if (curInTicks < bufferInTicks + minInTicks) curInTicks = bufferInTicks + minInTicks;
+                    if (scaleEndInTicks < bufferInTicks + minInTicks) scaleEndInTicks = bufferInTicks + minInTicks;
 
 
                     MinPlaybackPos = minInTicks;
                     MaxBufferPos = maxInTicks;
-                    MaxPlaybackPos = curInTicks;
+                    MaxPlaybackPos = scaleEndInTicks;
                     CurPlaybackPos = curPosInTicks;
 
                     AbsMinPosTime = (double)minInTicks + (double)_timeStart.Ticks;
-                    AbsMaxPosTime = (double) curInTicks + (double)_timeStart.Ticks;
+                    AbsMaxPosTime = (double) scaleEndInTicks + (double)_timeStart.Ticks;
                     AbsCurrentTime = curPosInTicks + (double)_timeStart.Ticks;
 
                     
@@ -622,7 +622,7 @@ namespace ObreVel.Controls
 
                     // Passes the buffered end as the position and the padded end as the scale, so
                     // with the numbers above the buffer bar fills half the timeline grid.
-                    CalcElementWidth("PART_FrameworkElementBuffer", "PART_TimelineGrid", minInTicks, maxInTicks, curInTicks);
+                    CalcElementWidth("PART_FrameworkElementBuffer", "PART_TimelineGrid", minInTicks, maxInTicks, scaleEndInTicks);
 
                     // Recorded last, so the slider clamp in PlaybackSlider_ValueChanged uses the
                     // end read on this tick.
