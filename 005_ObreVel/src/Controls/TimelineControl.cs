@@ -301,8 +301,8 @@ namespace ObreVel.Controls
                 try
                 {
                     Player player = _player.Player;
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = player.MaxPlaybackPosition.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = player.MaxPlaybackPosition.Ticks;
 
                     NewPositionRequest(player.MaxPlaybackPosition.Ticks);
                 }
@@ -329,8 +329,8 @@ namespace ObreVel.Controls
                         newPos = player.MaxPlaybackPosition;
                     }
 
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = newPos.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = newPos.Ticks;
 
                     NewPositionRequest(newPos.Ticks);
                 }
@@ -349,8 +349,8 @@ namespace ObreVel.Controls
                 try
                 {
                     Player player = _player.Player;
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = player.MinPlaybackPosition.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = player.MinPlaybackPosition.Ticks;
 
                     NewPositionRequest(player.MinPlaybackPosition.Ticks);
                 }
@@ -379,8 +379,8 @@ namespace ObreVel.Controls
                     {
                         newPos = player.MinPlaybackPosition;
                     }
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = newPos.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = newPos.Ticks;
 
                     NewPositionRequest(newPos.Ticks);
                 }
@@ -1180,9 +1180,9 @@ namespace ObreVel.Controls
 
                     if (player.CurrentPlaybackPosition.Ticks >= (long)_sliderRange.MaxMarkValue)
                     {
-                        Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                        thumbPos.Value = _sliderRange.MaxMarkValue;
-                        NewPositionRequest((long)thumbPos.Value);
+                        Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                        slider.Value = _sliderRange.MaxMarkValue;
+                        NewPositionRequest((long)slider.Value);
                         ChangePlayPause(false);
                         _isClipPreview = false;
                     }
