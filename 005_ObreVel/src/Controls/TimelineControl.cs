@@ -1100,8 +1100,7 @@ namespace ObreVel.Controls
         {
             if (element != null)
             {
-                TranslateTransform trans = new TranslateTransform(0, 0);
-                element.RenderTransform = trans;
+                element.RenderTransform = new TranslateTransform(0, 0);
             }
         }
 
