@@ -425,8 +425,7 @@ namespace ObreVel.Controls
                 else
                     timeCell = TimeCellCollection[Convert.ToInt32(i - minTime)];
 
-                TimeSpan tmpTime = TimeSpan.FromHours((double)i / 2);
-                DateTime currentDate = new DateTime(tmpTime.Ticks);
+                DateTime currentDate = new DateTime(TimeSpan.FromHours((double)i / 2).Ticks);
                 timeCell.GMTDateTime = currentDate.ToShortTimeString();
                 timeCell.Width = 30 * ActualWidth / TimeIntervalMinutes;
                 timeCell.IsEven = currentDate.Ticks / TimeSpan.FromMinutes(30).Ticks % 2 == 0;
@@ -976,7 +975,7 @@ namespace ObreVel.Controls
                 else
                     weekDay = WeekDayCollection[i];
 
-                long ticks = (long)DateTimeTicksBeginWeek + TimeSpan.FromDays(i).Ticks;
+                long ticks = DateTimeTicksBeginWeek + TimeSpan.FromDays(i).Ticks;
                 weekDay.Name = new DateTime(ticks).DayOfWeek.ToString();
                 weekDay.Width = ActualWidth / 7.0;
                 long totalDay = (long)Math.Floor(TimeSpan.FromTicks(ticks).TotalDays);
@@ -1090,9 +1089,8 @@ namespace ObreVel.Controls
                             if (getGroupsCH == null)
                                 getGroupsCH = (sender, args) => this.OnFavoriteGroupsLoaded(sender, args, sessionId, finderId, inputType, lineup);
 
-                            GetFavoritesGroupsCompletedHandler getGroupsCompletedHandler = getGroupsCH;
                             Utils.TraceInformation("Start Loading Favourites. InputType: " + inputType);
-                            _favoritesManager.GetFavoritesGroupsAsync(account.UserId, sessionId, finderId, inputType, lineup, getGroupsCompletedHandler);
+                            _favoritesManager.GetFavoritesGroupsAsync(account.UserId, sessionId, finderId, inputType, lineup, getGroupsCH);
                         }
                         else
                         {
@@ -1105,8 +1103,7 @@ namespace ObreVel.Controls
                             if (getGFromSCompletedHnd == null)
                                 getGFromSCompletedHnd = (sender, args) => OnFavoriteGroupsLoadedNonUSA(sender, args, sessionId, finderId, currentCountryID);
 
-                            GetMemberShortcutFavouritesCompletedHandler getGFromSCompHnd = getGFromSCompletedHnd;
-                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getGFromSCompHnd);
+                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getGFromSCompletedHnd);
                         }
 
                         _currentSessionId = sessionId;
