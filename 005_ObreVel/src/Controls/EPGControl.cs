@@ -717,16 +717,16 @@ namespace ObreVel.Controls
 
         void UpdateSliderVisual()
         {
-            long temp = DateTimeTicksPosition;
+            long savedPosition = DateTimeTicksPosition;
             DateTimeTicksPosition = DateTimeTicksPosition + 10000000;
-            DateTimeTicksPosition = temp;
+            DateTimeTicksPosition = savedPosition;
         }
         void CalcScrollbarCount(int channelListCount)
         {
-            int historyValue = channelListCount - MaxChannelsView + 1;
-            if (historyValue < 0)
-                historyValue = 2;
-            EPGChannelCount = historyValue;
+            int scrollbarCount = channelListCount - MaxChannelsView + 1;
+            if (scrollbarCount < 0)
+                scrollbarCount = 2;
+            EPGChannelCount = scrollbarCount;
         }
 
         void EPGDirectory_SelectionChanged()
@@ -979,9 +979,9 @@ namespace ObreVel.Controls
                 weekDay.Name = new DateTime(ticks).DayOfWeek.ToString();
                 weekDay.Width = ActualWidth / 7.0;
                 long totalDay = (long)Math.Floor(TimeSpan.FromTicks(ticks).TotalDays);
-                long evenDevisionbleOf2 = 0;
-                Math.DivRem(totalDay, 2, out evenDevisionbleOf2);
-                weekDay.IsEven = (evenDevisionbleOf2 == 0);
+                long parity = 0;
+                Math.DivRem(totalDay, 2, out parity);
+                weekDay.IsEven = (parity == 0);
                 weekDay.TotalDays = totalDay;
                 weekDay.Date = new DateTime(ticks);
             }
@@ -1053,21 +1053,21 @@ namespace ObreVel.Controls
         {
             GetFavoritesGroupsCompletedHandler getGroupsCH = null;
             GetMemberShortcutLogosCompletedHandler getLogoCH = null;
-            GetMemberShortcutFavouritesCompletedHandler getGFromSCompletedHnd = null;
+            GetMemberShortcutFavouritesCompletedHandler getShortcutGroupsCH = null;
                        
             PrivoLor account = (PrivoLor)Application.Current.FindResource("PrivoLor");
             try
             {
                 SlingDirectoryXAML sd = (SlingDirectoryXAML)Application.Current.FindResource("IxdarelDirectory");
-                IxdarelXAML s = sd.CurrentIxdarel;
-                SlingSDK.Core.Ixdarel ixdarel = s.Ixdarel;
+                IxdarelXAML currentIxdarel = sd.CurrentIxdarel;
+                SlingSDK.Core.Ixdarel ixdarel = currentIxdarel.Ixdarel;
                 SlingSDK.Core.Input currentInput = ixdarel.Inputs.CurrentInput;
                 _currentInputTypeIntVal = "1";
 
                 if (account != null)
                 {
                     string sessionId = account.SessionId;
-                    string finderId = s.FinderID;
+                    string finderId = currentIxdarel.FinderID;
                     string inputType = currentInput.TypeString;
                     string lineup = currentInput.LineupId;
                     int currentCountryID = currentInput.Country;
@@ -1100,10 +1100,10 @@ namespace ObreVel.Controls
 
                             _favoritesManager.GetLogosCollectionAsyncNON_USA(sessionId, currentCountryID, getLogoCH);
 
-                            if (getGFromSCompletedHnd == null)
-                                getGFromSCompletedHnd = (sender, args) => OnFavoriteGroupsLoadedNonUSA(sender, args, sessionId, finderId, currentCountryID);
+                            if (getShortcutGroupsCH == null)
+                                getShortcutGroupsCH = (sender, args) => OnFavoriteGroupsLoadedNonUSA(sender, args, sessionId, finderId, currentCountryID);
 
-                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getGFromSCompletedHnd);
+                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getShortcutGroupsCH);
                         }
 
                         _currentSessionId = sessionId;
@@ -1150,10 +1150,10 @@ namespace ObreVel.Controls
                 {
                     if (arg.ErrorCode == ResultCode.Ok)
                     {
-                        Non_EPG_LogoCollection nog_EPG_LogoCollection = LoadNonEPGLogos(arg.Data);
+                        Non_EPG_LogoCollection logoCollection = LoadNonEPGLogos(arg.Data);
                         EPGDirectory eDirectory = Application.Current.Resources["EPGDirectory"] as EPGDirectory;
                         eDirectory.Non_EPG_Logos.Clear();
-                        Algorithms.Assign(eDirectory.Non_EPG_Logos, nog_EPG_LogoCollection);
+                        Algorithms.Assign(eDirectory.Non_EPG_Logos, logoCollection);
                         eDirectory.BuildLogoMap();
                     }
                     else
@@ -1464,30 +1464,30 @@ namespace ObreVel.Controls
                     else
                     {
                         int j = 0;
-                        string exstchannelListNOTchanged = "";
-                        bool dopt = false;
+                        string unchangedChannelList = "";
+                        bool hasChannels = false;
 
                         IEnumerable<string> unchangedChannels = GetUnchangedChannels(group.Channels, group.OrigChannels);
                         foreach (string unchangedChannel in unchangedChannels)
                         {
                             if (j != 0)
-                                exstchannelListNOTchanged += "&";
+                                unchangedChannelList += "&";
                             string[] chItems = unchangedChannel.Split('_');
-                            exstchannelListNOTchanged += "id=" + chItems[2];
-                            dopt = true;
+                            unchangedChannelList += "id=" + chItems[2];
+                            hasChannels = true;
                             j++;
                         }
                         _favoritesManager.UpdateFavoritesGroupAsyncNonUSA(userId, sessionId, finderId, inputType, lineup, group,
-                                                                exstchannelListNOTchanged, null, 
+                                                                unchangedChannelList, null, 
                                                         (sender, arg) => Utils.TraceInformation("Favourites Group Updated: [" + groupName + "," + groupId + "]"));
 
                         IEnumerable<string> addedChannels = GetAddedChannels(group.Channels, group.OrigChannels);
                         foreach (string addCh in addedChannels)
                         {
                             AddChannelAsyncNonUSA(group, addCh);
-                            dopt = true;
+                            hasChannels = true;
                         }
-                        if (dopt)
+                        if (hasChannels)
                             group.OrigChannels = group.Channels;
                     }
                 }
