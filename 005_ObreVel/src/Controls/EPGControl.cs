@@ -661,7 +661,7 @@ namespace ObreVel.Controls
 
         public void GotoToRealTime()
         {
-            DateTimeTicksPosition = (long)Math.Floor(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalMinutes / 30) * 30 * 60 * 10000000;
+            DateTimeTicksPosition = (long)Math.Floor(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalMinutes / 30) * 30 * 60 * TimeSpan.TicksPerSecond;
         }
 
         public override void OnApplyTemplate()
@@ -718,7 +718,7 @@ namespace ObreVel.Controls
         void UpdateSliderVisual()
         {
             long savedPosition = DateTimeTicksPosition;
-            DateTimeTicksPosition = DateTimeTicksPosition + 10000000;
+            DateTimeTicksPosition = DateTimeTicksPosition + TimeSpan.TicksPerSecond;
             DateTimeTicksPosition = savedPosition;
         }
         void CalcScrollbarCount(int channelListCount)
