@@ -1110,9 +1110,9 @@ namespace ObreVel.Controls
         /// Shifts an element horizontally by x pixels. Any RenderTransform that is not a
         /// TranslateTransform is replaced with a new one before X is set.
         /// </summary>
-        private void SetTranslation(object sender, double x)
+        private void SetTranslation(object target, double x)
         {
-            FrameworkElement element = ((FrameworkElement)sender);
+            FrameworkElement element = ((FrameworkElement)target);
             if (element != null)
             {
                 if (!(element.RenderTransform is TranslateTransform))
