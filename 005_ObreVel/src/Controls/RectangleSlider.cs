@@ -92,6 +92,7 @@ namespace ObreVel.Controls
         /// </summary>
         public static DependencyProperty UseAnimationProperty = DependencyProperty.Register("UseAnimation", typeof(bool), typeof(RectangleSlider), new PropertyMetadata(true));
 
+        //bug#473 - bug fix for changing orientation of seek bar after mouse selects seek bar 
         public static DependencyProperty LengthValueProperty = DependencyProperty.Register("LengthValue", typeof(double), typeof(RectangleSlider));
 
         public static DependencyProperty ValueLabelProperty = DependencyProperty.Register("ValueLabel", typeof(string), typeof(RectangleSlider));
@@ -136,6 +137,7 @@ namespace ObreVel.Controls
 
 
 
+        //bug#473 - bug fix for changing orientation of seek bar after mouse selects seek bar
         public double LengthValue
         {
             get { return (double)GetValue(LengthValueProperty); }
@@ -286,7 +288,7 @@ namespace ObreVel.Controls
             {
                 // Clamps the pointer to [0, ActualWidth], the rendered width, which a slider sized
                 // by layout has too.
-                if (p.X < 0) p.X = 0;
+                if (p.X < 0) p.X = 0;//Bug#2224, Security_Field_NegativeInteger_002, corrected								
                 if (p.X > ActualWidth) p.X = ActualWidth;
 
                 if (ActualWidth > 0)
@@ -297,7 +299,7 @@ namespace ObreVel.Controls
             }
             else
             {
-                if (p.Y < 0) p.Y = 0;
+                if (p.Y < 0) p.Y = 0;//Bug#2224, Security_Field_NegativeInteger_002, corrected								
                 if (p.Y > ActualHeight) p.Y = ActualHeight;
 
                 if (ActualHeight > 0)
@@ -476,6 +478,7 @@ namespace ObreVel.Controls
         /// <summary>
         /// Update rectangle slider's lengthValue. Added for animation crash.
         /// </summary>
+        //bug#473 - bug fix for changing orientation of seek bar after mouse selects seek bar
         public void UpdateLengthValue()
         {
             // Recomputes the label and the fill length from the rendered width or height; callers
