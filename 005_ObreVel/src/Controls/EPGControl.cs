@@ -425,8 +425,7 @@ namespace ObreVel.Controls
                 else
                     timeCell = TimeCellCollection[Convert.ToInt32(i - minTime)];
 
-                TimeSpan tmpTime = TimeSpan.FromHours((double)i / 2);
-                DateTime currentDate = new DateTime(tmpTime.Ticks);
+                DateTime currentDate = new DateTime(TimeSpan.FromHours((double)i / 2).Ticks);
                 timeCell.GMTDateTime = currentDate.ToShortTimeString();
                 timeCell.Width = 30 * ActualWidth / TimeIntervalMinutes;
                 timeCell.IsEven = currentDate.Ticks / TimeSpan.FromMinutes(30).Ticks % 2 == 0;
@@ -662,7 +661,7 @@ namespace ObreVel.Controls
 
         public void GotoToRealTime()
         {
-            DateTimeTicksPosition = (long)Math.Floor(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalMinutes / 30) * 30 * 60 * 10000000;
+            DateTimeTicksPosition = (long)Math.Floor(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalMinutes / 30) * 30 * 60 * TimeSpan.TicksPerSecond;
         }
 
         public override void OnApplyTemplate()
@@ -718,16 +717,16 @@ namespace ObreVel.Controls
 
         void UpdateSliderVisual()
         {
-            long temp = DateTimeTicksPosition;
-            DateTimeTicksPosition = DateTimeTicksPosition + 10000000;
-            DateTimeTicksPosition = temp;
+            long savedPosition = DateTimeTicksPosition;
+            DateTimeTicksPosition = DateTimeTicksPosition + TimeSpan.TicksPerSecond;
+            DateTimeTicksPosition = savedPosition;
         }
         void CalcScrollbarCount(int channelListCount)
         {
-            int historyValue = channelListCount - MaxChannelsView + 1;
-            if (historyValue < 0)
-                historyValue = 2;
-            EPGChannelCount = historyValue;
+            int scrollbarCount = channelListCount - MaxChannelsView + 1;
+            if (scrollbarCount < 0)
+                scrollbarCount = 2;
+            EPGChannelCount = scrollbarCount;
         }
 
         void EPGDirectory_SelectionChanged()
@@ -976,13 +975,13 @@ namespace ObreVel.Controls
                 else
                     weekDay = WeekDayCollection[i];
 
-                long ticks = (long)DateTimeTicksBeginWeek + TimeSpan.FromDays(i).Ticks;
+                long ticks = DateTimeTicksBeginWeek + TimeSpan.FromDays(i).Ticks;
                 weekDay.Name = new DateTime(ticks).DayOfWeek.ToString();
                 weekDay.Width = ActualWidth / 7.0;
                 long totalDay = (long)Math.Floor(TimeSpan.FromTicks(ticks).TotalDays);
-                long evenDevisionbleOf2 = 0;
-                Math.DivRem(totalDay, 2, out evenDevisionbleOf2);
-                weekDay.IsEven = (evenDevisionbleOf2 == 0);
+                long parity = 0;
+                Math.DivRem(totalDay, 2, out parity);
+                weekDay.IsEven = (parity == 0);
                 weekDay.TotalDays = totalDay;
                 weekDay.Date = new DateTime(ticks);
             }
@@ -1054,21 +1053,21 @@ namespace ObreVel.Controls
         {
             GetFavoritesGroupsCompletedHandler getGroupsCH = null;
             GetMemberShortcutLogosCompletedHandler getLogoCH = null;
-            GetMemberShortcutFavouritesCompletedHandler getGFromSCompletedHnd = null;
+            GetMemberShortcutFavouritesCompletedHandler getShortcutGroupsCH = null;
                        
             PrivoLor account = (PrivoLor)Application.Current.FindResource("PrivoLor");
             try
             {
                 SlingDirectoryXAML sd = (SlingDirectoryXAML)Application.Current.FindResource("IxdarelDirectory");
-                IxdarelXAML s = sd.CurrentIxdarel;
-                SlingSDK.Core.Ixdarel ixdarel = s.Ixdarel;
+                IxdarelXAML currentIxdarel = sd.CurrentIxdarel;
+                SlingSDK.Core.Ixdarel ixdarel = currentIxdarel.Ixdarel;
                 SlingSDK.Core.Input currentInput = ixdarel.Inputs.CurrentInput;
                 _currentInputTypeIntVal = "1";
 
                 if (account != null)
                 {
                     string sessionId = account.SessionId;
-                    string finderId = s.FinderID;
+                    string finderId = currentIxdarel.FinderID;
                     string inputType = currentInput.TypeString;
                     string lineup = currentInput.LineupId;
                     int currentCountryID = currentInput.Country;
@@ -1090,9 +1089,8 @@ namespace ObreVel.Controls
                             if (getGroupsCH == null)
                                 getGroupsCH = (sender, args) => this.OnFavoriteGroupsLoaded(sender, args, sessionId, finderId, inputType, lineup);
 
-                            GetFavoritesGroupsCompletedHandler getGroupsCompletedHandler = getGroupsCH;
                             Utils.TraceInformation("Start Loading Favourites. InputType: " + inputType);
-                            _favoritesManager.GetFavoritesGroupsAsync(account.UserId, sessionId, finderId, inputType, lineup, getGroupsCompletedHandler);
+                            _favoritesManager.GetFavoritesGroupsAsync(account.UserId, sessionId, finderId, inputType, lineup, getGroupsCH);
                         }
                         else
                         {
@@ -1102,11 +1100,10 @@ namespace ObreVel.Controls
 
                             _favoritesManager.GetLogosCollectionAsyncNON_USA(sessionId, currentCountryID, getLogoCH);
 
-                            if (getGFromSCompletedHnd == null)
-                                getGFromSCompletedHnd = (sender, args) => OnFavoriteGroupsLoadedNonUSA(sender, args, sessionId, finderId, currentCountryID);
+                            if (getShortcutGroupsCH == null)
+                                getShortcutGroupsCH = (sender, args) => OnFavoriteGroupsLoadedNonUSA(sender, args, sessionId, finderId, currentCountryID);
 
-                            GetMemberShortcutFavouritesCompletedHandler getGFromSCompHnd = getGFromSCompletedHnd;
-                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getGFromSCompHnd);
+                            _favoritesManager.GetFavoritesGroupsAsyncNON_USA(account.UserId, sessionId, getShortcutGroupsCH);
                         }
 
                         _currentSessionId = sessionId;
@@ -1153,10 +1150,10 @@ namespace ObreVel.Controls
                 {
                     if (arg.ErrorCode == ResultCode.Ok)
                     {
-                        Non_EPG_LogoCollection nog_EPG_LogoCollection = LoadNonEPGLogos(arg.Data);
+                        Non_EPG_LogoCollection logoCollection = LoadNonEPGLogos(arg.Data);
                         EPGDirectory eDirectory = Application.Current.Resources["EPGDirectory"] as EPGDirectory;
                         eDirectory.Non_EPG_Logos.Clear();
-                        Algorithms.Assign(eDirectory.Non_EPG_Logos, nog_EPG_LogoCollection);
+                        Algorithms.Assign(eDirectory.Non_EPG_Logos, logoCollection);
                         eDirectory.BuildLogoMap();
                     }
                     else
@@ -1467,30 +1464,30 @@ namespace ObreVel.Controls
                     else
                     {
                         int j = 0;
-                        string exstchannelListNOTchanged = "";
-                        bool dopt = false;
+                        string unchangedChannelList = "";
+                        bool hasChannels = false;
 
                         IEnumerable<string> unchangedChannels = GetUnchangedChannels(group.Channels, group.OrigChannels);
                         foreach (string unchangedChannel in unchangedChannels)
                         {
                             if (j != 0)
-                                exstchannelListNOTchanged += "&";
+                                unchangedChannelList += "&";
                             string[] chItems = unchangedChannel.Split('_');
-                            exstchannelListNOTchanged += "id=" + chItems[2];
-                            dopt = true;
+                            unchangedChannelList += "id=" + chItems[2];
+                            hasChannels = true;
                             j++;
                         }
                         _favoritesManager.UpdateFavoritesGroupAsyncNonUSA(userId, sessionId, finderId, inputType, lineup, group,
-                                                                exstchannelListNOTchanged, null, 
+                                                                unchangedChannelList, null, 
                                                         (sender, arg) => Utils.TraceInformation("Favourites Group Updated: [" + groupName + "," + groupId + "]"));
 
                         IEnumerable<string> addedChannels = GetAddedChannels(group.Channels, group.OrigChannels);
                         foreach (string addCh in addedChannels)
                         {
                             AddChannelAsyncNonUSA(group, addCh);
-                            dopt = true;
+                            hasChannels = true;
                         }
-                        if (dopt)
+                        if (hasChannels)
                             group.OrigChannels = group.Channels;
                     }
                 }

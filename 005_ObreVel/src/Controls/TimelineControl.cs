@@ -140,14 +140,14 @@ namespace ObreVel.Controls
         private long _bufferEndInTicks;
 
         /// <summary>
-        /// Seek gate: Processing is true while a request is in flight, Recieved marks a newer
-        /// request waiting, Value holds that newer position, and FramesRecieved counts timer ticks
+        /// Seek gate: Processing is true while a request is in flight, Received marks a newer
+        /// request waiting, Value holds that newer position, and FramesReceived counts timer ticks
         /// since the player last reported a position change.
         /// </summary>
-        private bool _newPositionRequestRecieved = false;
+        private bool _newPositionRequestReceived = false;
         private bool _newPositionRequestProcessing = false;
         private long _newPositionRequestValue = 0;
-        private int _newPositionFramesRecieved = 0;
+        private int _newPositionFramesReceived = 0;
         /// <summary>
         /// True while StartClipPreview's playback of the marked range runs; CheckForEndOfClip
         /// clears it at the range end and StateChanged clears it when the clip mode is off.
@@ -301,8 +301,8 @@ namespace ObreVel.Controls
                 try
                 {
                     Player player = _player.Player;
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = player.MaxPlaybackPosition.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = player.MaxPlaybackPosition.Ticks;
 
                     NewPositionRequest(player.MaxPlaybackPosition.Ticks);
                 }
@@ -329,8 +329,8 @@ namespace ObreVel.Controls
                         newPos = player.MaxPlaybackPosition;
                     }
 
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = newPos.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = newPos.Ticks;
 
                     NewPositionRequest(newPos.Ticks);
                 }
@@ -349,8 +349,8 @@ namespace ObreVel.Controls
                 try
                 {
                     Player player = _player.Player;
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = player.MinPlaybackPosition.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = player.MinPlaybackPosition.Ticks;
 
                     NewPositionRequest(player.MinPlaybackPosition.Ticks);
                 }
@@ -379,8 +379,8 @@ namespace ObreVel.Controls
                     {
                         newPos = player.MinPlaybackPosition;
                     }
-                    Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                    thumbPos.Value = newPos.Ticks;
+                    Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                    slider.Value = newPos.Ticks;
 
                     NewPositionRequest(newPos.Ticks);
                 }
@@ -470,7 +470,7 @@ namespace ObreVel.Controls
                 Player player = _player.Player;
                 player.SetPlaybackPosition(TimeSpan.FromTicks(position), true);
                 _newPositionRequestProcessing = true;
-                _newPositionRequestRecieved = false;
+                _newPositionRequestReceived = false;
             }
             catch
             {
@@ -489,7 +489,7 @@ namespace ObreVel.Controls
             if (_newPositionRequestProcessing)
             {
                 _newPositionRequestValue = position;
-                _newPositionRequestRecieved = true;
+                _newPositionRequestReceived = true;
                 return;
             }
 
@@ -498,12 +498,12 @@ namespace ObreVel.Controls
                 Player player = _player.Player;
                 player.SetPlaybackPosition(TimeSpan.FromTicks(position), false);
                 _newPositionRequestProcessing = true;
-                _newPositionRequestRecieved = false;
+                _newPositionRequestReceived = false;
             }
             catch
             {
                 _newPositionRequestValue = position;
-                _newPositionRequestRecieved = true;
+                _newPositionRequestReceived = true;
             }
         }
 
@@ -513,7 +513,7 @@ namespace ObreVel.Controls
         /// </summary>
         private void _player_PlaybackPositionChanged(object sender, RequestCompletedEventArgs eventArgs)
         {
-            _newPositionFramesRecieved = 0;
+            _newPositionFramesReceived = 0;
         }
 
         /// <summary>
@@ -546,7 +546,7 @@ namespace ObreVel.Controls
                     delegate
                     {
                         // call these a few times to give ixdarel a chance to refresh
-                        if (_newPositionFramesRecieved++ > FRAMES_BETWEEN_NEWPOSITION)
+                        if (_newPositionFramesReceived++ > FRAMES_BETWEEN_NEWPOSITION)
                         {
                             // For example, after a position report resets the count to 0, the
                             // first tick compares 0 and keeps the gate closed, and the second
@@ -555,7 +555,7 @@ namespace ObreVel.Controls
 
                             // Sends the latest seek that arrived while the gate was closed;
                             // earlier ones were overwritten.
-                            if (_newPositionRequestRecieved)
+                            if (_newPositionRequestReceived)
                             {
                                 NewPositionRequest(_newPositionRequestValue);
                             }
@@ -589,7 +589,7 @@ namespace ObreVel.Controls
                     long maxInTicks = player.MaxPlaybackPosition.Ticks;
                     // This local starts from the maximum position, not the current one, and
                     // becomes the padded right end of the scale.
-                    long curInTicks = player.MaxPlaybackPosition.Ticks;
+                    long scaleEndInTicks = player.MaxPlaybackPosition.Ticks;
                     long curPosInTicks = player.CurrentPlaybackPosition.Ticks;
 
                     // Check if we hit the buffer size and need to enalrge
@@ -599,16 +599,16 @@ namespace ObreVel.Controls
                     // Pads the scale so the timeline always spans at least one buffer window; for
                     // example, with PlayerBufferSize 10 (6,000,000,000 ticks), min 0 and max
                     // 3,000,000,000, the scale ends at 6,000,000,000.
-                    if (curInTicks < bufferInTicks + minInTicks) curInTicks = bufferInTicks + minInTicks;
+                    if (scaleEndInTicks < bufferInTicks + minInTicks) scaleEndInTicks = bufferInTicks + minInTicks;
 
 
                     MinPlaybackPos = minInTicks;
                     MaxBufferPos = maxInTicks;
-                    MaxPlaybackPos = curInTicks;
+                    MaxPlaybackPos = scaleEndInTicks;
                     CurPlaybackPos = curPosInTicks;
 
                     AbsMinPosTime = (double)minInTicks + (double)_timeStart.Ticks;
-                    AbsMaxPosTime = (double) curInTicks + (double)_timeStart.Ticks;
+                    AbsMaxPosTime = (double) scaleEndInTicks + (double)_timeStart.Ticks;
                     AbsCurrentTime = curPosInTicks + (double)_timeStart.Ticks;
 
                     
@@ -622,7 +622,7 @@ namespace ObreVel.Controls
 
                     // Passes the buffered end as the position and the padded end as the scale, so
                     // with the numbers above the buffer bar fills half the timeline grid.
-                    CalcElementWidth("PART_FrameworkElementBuffer", "PART_TimelineGrid", minInTicks, maxInTicks, curInTicks);
+                    CalcElementWidth("PART_FrameworkElementBuffer", "PART_TimelineGrid", minInTicks, maxInTicks, scaleEndInTicks);
 
                     // Recorded last, so the slider clamp in PlaybackSlider_ValueChanged uses the
                     // end read on this tick.
@@ -785,7 +785,7 @@ namespace ObreVel.Controls
             CurThumbPos = 0;
             AbsMinPosTime = 0;
             AbsMaxPosTime = 0;
-            _newPositionRequestRecieved = false;
+            _newPositionRequestReceived = false;
             _newPositionRequestProcessing = false;
             _newPositionRequestValue = 0;
             ResetPlayerBufferSize();
@@ -1100,8 +1100,7 @@ namespace ObreVel.Controls
         {
             if (element != null)
             {
-                TranslateTransform trans = new TranslateTransform(0, 0);
-                element.RenderTransform = trans;
+                element.RenderTransform = new TranslateTransform(0, 0);
             }
         }
 
@@ -1111,9 +1110,9 @@ namespace ObreVel.Controls
         /// Shifts an element horizontally by x pixels. Any RenderTransform that is not a
         /// TranslateTransform is replaced with a new one before X is set.
         /// </summary>
-        private void SetTranslation(object sender, double x)
+        private void SetTranslation(object target, double x)
         {
-            FrameworkElement element = ((FrameworkElement)sender);
+            FrameworkElement element = ((FrameworkElement)target);
             if (element != null)
             {
                 if (!(element.RenderTransform is TranslateTransform))
@@ -1180,9 +1179,9 @@ namespace ObreVel.Controls
 
                     if (player.CurrentPlaybackPosition.Ticks >= (long)_sliderRange.MaxMarkValue)
                     {
-                        Slider thumbPos = (Slider)GetTemplateChild("PART_SliderPlayback");
-                        thumbPos.Value = _sliderRange.MaxMarkValue;
-                        NewPositionRequest((long)thumbPos.Value);
+                        Slider slider = (Slider)GetTemplateChild("PART_SliderPlayback");
+                        slider.Value = _sliderRange.MaxMarkValue;
+                        NewPositionRequest((long)slider.Value);
                         ChangePlayPause(false);
                         _isClipPreview = false;
                     }
