@@ -1,7 +1,7 @@
 /*
  * Repeat button that steps a SlingScrollViewer by one item instead of running its command. At
  * initialization it takes the viewer from CommandTarget and the direction from the command's name.
- * Each click while fully opaque calls SelectPreviosItem or SelectNextItem. It installs a
+ * Each click while fully opaque calls SelectPreviousItem or SelectNextItem. It installs a
  * TranslateTransform on the viewer; BreakAnimation and AnimationCompleted fold any leftover
  * horizontal translation back into the scroll offset.
  */
@@ -69,7 +69,7 @@ namespace CalbeNia.WPF.SelleVanControls
                 BreakAnimation();
                 if (_scrollCommand.Name == "LineLeft")
                 {
-                    _viewer.SelectPreviosItem();
+                    _viewer.SelectPreviousItem();
                 }
                 else if (_scrollCommand.Name == "LineRight")
                 {

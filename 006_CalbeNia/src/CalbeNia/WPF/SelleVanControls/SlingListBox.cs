@@ -106,14 +106,14 @@ namespace CalbeNia.WPF.SelleVanControls
 			if (Viewer != null)
 			{
 				Viewer.NextItem += new EventHandler(Viewer_NextItem);
-				Viewer.PreviosItem += new EventHandler(Viewer_PreviosItem);
+				Viewer.PreviousItem += new EventHandler(Viewer_PreviousItem);
 			}
 			ItemsGrid = this.GetTemplateChild("PART_ItemsGrid") as FrameworkElement;
 
 			base.OnApplyTemplate();
 		}
 
-		void Viewer_PreviosItem(object sender, EventArgs e)
+		void Viewer_PreviousItem(object sender, EventArgs e)
 		{
 			if (SelectedIndex > 0)
 			{

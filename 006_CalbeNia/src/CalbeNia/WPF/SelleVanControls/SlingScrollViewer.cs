@@ -1,6 +1,6 @@
 /*
  * Extends the WPF ScrollViewer with next/previous notification events and an animated horizontal
- * scroll. SelectNextItem and SelectPreviosItem raise their events to subscribers, and ChangeScroll
+ * scroll. SelectNextItem and SelectPreviousItem raise their events to subscribers, and ChangeScroll
  * finds the template's horizontal scroll bar and animates it with a DoubleAnimation from
  * MakeAnimation.
  */
@@ -25,7 +25,7 @@ namespace CalbeNia.WPF.SelleVanControls
         public event EventHandler NextItem = null;
 
         [method: MethodImpl(MethodImplOptions.Synchronized)]
-        public event EventHandler PreviosItem = null;
+        public event EventHandler PreviousItem = null;
     
         public  void SelectNextItem()
         {
@@ -35,11 +35,11 @@ namespace CalbeNia.WPF.SelleVanControls
             }
         }
     
-        public  void SelectPreviosItem()
+        public  void SelectPreviousItem()
         {
-            if (PreviosItem != null)
+            if (PreviousItem != null)
             {
-                PreviosItem(this, new EventArgs());
+                PreviousItem(this, new EventArgs());
             }
         }
 
