@@ -24,8 +24,7 @@ namespace CalbeNia.WPF.SelleVanControls
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            ClipNSlingState State = (ClipNSlingState)value;
-            return State;
+            return (ClipNSlingState)value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -15,9 +15,7 @@ namespace CalbeNia.WPF.SelleVanControls
         protected override void OnSelectionChanged(RoutedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            TextPointer tp1 = this.Selection.Start;
-            TextPointer tp2 = this.Selection.End;
-            TextRange tr = new TextRange(tp1, tp2);
+            TextRange tr = new TextRange(this.Selection.Start, this.Selection.End);
             tr.ApplyPropertyValue(TextElement.BackgroundProperty, Brushes.Red); 
         }
 

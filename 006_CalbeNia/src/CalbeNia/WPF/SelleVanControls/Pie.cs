@@ -137,16 +137,13 @@ namespace CalbeNia.WPF.SelleVanControls
                 {
                     double rad = (Math.PI * (angle + i / 4.0 * (e - angle))) / 180;
                     // Segments are not stroked; the open figure is treated as closed when filled.
-                    LineSegment ls = new LineSegment(new Point(ActualWidth * (0.5 + 1.5 * Math.Cos(rad)), ActualHeight * (0.5 + 1.5 * Math.Sin(rad))), false);
-                    p.Segments.Add(ls);
+                    p.Segments.Add(new LineSegment(new Point(ActualWidth * (0.5 + 1.5 * Math.Cos(rad)), ActualHeight * (0.5 + 1.5 * Math.Sin(rad))), false));
                 }
 
                 lines.Figures.Add(p);
 
                 // Intersecting trims the fan to the ellipse, giving the slice.
-                CombinedGeometry combined = new CombinedGeometry(GeometryCombineMode.Intersect, lines, cir);
-
-                _geometry = combined;
+                _geometry = new CombinedGeometry(GeometryCombineMode.Intersect, lines, cir);
                 return _geometry;
             }
         }

@@ -47,10 +47,9 @@ namespace CalbeNia.WPF.SelleVanControls
 
             if (_viewer != null)
             {
-                TranslateTransform tt = new TranslateTransform();
                 // Replaces the viewer's RenderTransform, which is what the casts to
                 // TranslateTransform below rely on.
-                _viewer.RenderTransform = tt;
+                _viewer.RenderTransform = new TranslateTransform();
             }
         }
 

@@ -52,10 +52,8 @@ namespace CalbeNia.WPF.SelleVanControls
             if (scrollBar != null)
             {
                 scrollBar.SmallChange = 0.01;
-                double tempvalue=itemX;
-                double tempduration=1500;
 
-                scrollBar.BeginAnimation(System.Windows.Controls.Primitives.ScrollBar.ValueProperty, MakeAnimation(tempvalue, tempduration, null));
+                scrollBar.BeginAnimation(System.Windows.Controls.Primitives.ScrollBar.ValueProperty, MakeAnimation(itemX, 1500, null));
             }
         }
 
