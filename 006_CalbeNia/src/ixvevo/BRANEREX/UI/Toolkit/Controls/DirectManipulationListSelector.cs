@@ -308,7 +308,7 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
         /// </summary>
         public object SelectedItem
         {
-            get { return (object)GetValue(SelectedItemProperty); }
+            get { return GetValue(SelectedItemProperty); }
             set { SetValue(SelectedItemProperty, value); }
 
         }
