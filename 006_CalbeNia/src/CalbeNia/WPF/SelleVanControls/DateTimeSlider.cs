@@ -206,11 +206,11 @@ namespace CalbeNia.WPF.SelleVanControls
         protected void DataPreparation()
         {
             double width = ActualWidth;
-            long tim = TimeSpan.FromMinutes(TimeIntervalMinutes).Ticks;
+            long intervalTicks = TimeSpan.FromMinutes(TimeIntervalMinutes).Ticks;
             // Pixels per tick times the interval's ticks. Example: a 30-minute interval is
             // 18,000,000,000 ticks; with a 6-hour frame of 216,000,000,000 ticks on a 600-pixel
             // slider, ZoomerWidth = 600 × 18e9 / 216e9 = 50.
-            ZoomerWidth = (FrameLengthInTicks == 0) ? 0 : width * tim / FrameLengthInTicks;
+            ZoomerWidth = (FrameLengthInTicks == 0) ? 0 : width * intervalTicks / FrameLengthInTicks;
 
             // Guards the division and modulo by ValueFrequency below.
             if (ValueFrequency <= 0)

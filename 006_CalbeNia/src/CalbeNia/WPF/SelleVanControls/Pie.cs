@@ -121,13 +121,13 @@ namespace CalbeNia.WPF.SelleVanControls
                 // angleEnd 180, minValue 0, maxValue 100, value 50 and value2 0 give a slice from
                 // 0 to 90 degrees; WPF's Y axis points down, so angles grow clockwise from the
                 // positive X axis.
-                double angle = angleBegin + (angleEnd - angleBegin) * (value2 - minValue) / (maxValue - minValue);
-                double e = angleBegin + (angleEnd - angleBegin) * (value - minValue) / (maxValue - minValue);
+                double startAngle = angleBegin + (angleEnd - angleBegin) * (value2 - minValue) / (maxValue - minValue);
+                double endAngle = angleBegin + (angleEnd - angleBegin) * (value - minValue) / (maxValue - minValue);
 
                 PathGeometry lines = new PathGeometry();
                 EllipseGeometry cir = new EllipseGeometry(new Rect(0, 0, ActualWidth, ActualHeight));
-                PathFigure p = new PathFigure();
-                p.StartPoint = new Point(ActualWidth / 2, ActualHeight / 2);
+                PathFigure figure = new PathFigure();
+                figure.StartPoint = new Point(ActualWidth / 2, ActualHeight / 2);
 
                 // Five points split the sweep into four chords. Each point lies 1.5 element widths
                 // from the centre, three times the ellipse's radius, so a chord spanning even 90
@@ -135,12 +135,12 @@ namespace CalbeNia.WPF.SelleVanControls
                 // rim everywhere.
                 for (int i = 0; i <= 4; i++)
                 {
-                    double rad = (Math.PI * (angle + i / 4.0 * (e - angle))) / 180;
+                    double rad = (Math.PI * (startAngle + i / 4.0 * (endAngle - startAngle))) / 180;
                     // Segments are not stroked; the open figure is treated as closed when filled.
-                    p.Segments.Add(new LineSegment(new Point(ActualWidth * (0.5 + 1.5 * Math.Cos(rad)), ActualHeight * (0.5 + 1.5 * Math.Sin(rad))), false));
+                    figure.Segments.Add(new LineSegment(new Point(ActualWidth * (0.5 + 1.5 * Math.Cos(rad)), ActualHeight * (0.5 + 1.5 * Math.Sin(rad))), false));
                 }
 
-                lines.Figures.Add(p);
+                lines.Figures.Add(figure);
 
                 // Intersecting trims the fan to the ellipse, giving the slice.
                 _geometry = new CombinedGeometry(GeometryCombineMode.Intersect, lines, cir);

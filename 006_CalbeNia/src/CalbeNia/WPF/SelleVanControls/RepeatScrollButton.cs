@@ -30,7 +30,7 @@ namespace CalbeNia.WPF.SelleVanControls
         private bool _animating = false;
         private RoutedCommand _scrollCommand = null;
         private SlingScrollViewer _viewer = null;
-        private double _newOffset;
+        private double _translationX;
 
         #endregion
         #region Overrides
@@ -99,9 +99,9 @@ namespace CalbeNia.WPF.SelleVanControls
                 // Takes the current translation, clears the animation so X returns to its base
                 // value, then moves the scroll offset by the opposite amount so the content stays
                 // in place. Example: an X of −30 at offset 100 scrolls to 130.
-                _newOffset = ((TranslateTransform)_viewer.RenderTransform).X;
+                _translationX = ((TranslateTransform)_viewer.RenderTransform).X;
                 _viewer.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
-                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _newOffset);
+                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _translationX);
                 _animating = false;
             }
         }
@@ -110,9 +110,9 @@ namespace CalbeNia.WPF.SelleVanControls
         {
             if (_animating)
             {
-                // Same settlement at completion, using the amount held in _newOffset.
+                // Same settlement at completion, using the amount held in _translationX.
                 _viewer.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
-                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _newOffset);
+                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _translationX);
                 _animating = false;
             }
         }

@@ -220,26 +220,26 @@ namespace CalbeNia.WPF.SelleVanControls
 			// Maps depth onto a quarter sine. Depth 0 gives sin(-pi/2)+1 = 0, full depth 300 gives
 			// 400, and 150 gives about 117, so speed starts gently and grows steepest near the
 			// control's edge. A depth of -200 gives 200, which is negated below.
-			double radarS = (curScrollStep / SCROLL_AREA_WIDTH) * Math.PI / 2;
-			radarS -= Math.PI / 2;
+			double radians = (curScrollStep / SCROLL_AREA_WIDTH) * Math.PI / 2;
+			radians -= Math.PI / 2;
 
-			double curSrollStep = MAX_SCROLL_SPEED * (Math.Sin(radarS) + 1);
+			double scrollSpeed = MAX_SCROLL_SPEED * (Math.Sin(radians) + 1);
 			if (curScrollStep < 0)
 			{
-				curSrollStep *= -1;
+				scrollSpeed *= -1;
 			}
 
-			return curSrollStep;
+			return scrollSpeed;
 		}
 
 		private double CalcScrollStepLinear(double curScrollStep)
 		{
-			double radarS = (curScrollStep / SCROLL_AREA_WIDTH) * Math.PI / 2;
-			radarS -= Math.PI / 2;
+			double radians = (curScrollStep / SCROLL_AREA_WIDTH) * Math.PI / 2;
+			radians -= Math.PI / 2;
 
-			double curSrollStep = MAX_SCROLL_SPEED * (Math.Sin(radarS) + 1);
+			double scrollSpeed = MAX_SCROLL_SPEED * (Math.Sin(radians) + 1);
 
-			return curSrollStep;
+			return scrollSpeed;
 		}
 
 		protected override void OnSelectionChanged(SelectionChangedEventArgs e)
