@@ -94,9 +94,9 @@ namespace CalbeNia.WPF.SelleVanControls
 				SetValue(TicksLabelsProperty, value);
 				// E.g. "Low,Mid,High" gives MinLabel "Low" and MaxLabel "High"; like the check
 				// above, this runs only when the CLR setter is used.
-				string[] L = (TicksLabels ?? "").Split(',');
-				MinLabel = L.Length > 0 ? L[0] : "";
-				MaxLabel = L.Length > 0 ? L[L.Length - 1] : "";
+				string[] labels = (TicksLabels ?? "").Split(',');
+				MinLabel = labels.Length > 0 ? labels[0] : "";
+				MaxLabel = labels.Length > 0 ? labels[labels.Length - 1] : "";
 			}
 		}
 
@@ -127,23 +127,23 @@ namespace CalbeNia.WPF.SelleVanControls
 
 		protected void StartElementAnimation(string ElementName, string AnimationName)
 		{
-			var E = this.GetTemplateChild(ElementName) as FrameworkElement;
-			if (E != null)
+			var element = this.GetTemplateChild(ElementName) as FrameworkElement;
+			if (element != null)
 			{
-				Storyboard Anim = GetCurrentStoryboard(ElementName, AnimationName);
-				if (Anim != null)
+				Storyboard storyboard = GetCurrentStoryboard(ElementName, AnimationName);
+				if (storyboard != null)
 				{
-					E.BeginStoryboard(Anim);
+					element.BeginStoryboard(storyboard);
 				}
 			}
 		}
 
 		public void SetElementWidthTo(string ElementName, double widthValue)
 		{
-			var E = this.GetTemplateChild(ElementName) as FrameworkElement;
-			if (E != null)
+			var element = this.GetTemplateChild(ElementName) as FrameworkElement;
+			if (element != null)
 			{
-				E.Width = widthValue;
+				element.Width = widthValue;
 			}
 		}
 
@@ -218,8 +218,8 @@ namespace CalbeNia.WPF.SelleVanControls
 					int n = Ticks.IndexOf(value);
 					if (n < System.Int32.MaxValue && n > -1)
 					{
-						var L = TicksLabels.Split(',');
-						text = L.Length > n ? L[n] : "";
+						var labels = TicksLabels.Split(',');
+						text = labels.Length > n ? labels[n] : "";
 					}
 				}
 				else
@@ -273,11 +273,11 @@ namespace CalbeNia.WPF.SelleVanControls
 		{
 			if (NameElement != null)
 			{
-				var E = GetTemplateChild(NameElement) as FrameworkElement;
-				if (E != null)
+				var element = GetTemplateChild(NameElement) as FrameworkElement;
+				if (element != null)
 				{
-					var St = E.Resources[NameStoryboard] as Storyboard;
-					if (St != null) return St;
+					var storyboard = element.Resources[NameStoryboard] as Storyboard;
+					if (storyboard != null) return storyboard;
 				}
 			}
 			// Falls back to application-wide resources when the element is missing or lacks the
