@@ -165,7 +165,7 @@ namespace CalbeNia.WPF.SelleVanControls
             _pageClipTitle = (this.GetTemplateChild(PageClipTitleElementName) as CNSPageClipTitle);
             AddCNSPageEventHandlers(_pageClipTitle);
             if (_pageClipTitle != null)
-                _pageClipTitle.Share += new EventHandler(_pageClipTitle_Upload);
+                _pageClipTitle.Share += new EventHandler(_pageClipTitle_Share);
 
             _pageClipWIO = (this.GetTemplateChild(PageClipWIOElementName) as CNSPageClipWIO);
             AddCNSPageEventHandlers(_pageClipWIO);            
@@ -199,7 +199,7 @@ namespace CalbeNia.WPF.SelleVanControls
                 CNSSkip(this, new EventArgs());
         }
 
-        void _pageClipTitle_Upload(object sender, EventArgs e)
+        void _pageClipTitle_Share(object sender, EventArgs e)
         {
             if (StateShare != null)
                 StateShare(this, new EventArgs());

@@ -91,8 +91,8 @@ namespace CalbeNia.WPF.SelleVanControls
             }
             // Relative paths are resolved against the directory of the executing assembly;
             // Path.Combine returns a rooted path unchanged.
-            string name = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            _flashWrapper.LoadMovie(Path.Combine(name, path));
+            string directory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            _flashWrapper.LoadMovie(Path.Combine(directory, path));
         }
 
         /// <summary>

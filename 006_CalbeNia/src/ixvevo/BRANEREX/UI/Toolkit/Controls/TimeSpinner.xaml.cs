@@ -116,11 +116,11 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
             Spinner.SelectedIndex = -1;
 
             //setup the popolater, populate it, and set it to hte appropriate value
-            RadioButton c = e.Source as RadioButton;
+            RadioButton button = e.Source as RadioButton;
 
-            if (c != null)
+            if (button != null)
             {
-                switch (c.Name)
+                switch (button.Name)
                 {
                     case "hourSpinner":
                         SpinnerPopupHolder.PlacementTarget = hourSpinner;

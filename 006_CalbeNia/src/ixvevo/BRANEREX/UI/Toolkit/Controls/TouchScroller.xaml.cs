@@ -122,7 +122,7 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
         private double _speedFalloff = .9;
         private double _speedModifier = 75;
         private int _numVisibleItems;
-        private int _numItemsForScolling;
+        private int _numItemsForScrolling;
         private int _centerItem = 0;
         private int _childCounter = 0;
         private bool _mouseMoved = false;
@@ -513,10 +513,10 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
             _visibleWidth = Application.Current.MainWindow.Width;
             _centerOffset = _visibleWidth * .5 - ChildSize.Width * .5;
             _numVisibleItems = (int)(_visibleWidth / ChildSize.Width);
-            _numItemsForScolling = _numVisibleItems + 2;
+            _numItemsForScrolling = _numVisibleItems + 2;
             _centerItem = (int)Math.Round(((_visibleWidth / ChildSize.Width) * .5));
             _childCounter = 0;
-            if (_numItemsForScolling <= InternalChildren.Count)
+            if (_numItemsForScrolling <= InternalChildren.Count)
             {
                 foreach (UIElement child in InternalChildren)
                 {
