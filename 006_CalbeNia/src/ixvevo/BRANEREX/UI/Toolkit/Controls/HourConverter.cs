@@ -15,10 +15,10 @@ namespace ixvevo.BRANEREX.UI.Toolkit.Controls
                 return hour.ToString("0#");
             else
             {
-                int anotherHour = hour - 1;
-                if (anotherHour < 0)
-                    anotherHour += 24;
-                return ((anotherHour % 12) + 1).ToString();
+                int previousHour = hour - 1;
+                if (previousHour < 0)
+                    previousHour += 24;
+                return ((previousHour % 12) + 1).ToString();
             }
         }
 
