@@ -24,8 +24,7 @@ namespace CalbeNia.WPF.SelleVanControls
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            ClipNSlingState State = (ClipNSlingState)value;
-            return State;
+            return (ClipNSlingState)value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -166,7 +165,7 @@ namespace CalbeNia.WPF.SelleVanControls
             _pageClipTitle = (this.GetTemplateChild(PageClipTitleElementName) as CNSPageClipTitle);
             AddCNSPageEventHandlers(_pageClipTitle);
             if (_pageClipTitle != null)
-                _pageClipTitle.Share += new EventHandler(_pageClipTitle_Upload);
+                _pageClipTitle.Share += new EventHandler(_pageClipTitle_Share);
 
             _pageClipWIO = (this.GetTemplateChild(PageClipWIOElementName) as CNSPageClipWIO);
             AddCNSPageEventHandlers(_pageClipWIO);            
@@ -200,7 +199,7 @@ namespace CalbeNia.WPF.SelleVanControls
                 CNSSkip(this, new EventArgs());
         }
 
-        void _pageClipTitle_Upload(object sender, EventArgs e)
+        void _pageClipTitle_Share(object sender, EventArgs e)
         {
             if (StateShare != null)
                 StateShare(this, new EventArgs());

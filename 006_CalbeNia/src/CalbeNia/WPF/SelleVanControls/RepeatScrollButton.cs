@@ -1,7 +1,7 @@
 /*
  * Repeat button that steps a SlingScrollViewer by one item instead of running its command. At
  * initialization it takes the viewer from CommandTarget and the direction from the command's name.
- * Each click while fully opaque calls SelectPreviosItem or SelectNextItem. It installs a
+ * Each click while fully opaque calls SelectPreviousItem or SelectNextItem. It installs a
  * TranslateTransform on the viewer; BreakAnimation and AnimationCompleted fold any leftover
  * horizontal translation back into the scroll offset.
  */
@@ -30,7 +30,7 @@ namespace CalbeNia.WPF.SelleVanControls
         private bool _animating = false;
         private RoutedCommand _scrollCommand = null;
         private SlingScrollViewer _viewer = null;
-        private double _newOffset;
+        private double _translationX;
 
         #endregion
         #region Overrides
@@ -47,10 +47,9 @@ namespace CalbeNia.WPF.SelleVanControls
 
             if (_viewer != null)
             {
-                TranslateTransform tt = new TranslateTransform();
                 // Replaces the viewer's RenderTransform, which is what the casts to
                 // TranslateTransform below rely on.
-                _viewer.RenderTransform = tt;
+                _viewer.RenderTransform = new TranslateTransform();
             }
         }
 
@@ -69,7 +68,7 @@ namespace CalbeNia.WPF.SelleVanControls
                 BreakAnimation();
                 if (_scrollCommand.Name == "LineLeft")
                 {
-                    _viewer.SelectPreviosItem();
+                    _viewer.SelectPreviousItem();
                 }
                 else if (_scrollCommand.Name == "LineRight")
                 {
@@ -100,9 +99,9 @@ namespace CalbeNia.WPF.SelleVanControls
                 // Takes the current translation, clears the animation so X returns to its base
                 // value, then moves the scroll offset by the opposite amount so the content stays
                 // in place. Example: an X of −30 at offset 100 scrolls to 130.
-                _newOffset = ((TranslateTransform)_viewer.RenderTransform).X;
+                _translationX = ((TranslateTransform)_viewer.RenderTransform).X;
                 _viewer.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
-                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _newOffset);
+                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _translationX);
                 _animating = false;
             }
         }
@@ -111,9 +110,9 @@ namespace CalbeNia.WPF.SelleVanControls
         {
             if (_animating)
             {
-                // Same settlement at completion, using the amount held in _newOffset.
+                // Same settlement at completion, using the amount held in _translationX.
                 _viewer.RenderTransform.BeginAnimation(TranslateTransform.XProperty, null);
-                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _newOffset);
+                _viewer.ScrollToHorizontalOffset(_viewer.HorizontalOffset - _translationX);
                 _animating = false;
             }
         }
