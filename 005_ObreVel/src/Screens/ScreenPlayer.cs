@@ -231,11 +231,11 @@ namespace ObreVel.Screens
 		/// <summary>
 		/// Watches the specified check configured.
 		/// </summary>
-		/// <param name="checckConfigured">if set to true [check configured].</param>
+		/// <param name="checkConfigured">if set to true [check configured].</param>
 		/// <returns>True if screen is allowed to play</returns>
-		public bool Watch(bool checckConfigured)
+		public bool Watch(bool checkConfigured)
 		{
-			return Watch(_ixdarelDirectory.SelectIxdarel, checckConfigured);
+			return Watch(_ixdarelDirectory.SelectIxdarel, checkConfigured);
 		}
 
 		/// <summary>
@@ -1072,7 +1072,7 @@ namespace ObreVel.Screens
 			PagePlaybackControl pagePlaybackControl = GetTemplateChild("PART_PagePlaybackControl") as PagePlaybackControl;
 			if (pagePlaybackControl != null)
 			{
-				bool playVideoResorceIsAccessible = pagePlayVideo != null && pagePlayVideo.Player != null;
+				bool playVideoResourceIsAccessible = pagePlayVideo != null && pagePlayVideo.Player != null;
 				bool useRemoteControls = false;
 				if (pageRemoteControl != null)
 				{
@@ -1080,7 +1080,7 @@ namespace ObreVel.Screens
 					useRemoteControls = remote != null && remote.NativeWidth > 0 && remote.NativeHeight > 0;
 				}
 
-				pagePlaybackControl.IsRemoteEnabled = playVideoResorceIsAccessible && useRemoteControls;
+				pagePlaybackControl.IsRemoteEnabled = playVideoResourceIsAccessible && useRemoteControls;
 
 				if (!pagePlaybackControl.IsRemoteEnabled)
 				{
