@@ -37,7 +37,7 @@ namespace ObreVel.Managers
 
         #region Public Properties
 
-        private static Dictionary<string, WebRequest> _imageDowloadRequests = new Dictionary<string, WebRequest>();
+        private static Dictionary<string, WebRequest> _imageDownloadRequests = new Dictionary<string, WebRequest>();
 
         public string BaseUri
         {
@@ -89,11 +89,11 @@ namespace ObreVel.Managers
                 return;
             }
 
-            if (!_imageDowloadRequests.ContainsKey(_cachedImageName))
+            if (!_imageDownloadRequests.ContainsKey(_cachedImageName))
             {
                 _downloadRequest = WebRequest.Create(BaseUri);
                 _downloadRequest.BeginGetResponse(new System.AsyncCallback(OnImageFileDownloadingFinished), this);
-                _imageDowloadRequests.Add(_cachedImageName, _downloadRequest);
+                _imageDownloadRequests.Add(_cachedImageName, _downloadRequest);
             }
 
         }
@@ -104,14 +104,14 @@ namespace ObreVel.Managers
             {
 
                 WebResponse response = _downloadRequest.EndGetResponse(result);
-                Stream str = response.GetResponseStream();
+                Stream responseStream = response.GetResponseStream();
 
                 FileStream fileStream = new FileStream(Utils.Instance.GetLocationPath() + "\\EPGLogosCaching\\" + _cachedImageName, FileMode.CreateNew);
                 byte[] data = new byte[2000];
-                int rez;
-                while ((rez = str.Read(data,0,2000)) > 0)
+                int bytesRead;
+                while ((bytesRead = responseStream.Read(data,0,2000)) > 0)
                 {
-                    fileStream.Write(data, 0, rez);
+                    fileStream.Write(data, 0, bytesRead);
                 }
                 fileStream.Flush();
                 fileStream.Close();
