@@ -143,7 +143,7 @@ namespace ObreVel.Managers
 
         private static void BaseUriChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((d as ImagesManager) as ImagesManager).BaseUriChanged();
+            (d as ImagesManager).BaseUriChanged();
         }
 
         private WebRequest _downloadRequest;
