@@ -154,9 +154,9 @@ namespace ObreVel.Managers
 
         public void UpdateObject(object sender)
         {
-            SettingsGroup findedObject;
-            if (groups.TryGetValue(sender, out findedObject))
-                findedObject.OnSave(storage);
+            SettingsGroup group;
+            if (groups.TryGetValue(sender, out group))
+                group.OnSave(storage);
         }
 
         public void SaveToFile(string FileName)
