@@ -63,16 +63,16 @@ namespace ObreVel.Screens
         /// <summary>
         /// Calculates cached element name for SetVisible. Cached element is hided when another screen is shown.
         /// </summary>
-        /// <param name="obj"></param>
-        protected void SetCurrentNameElementByVisibility(FrameworkElement obj, String elementName)
+        /// <param name="element"></param>
+        protected void SetCurrentNameElementByVisibility(FrameworkElement element, String elementName)
         {            
             // A visible element becomes the cached name and a hidden one clears it. With no
             // element, the current name is dropped only when it equals elementName.
-            if (obj != null)
+            if (element != null)
             {
-                if (obj.Visibility == System.Windows.Visibility.Visible)
+                if (element.Visibility == System.Windows.Visibility.Visible)
                 {
-                    _cachedElementName = obj.Name;
+                    _cachedElementName = element.Name;
                 }
                 else
                 {
@@ -90,11 +90,11 @@ namespace ObreVel.Screens
         /// Same as the visibility variant, except the element's name is cached whatever its
         /// visibility.
         /// </summary>
-        protected void SetCurrentNameElement(FrameworkElement obj, String elementName)
+        protected void SetCurrentNameElement(FrameworkElement element, String elementName)
         {
-            if (obj != null)
+            if (element != null)
             {
-                _cachedElementName = obj.Name;
+                _cachedElementName = element.Name;
             }
             else
             {
@@ -111,10 +111,10 @@ namespace ObreVel.Screens
         {
             if (NameElement != null)
             {
-                FrameworkElement obj = GetTemplateChild(NameElement) as FrameworkElement;
-                if (obj != null)
+                FrameworkElement element = GetTemplateChild(NameElement) as FrameworkElement;
+                if (element != null)
                 {
-                    Storyboard stb = obj.Resources[NameStoryboard] as Storyboard;
+                    Storyboard stb = element.Resources[NameStoryboard] as Storyboard;
                     if (stb != null)
                         return stb;
                 }
@@ -201,13 +201,13 @@ namespace ObreVel.Screens
 
         private void BreakAnimation(String ElementName)
         {
-            UserControl obj = GetTemplateChild(ElementName) as UserControl;
-            if (obj != null)
+            UserControl element = GetTemplateChild(ElementName) as UserControl;
+            if (element != null)
             {
                 // Passing null removes the running Margin and Opacity animations, so both
                 // properties return to their base values.
-                obj.BeginAnimation(Panel.MarginProperty, null);
-                obj.BeginAnimation(UIElement.OpacityProperty, null);
+                element.BeginAnimation(Panel.MarginProperty, null);
+                element.BeginAnimation(UIElement.OpacityProperty, null);
             }
         }
         
