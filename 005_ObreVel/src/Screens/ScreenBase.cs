@@ -120,8 +120,7 @@ namespace ObreVel.Screens
                 }
             }
 
-            Storyboard st = Application.Current.Resources[NameStoryboard] as Storyboard;
-            return st;
+            return Application.Current.Resources[NameStoryboard] as Storyboard;
         }
 
         protected virtual void SetVisible(String ElementName)
