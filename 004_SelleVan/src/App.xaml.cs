@@ -243,8 +243,8 @@ namespace SelleVan
 			if (slingDir != null)
 			{
 				slingDir.IxdarelList.IxdarelAutoUpdateProperties = true;
-				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshInterval = 3000; // 3 Seconds
-				SlingDirectoryXAML.SlingCore.Ixdareles.LANDiscoveryTimeout = 1000; // 1 second of inactivity, then port knocking stops
+				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshInterval = DefinedValues.DISCOVERY_INTERVAL; // 3 Seconds
+				SlingDirectoryXAML.SlingCore.Ixdareles.LANDiscoveryTimeout = DefinedValues.DISCOVERY_TIMEOUT; // 1 second of inactivity, then port knocking stops
 				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshEnabled = true;
 			}
 			Utils.ProcessEvents();
