@@ -91,8 +91,8 @@ namespace SelleVan
 		private void CheckResources()
 		{
 			// Check if this is the first use. Then copy resources from Program Files to Local Application Data.
-			string test = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
-			if (!File.Exists(test))
+			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
+			if (!File.Exists(settingsPath))
 			{
 				//Copy necessary files from Program Files to Local Application Data
 				string sourceDirName = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + DefinedValues.INIT_DATA_PATH;
