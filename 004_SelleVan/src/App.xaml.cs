@@ -189,9 +189,7 @@ namespace SelleVan
 			// Lets do the app init here
 			try
 			{
-				Dispatcher disp = this.Dispatcher;
-
-				disp.Invoke(DispatcherPriority.ApplicationIdle, new TaskDelegate(() =>
+				this.Dispatcher.Invoke(DispatcherPriority.ApplicationIdle, new TaskDelegate(() =>
 				{
 					InitializeResources();
 
