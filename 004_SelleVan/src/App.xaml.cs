@@ -440,7 +440,7 @@ namespace SelleVan
 		/// Subscribe to Assemble Resolve event to enable loading resources in if they are not in the default
 		/// location.
 		/// </summary>
-		private void SubscribeAssembleResolve()
+		private void SubscribeAssemblyResolve()
 		{
 			AppDomain domain = AppDomain.CurrentDomain;
 			domain.AssemblyResolve += new System.ResolveEventHandler(currentDomain_AssemblyResolve);
