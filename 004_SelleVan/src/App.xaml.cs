@@ -91,8 +91,8 @@ namespace SelleVan
 		private void CheckResources()
 		{
 			// Check if this is the first use. Then copy resources from Program Files to Local Application Data.
-			string test = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
-			if (!File.Exists(test))
+			string settingsPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + DefinedValues.APP_NAME_PATH + DefinedValues.GLOBAL_SETTINGS_FILE;
+			if (!File.Exists(settingsPath))
 			{
 				//Copy necessary files from Program Files to Local Application Data
 				string sourceDirName = Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles) + DefinedValues.INIT_DATA_PATH;
@@ -189,9 +189,7 @@ namespace SelleVan
 			// Lets do the app init here
 			try
 			{
-				Dispatcher disp = this.Dispatcher;
-
-				disp.Invoke(DispatcherPriority.ApplicationIdle, new TaskDelegate(() =>
+				this.Dispatcher.Invoke(DispatcherPriority.ApplicationIdle, new TaskDelegate(() =>
 				{
 					InitializeResources();
 
@@ -243,8 +241,8 @@ namespace SelleVan
 			if (slingDir != null)
 			{
 				slingDir.IxdarelList.IxdarelAutoUpdateProperties = true;
-				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshInterval = 3000; // 3 Seconds
-				SlingDirectoryXAML.SlingCore.Ixdareles.LANDiscoveryTimeout = 1000; // 1 second of inactivity, then port knocking stops
+				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshInterval = DefinedValues.DISCOVERY_INTERVAL; // 3 Seconds
+				SlingDirectoryXAML.SlingCore.Ixdareles.LANDiscoveryTimeout = DefinedValues.DISCOVERY_TIMEOUT; // 1 second of inactivity, then port knocking stops
 				SlingDirectoryXAML.SlingCore.Ixdareles.LANAutoRefreshEnabled = true;
 			}
 			Utils.ProcessEvents();
@@ -442,7 +440,7 @@ namespace SelleVan
 		/// Subscribe to Assemble Resolve event to enable loading resources in if they are not in the default
 		/// location.
 		/// </summary>
-		private void SubscribeAssembleResolve()
+		private void SubscribeAssemblyResolve()
 		{
 			AppDomain domain = AppDomain.CurrentDomain;
 			domain.AssemblyResolve += new System.ResolveEventHandler(currentDomain_AssemblyResolve);
