@@ -234,14 +234,14 @@ namespace ObreVel.Core
                         // 1.777 is 16 divided by 9 cut to three decimals, and 1.333 below is 4
                         // divided by 3 cut the same way.
                         WindowProportion = 1.777;
-                        WidthAspect = 16.0;
-                        HeightAspect = 9.0;
+                        WidthAspect = HD_WIDTH_ASPECT_VALUE;
+                        HeightAspect = HD_HEIGHT_ASPECT_VALUE;
                     }
                     else
                     {
                         WindowProportion = 1.333;
-                        WidthAspect = 4.0;
-                        HeightAspect = 3.0;    
+                        WidthAspect = DEFAULT_WIDTH_ASPECT_VALUE;
+                        HeightAspect = DEFAULT_HEIGHT_ASPECT_VALUE;    
                     }
 
                     break;
@@ -253,13 +253,13 @@ namespace ObreVel.Core
 
                 case VideoZoom.Pillarbox:
                     WindowProportion = 1.333;
-                    WidthAspect = 4.0;
-                    HeightAspect = 3.0;
+                    WidthAspect = DEFAULT_WIDTH_ASPECT_VALUE;
+                    HeightAspect = DEFAULT_HEIGHT_ASPECT_VALUE;
                     break;
                 case VideoZoom.Windowbox:
                     WindowProportion = 1.333;
-                    WidthAspect = 4.0;
-                    HeightAspect = 3.0;
+                    WidthAspect = DEFAULT_WIDTH_ASPECT_VALUE;
+                    HeightAspect = DEFAULT_HEIGHT_ASPECT_VALUE;
                     break;
                 case VideoZoom.Anamorphic:
                     WindowProportion = 1.777;
