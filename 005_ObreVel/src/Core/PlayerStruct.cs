@@ -1153,8 +1153,8 @@ namespace ObreVel.Core
       {
         settings.EncodingType = StreamEncodingType.Manual;
       }
-      else if ((int)newSettings.VideoResolutionLocal == 512 &&
-               (int)newSettings.VideoResolutionInternet == 512)
+      else if (newSettings.VideoResolutionLocal == StreamVideoResolution.Video640x240 &&
+               newSettings.VideoResolutionInternet == StreamVideoResolution.Video640x240)
       {
         settings.EncodingType = StreamEncodingType.NextGenSling;
       }
