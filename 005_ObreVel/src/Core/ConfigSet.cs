@@ -28,7 +28,7 @@ namespace ObreVel.Core
         private string _baseUrl = "";
         private string _epgService = "";
         private string _login = "";
-        private string _irRepositotyService = "";
+        private string _irRepositoryService = "";
         private string _setupAssistant = "";
         private string _epgGridRest = "";
         private string _forgotPassword = "";
@@ -64,7 +64,7 @@ namespace ObreVel.Core
         public void Update()
         {
             WebRequest request = WebRequest.Create(ConfigSettings.ConfigSetUrl);
-            AppendProxyInfoToReuqest(request);
+            AppendProxyInfoToRequest(request);
 
             try
             {
@@ -84,22 +84,22 @@ namespace ObreVel.Core
         /// Same proxy rule as in AccountManagerRest: a WebProxy with decrypted credentials when
         /// direct connection is off, otherwise Proxy is null so no proxy is used.
         /// </summary>
-        private void AppendProxyInfoToReuqest(WebRequest webRequest)
+        private void AppendProxyInfoToRequest(WebRequest webRequest)
         {
             // apply proxy
             if (!SelleVanSettings.Default.IsServicesDirectConnection)
             {
-                WebProxy pr = new WebProxy();
+                WebProxy proxy = new WebProxy();
 
                 // set uri
-                pr.Address = new Uri(string.Format("HTTP://{0}:{1}",
+                proxy.Address = new Uri(string.Format("HTTP://{0}:{1}",
                     SelleVanSettings.Default.ServicesProxyAddress,
                     SelleVanSettings.Default.ServicesProxyPort));
 
-                pr.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername,
+                proxy.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername,
                     EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"));
 
-                webRequest.Proxy = pr;
+                webRequest.Proxy = proxy;
             }
             else
             {
@@ -191,7 +191,7 @@ namespace ObreVel.Core
 			EpgBase             = DataHelpers.GetChildNodeText(appNode, "epg_base");
             EpgService          = DataHelpers.GetChildNodeText(appNode, "epg_service");
             Login               = DataHelpers.GetChildNodeText(appNode, "login");
-            IrRepositotyService = DataHelpers.GetChildNodeText(appNode, "ir_repository_service");
+            IrRepositoryService = DataHelpers.GetChildNodeText(appNode, "ir_repository_service");
             EpgGridRest = DataHelpers.GetChildNodeText(appNode, "epg_grid_rest");
         }
 
@@ -299,10 +299,10 @@ namespace ObreVel.Core
             set { _login = value; }
         }
 
-        public string IrRepositotyService
+        public string IrRepositoryService
         {
-            get { return _irRepositotyService; }
-            set { _irRepositotyService = value; }
+            get { return _irRepositoryService; }
+            set { _irRepositoryService = value; }
         }
 
         public string SetupAssistant
