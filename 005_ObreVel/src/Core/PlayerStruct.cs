@@ -405,10 +405,10 @@ namespace ObreVel.Core
         if (!(obj is SelleVanState))
           return false;
 
-        SelleVanState x = (SelleVanState)obj;
+        SelleVanState other = (SelleVanState)obj;
 
-        return this.force == x.force && this.user == x.user && this.account == x.account &&
-               this.password == x.password && this.sessionState == x.sessionState && this.streamState == x.streamState;
+        return this.force == other.force && this.user == other.user && this.account == other.account &&
+               this.password == other.password && this.sessionState == other.sessionState && this.streamState == other.streamState;
       }
 
       public override int GetHashCode()
@@ -948,13 +948,13 @@ namespace ObreVel.Core
         gotoNextState = true;
       }
 
-      RequestCompletedHandler _prev_handler = RequestCompleted;
+      RequestCompletedHandler previousHandler = RequestCompleted;
 
       if (reset && RequestCompleted != null)
       {
         RequestCompleted = handler;
 
-        _prev_handler(this, new PlayerRequestCompletedArgs(PlayerRequestStatus.Cancelled));
+        previousHandler(this, new PlayerRequestCompletedArgs(PlayerRequestStatus.Cancelled));
       }
       else
       {
