@@ -33,8 +33,7 @@ namespace ObreVel.Core
                 foreach (ParameterInfo pi in paramsInfo)
                 {
                     string svalue = args[pi.Name];
-                    Type pType = pi.ParameterType;
-                    par[ind++] = ParseValue(pType, svalue);
+                    par[ind++] = ParseValue(pi.ParameterType, svalue);
                 }
                 return mi.Invoke(obj, par);
             }
@@ -56,9 +55,7 @@ namespace ObreVel.Core
         private static MethodInfo GetMethodInfo(Type type, string name)
         {
             PropertyInfo pi = type.GetProperty(name); // for properties also
-            MethodInfo mi = pi != null ? pi.GetGetMethod() : type.GetMethod(name);
-
-            return mi;
+            return pi != null ? pi.GetGetMethod() : type.GetMethod(name);
         }
 
         /// <summary>

@@ -133,8 +133,7 @@ namespace ObreVel.Core
 
       Player.RedrawViewport();
 
-      System.Drawing.Graphics g = e.Graphics;
-      g.ExcludeClip(videoRect);
+      e.Graphics.ExcludeClip(videoRect);
     }
 
     public WindowsFormsHost GetViewportHost
