@@ -15,7 +15,7 @@ namespace ObreVel.Core
         /// </summary>
         /// <param name="obj">Calling object</param>
         /// <param name="name">Method name</param>
-        /// <param name="argsStr">String of arguments of method, splitted to entries by \n (MSG_SEP), splitted to name-value by \t (ARG_SEP)</param>
+        /// <param name="argsStr">String of arguments of method, splitted to entries by \n (ENTRIES_SEP), splitted to name-value by \t (NAME_VALUE_SEP)</param>
         /// <returns>Method returns object</returns>
         public static object CallMethod(object obj, string name, string argsStr)
         {
@@ -76,16 +76,16 @@ namespace ObreVel.Core
             }
             else if (type == typeof(int))
             {
-                int i = 0;
-                int.TryParse(svalue, out i);
-                val = i;
+                int intValue = 0;
+                int.TryParse(svalue, out intValue);
+                val = intValue;
 
             }
             else if (type == typeof(bool))
             {
-                bool b = false;
-                bool.TryParse(svalue, out b);
-                val = b;
+                bool boolValue = false;
+                bool.TryParse(svalue, out boolValue);
+                val = boolValue;
 
             }
 
