@@ -1152,8 +1152,8 @@ namespace ObreVel.Core
       {
         settings.EncodingType = StreamEncodingType.Manual;
       }
-      else if (newSettings.VideoResolutionLocal == StreamVideoResolution.Video640x240 &&
-               newSettings.VideoResolutionInternet == StreamVideoResolution.Video640x240)
+      else if ((int)newSettings.VideoResolutionLocal == 512 &&
+               (int)newSettings.VideoResolutionInternet == 512)
       {
         settings.EncodingType = StreamEncodingType.NextGenSling;
       }
