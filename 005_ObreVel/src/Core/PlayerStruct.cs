@@ -133,8 +133,7 @@ namespace ObreVel.Core
 
       Player.RedrawViewport();
 
-      System.Drawing.Graphics g = e.Graphics;
-      g.ExcludeClip(videoRect);
+      e.Graphics.ExcludeClip(videoRect);
     }
 
     public WindowsFormsHost GetViewportHost
@@ -405,10 +404,10 @@ namespace ObreVel.Core
         if (!(obj is SelleVanState))
           return false;
 
-        SelleVanState x = (SelleVanState)obj;
+        SelleVanState other = (SelleVanState)obj;
 
-        return this.force == x.force && this.user == x.user && this.account == x.account &&
-               this.password == x.password && this.sessionState == x.sessionState && this.streamState == x.streamState;
+        return this.force == other.force && this.user == other.user && this.account == other.account &&
+               this.password == other.password && this.sessionState == other.sessionState && this.streamState == other.streamState;
       }
 
       public override int GetHashCode()
@@ -948,13 +947,13 @@ namespace ObreVel.Core
         gotoNextState = true;
       }
 
-      RequestCompletedHandler _prev_handler = RequestCompleted;
+      RequestCompletedHandler previousHandler = RequestCompleted;
 
       if (reset && RequestCompleted != null)
       {
         RequestCompleted = handler;
 
-        _prev_handler(this, new PlayerRequestCompletedArgs(PlayerRequestStatus.Cancelled));
+        previousHandler(this, new PlayerRequestCompletedArgs(PlayerRequestStatus.Cancelled));
       }
       else
       {
