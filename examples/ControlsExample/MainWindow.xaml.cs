@@ -13,7 +13,7 @@ namespace ControlsExample
         {
             InitializeComponent();
             assistant.StateNext += delegate { assistant.State = assistant.State + 1; };
-            assistant.StatePrevios += delegate { assistant.State = assistant.State - 1; };
+            assistant.StatePrevious += delegate { assistant.State = assistant.State - 1; };
             assistant.StateShare += delegate { assistant.State = ClipNSlingState.ClipShare; };
             assistant.CNSFinish += delegate { Done("Shared: " + assistant.PageClipTitle.ClipTitle); };
             assistant.CNSSkip += delegate { Done("Shared without extras: " + assistant.PageClipTitle.ClipTitle); };

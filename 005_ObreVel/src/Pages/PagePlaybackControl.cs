@@ -320,7 +320,7 @@ namespace ObreVel.Pages
             if (cnsAssist != null)
             {
                 cnsAssist.StateNext += new EventHandler(cnsAssist_CNSNext);
-                cnsAssist.StatePrevios += new EventHandler(cnsAssist_CNSBack);
+                cnsAssist.StatePrevious += new EventHandler(cnsAssist_CNSBack);
                 cnsAssist.StateShare += new EventHandler(cnsAssist_StateShare);
                 cnsAssist.CNSClose += new EventHandler(cnsAssist_CNSClose);
                 cnsAssist.CNSFinish += new EventHandler(cnsAssist_CNSFinish);

@@ -51,11 +51,11 @@ namespace CalbeNia.WPF.SelleVanControls
 
         /// <summary>
         /// Raised with this control as sender when the intro, mark, thumbnail, title or WIO page
-        /// signals Next; StatePrevios is the matching event for Back on those pages.
+        /// signals Next; StatePrevious is the matching event for Back on those pages.
         /// </summary>
         public event EventHandler StateNext;
 
-        public event EventHandler StatePrevios;
+        public event EventHandler StatePrevious;
 
         /// <summary>
         /// Raised when the title page raises Share.
@@ -69,7 +69,7 @@ namespace CalbeNia.WPF.SelleVanControls
 
         /// <summary>
         /// The share page's Next raises CNSFinish and its Back raises CNSSkip, instead of the
-        /// StateNext and StatePrevios events the other pages use.
+        /// StateNext and StatePrevious events the other pages use.
         /// </summary>
         public event EventHandler CNSFinish;
 
@@ -222,8 +222,8 @@ namespace CalbeNia.WPF.SelleVanControls
  
         private void pageClip_Back(object sender, EventArgs e)
         {
-            if (StatePrevios != null)
-                StatePrevios(this, new EventArgs());
+            if (StatePrevious != null)
+                StatePrevious(this, new EventArgs());
         }
 
         private void pageClip_Next(object sender, EventArgs e)
