@@ -25,10 +25,10 @@ namespace ObreVel.Pages
         /// Mirrors the wizard's mode for template bindings. It is true only after
         /// SetAuthorizationMode and false after the standard or reconfiguration setters.
         /// </summary>
-        public bool AutorizationMode
+        public bool AuthorizationMode
         {
-            get { return (bool)GetValue(AutorizationModeProperty); }
-            set { SetValue(AutorizationModeProperty, value); }
+            get { return (bool)GetValue(AuthorizationModeProperty); }
+            set { SetValue(AuthorizationModeProperty, value); }
         }
 
         #endregion Public properties
@@ -87,7 +87,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword("");
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = true;
+            AuthorizationMode = true;
         }
 
         public void SetStandardMode()
@@ -97,7 +97,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword("");
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetReconfigurationMode(string finderId, string password)
@@ -109,7 +109,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword(password);
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetReconfigurationMode(string ipAddress, int port, string password)
@@ -119,7 +119,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword(password);
             setupWizard.SetIPAddress(ipAddress);
             setupWizard.SetPort(port);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetSessionId(string sessionId)
@@ -189,8 +189,8 @@ namespace ObreVel.Pages
         #region Private properties
         #endregion Private properties
         #region Public dependency properties
-        public static DependencyProperty AutorizationModeProperty =
-            DependencyProperty.Register("AutorizationMode", typeof(bool), typeof(PageAccountsUnderSetupWizard));
+        public static DependencyProperty AuthorizationModeProperty =
+            DependencyProperty.Register("AuthorizationMode", typeof(bool), typeof(PageAccountsUnderSetupWizard));
         #endregion Public dependency properties
         #region Public static properties        
         /// <summary>

@@ -11,8 +11,8 @@ namespace ObreVel.Pages
     public class PageSetupWizard : PageBase
     {
         public static SetupWizard setupWizard = new SetupWizard();
-        public static DependencyProperty AutorizationModeProperty = DependencyProperty.Register("AutorizationMode", typeof(bool), typeof(PageSetupWizard));
-        public bool AutorizationMode { get { return (bool)GetValue(AutorizationModeProperty); } set { SetValue(AutorizationModeProperty, value); } }
+        public static DependencyProperty AuthorizationModeProperty = DependencyProperty.Register("AuthorizationMode", typeof(bool), typeof(PageSetupWizard));
+        public bool AuthorizationMode { get { return (bool)GetValue(AuthorizationModeProperty); } set { SetValue(AuthorizationModeProperty, value); } }
 
         private WinInetInterop winInteropProxy = new WinInetInterop();
 
@@ -62,7 +62,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword("");
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = true;
+            AuthorizationMode = true;
         }
 
         public void SetStandardMode()
@@ -72,7 +72,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword("");
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetReconfigurationMode(string finderId, string password)
@@ -82,7 +82,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword(password);
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetReconfigurationMode(string ipAddress, int port, string password)
@@ -92,7 +92,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword(password);
             setupWizard.SetIPAddress(ipAddress);
             setupWizard.SetPort(port);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetFirstTimeConfigurationMode(string finderId, string password)
@@ -102,7 +102,7 @@ namespace ObreVel.Pages
             setupWizard.SetPassword(password);
             setupWizard.SetIPAddress("");
             setupWizard.SetPort(0);
-            AutorizationMode = false;
+            AuthorizationMode = false;
         }
 
         public void SetSessionId(string sessionId)
