@@ -632,7 +632,7 @@ namespace ObreVel.Controls
             if (channel == null)
                 return;
 
-            this.GotoToRealTime();
+            this.GoToRealTime();
             long nowTime = DateTime.Now.Ticks;
 
             int epgIndex = this.BinarySearch(channel, nowTime);
@@ -659,7 +659,7 @@ namespace ObreVel.Controls
             }
         }
 
-        public void GotoToRealTime()
+        public void GoToRealTime()
         {
             DateTimeTicksPosition = (long)Math.Floor(TimeSpan.FromTicks(DateTime.Now.Ticks).TotalMinutes / 30) * 30 * 60 * TimeSpan.TicksPerSecond;
         }

@@ -54,7 +54,7 @@ namespace ObreVel.Pages
                 if (IsEPGAvailable())
                 {
                     epgControl.EPGDirectory.UpdateEPGData(true);
-                    epgControl.GotoToRealTime();
+                    epgControl.GoToRealTime();
                 }
                 else
                 {
@@ -540,7 +540,7 @@ namespace ObreVel.Pages
             EPGControl epgControl = GetTemplateChild("PART_EPGControl") as EPGControl;
             if (epgControl != null)
             {
-                epgControl.GotoToRealTime();
+                epgControl.GoToRealTime();
             }
         }
 
@@ -637,10 +637,10 @@ namespace ObreVel.Pages
                     epgControl.MaxChannelsView = 18;
                 }
 
-                bool isGotoToRealTimeChannelsList = epgControl.EPGDirectory.OnPageEnter();
-                if (isGotoToRealTimeChannelsList)
+                bool isGoToRealTimeChannelsList = epgControl.EPGDirectory.OnPageEnter();
+                if (isGoToRealTimeChannelsList)
                 {
-                    epgControl.GotoToRealTime();
+                    epgControl.GoToRealTime();
                 }
 
                 epgControl.LoadFavorites(); 
