@@ -41,7 +41,7 @@ namespace ObreVel.Controls
 
         public RemoteControl()
         {
-            IntiateDownloadRequest = true;
+            InitiateDownloadRequest = true;
             AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(RemoteButton_Click));
         }
 
@@ -57,7 +57,7 @@ namespace ObreVel.Controls
         /// <summary>
         /// While true, the page asks for a download of the remote whenever it sets up the remote.
         /// </summary>
-        public bool IntiateDownloadRequest { get; set; }
+        public bool InitiateDownloadRequest { get; set; }
 
         /// <summary>
         /// The size the skin gives the remote; 0 when no remote is shown.

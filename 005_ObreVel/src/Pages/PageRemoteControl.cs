@@ -471,10 +471,10 @@ namespace ObreVel.Pages
                 _remote.RemotesFolder = _remoteDBPath;
                 _remote.DecryptionPassword = "<decryption-password>";
                 _remote.DeviceId = remoteConfigString;
-                // The download handler is only registered while IntiateDownloadRequest is true;
+                // The download handler is only registered while InitiateDownloadRequest is true;
                 // OnRemotesAvaialable turns it off while it reloads so the reload does not
                 // register again.
-                if (_remote.IntiateDownloadRequest == true)
+                if (_remote.InitiateDownloadRequest == true)
                 {
                     _remote.RegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
                     DownloadRemote(remoteConfigString);
@@ -550,10 +550,10 @@ namespace ObreVel.Pages
                 _remote.DeviceId = "";
                 // OnApplyTemplate below reaches InitRemote, which would register this handler
                 // again while the flag is true, so the flag is off during the reload.
-                _remote.IntiateDownloadRequest = false;
+                _remote.InitiateDownloadRequest = false;
                 this.OnApplyTemplate();
                 _remote.UnRegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
-                _remote.IntiateDownloadRequest = true;
+                _remote.InitiateDownloadRequest = true;
             }
         }
 
