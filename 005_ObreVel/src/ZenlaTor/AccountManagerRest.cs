@@ -47,8 +47,8 @@ namespace ObreVel.ZenlaTor
         /// </summary>
         public LogInResult Login(string email, string password, bool openSession)
         {
-            RestRequest reqst = FormLoginRequest(email, password, openSession);
-            RequestResult requestResult = SendRequest(reqst);
+            RestRequest request = FormLoginRequest(email, password, openSession);
+            RequestResult requestResult = SendRequest(request);
 
             return FormLoginResult(requestResult);
         }
@@ -59,9 +59,9 @@ namespace ObreVel.ZenlaTor
         /// </summary>
         public void LoginAsync(string email, string password, bool openSession)
         {
-            RestRequest reqst = FormLoginRequest(email, password, openSession);
-            reqst.RequestCompleted += new EventHandler<SingleEventArgs<RestRequest>>(LoginRequestCompleted);
-            SendRequestAsync(reqst);
+            RestRequest request = FormLoginRequest(email, password, openSession);
+            request.RequestCompleted += new EventHandler<SingleEventArgs<RestRequest>>(LoginRequestCompleted);
+            SendRequestAsync(request);
         }
 
         private void LoginRequestCompleted(Object sender, SingleEventArgs<RestRequest> e)
@@ -104,8 +104,8 @@ namespace ObreVel.ZenlaTor
             // Replace is a plain text swap: a template without the token is used unchanged, and a
             // missing config leaves the URL empty.
             url = url.Replace("<member-id>", userId);
-            RestRequest reqst = new RestRequest(url, RestRequestMethod.Read, ticket);
-            RequestResult response = SendRequest(reqst);
+            RestRequest request = new RestRequest(url, RestRequestMethod.Read, ticket);
+            RequestResult response = SendRequest(request);
 
             return new GetIxdarelesResult(response.ErrorCode, ParseUserIxdareles(response.Data));
         }
@@ -148,8 +148,8 @@ namespace ObreVel.ZenlaTor
             string url = GetMemberIxdarelBindingURL();
             url = url.Replace("<member-id>", userId).Replace("<member-ixdarel-id>", ixdarelId);
 
-            RestRequest reqst = new RestRequest(url, RestRequestMethod.Delete, ticket);
-            RequestResult response = SendRequest(reqst);
+            RestRequest request = new RestRequest(url, RestRequestMethod.Delete, ticket);
+            RequestResult response = SendRequest(request);
 
             return response.ErrorCode;
         }
@@ -163,11 +163,11 @@ namespace ObreVel.ZenlaTor
             string url = GetMemberIxdarelBindingURL();
             url = url.Replace("<member-id>", userId).Replace("<member-ixdarel-id>", ixdarelInfo.Id);
 
-            RestRequest reqst = new RestRequest(url, RestRequestMethod.Create, ticket);
+            RestRequest request = new RestRequest(url, RestRequestMethod.Create, ticket);
 
-            PutIxdarelInfoToRequest(ixdarelInfo, reqst);
-            reqst.Parameters.Remove("finderId"); // remove finderId, so that it is possible to modify finderId to null in service
-            RequestResult response = SendRequest(reqst);
+            PutIxdarelInfoToRequest(ixdarelInfo, request);
+            request.Parameters.Remove("finderId"); // remove finderId, so that it is possible to modify finderId to null in service
+            RequestResult response = SendRequest(request);
 
             return response.ErrorCode;
         }
@@ -181,11 +181,11 @@ namespace ObreVel.ZenlaTor
             string url = GetMemberIxdarelesURL();
             url = url.Replace("<member-id>", userId);
 
-            RestRequest reqst = new RestRequest(url, RestRequestMethod.Update, ticket);
+            RestRequest request = new RestRequest(url, RestRequestMethod.Update, ticket);
 
-            PutIxdarelInfoToRequest(ixdarelInfo, reqst);
+            PutIxdarelInfoToRequest(ixdarelInfo, request);
 
-            RequestResult response = SendRequest(reqst);
+            RequestResult response = SendRequest(request);
 
             return response.ErrorCode;
         }
@@ -225,7 +225,7 @@ namespace ObreVel.ZenlaTor
             restRequest.Parameters.Add("password", password);
 
             // Within this class, only the login request gets the user's proxy settings.
-            AppendProxyInfoToReuqest(restRequest);
+            AppendProxyInfoToRequest(restRequest);
 
             return restRequest;
         }
@@ -234,7 +234,7 @@ namespace ObreVel.ZenlaTor
         /// When direct connection is off, builds a WebProxy from the stored address, port, user
         /// name and decrypted password. Otherwise the Proxy is explicitly cleared.
         /// </summary>
-        private void AppendProxyInfoToReuqest(RestRequest webRequest)
+        private void AppendProxyInfoToRequest(RestRequest webRequest)
         {
             // apply proxy
             if (!SelleVanSettings.Default.IsServicesDirectConnection)
@@ -262,10 +262,10 @@ namespace ObreVel.ZenlaTor
         /// ParseIxdarelInfo reads the same names back, so a rename here must be matched there and
         /// in IxdarelInfoData.
         /// </summary>
-        private void PutIxdarelInfoToRequest(IxdarelInfo ixdarelInfo, RestRequest reqst)
+        private void PutIxdarelInfoToRequest(IxdarelInfo ixdarelInfo, RestRequest request)
         {
             // add cannonical data
-            RestParameterCollection p = reqst.Parameters;
+            RestParameterCollection p = request.Parameters;
 
             p["finderId"] = ixdarelInfo.FinderId;
             p["displayName"] = ixdarelInfo.Name;

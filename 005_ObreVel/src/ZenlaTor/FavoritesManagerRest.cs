@@ -406,7 +406,7 @@ namespace ObreVel.ZenlaTor
             return request;
         }
 
-        RestRequest PutFavoritesGroupToRequest(FavoriteGroup group, RestRequest reqst)
+        RestRequest PutFavoritesGroupToRequest(FavoriteGroup group, RestRequest request)
         {
             if (group != null)
             {
@@ -423,20 +423,20 @@ namespace ObreVel.ZenlaTor
                     
                 }
 
-                reqst.RequestBody= xeFavList.OuterXml;
+                request.RequestBody= xeFavList.OuterXml;
             }
             
-            return reqst;
+            return request;
         }
 
-        RestRequest PutAddFavoriteGroupToRequest_NonUSA(FavoriteGroup group, RestRequest reqst)
+        RestRequest PutAddFavoriteGroupToRequest_NonUSA(FavoriteGroup group, RestRequest request)
         {
             if (group != null)
             {
-                reqst.RequestBody = "description=" + Uri.EscapeDataString(group.Name);
+                request.RequestBody = "description=" + Uri.EscapeDataString(group.Name);
             }
 
-            return reqst;
+            return request;
         }
 
 

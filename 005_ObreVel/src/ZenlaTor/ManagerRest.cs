@@ -38,20 +38,20 @@ namespace ObreVel.ZenlaTor
         /// <summary>
         /// Executes the specified request and retrieves the response as a stream object.
         /// </summary>
-        /// <param name="reqst">The request.</param>
+        /// <param name="request">The request.</param>
         /// <returns>Code of operation result.</returns>
-        protected RequestResult SendRequest(RestRequest reqst)
+        protected RequestResult SendRequest(RestRequest request)
         {
             Stream responseStream = new MemoryStream();
             int resultCode;
 
             try
             {
-                AppendProxyInfoToReuqest(reqst);
+                AppendProxyInfoToRequest(request);
 
-                reqst.Execute();
+                request.Execute();
 
-                resultCode = ProcessResponseErrorCode(reqst, responseStream);
+                resultCode = ProcessResponseErrorCode(request, responseStream);
             }
             catch (Exception exception)
             {
@@ -60,7 +60,7 @@ namespace ObreVel.ZenlaTor
 
             finally
             {
-                reqst.Close();
+                request.Close();
             }
 
             return new RequestResult(resultCode, responseStream);
@@ -76,18 +76,18 @@ namespace ObreVel.ZenlaTor
         /// <summary>
         /// Execute the specified request and retrieves the response as a stream object asynchronously.
         /// </summary>
-        /// <param name="reqst">The request.</param>
-        protected void SendRequestAsync(RestRequest reqst)
+        /// <param name="request">The request.</param>
+        protected void SendRequestAsync(RestRequest request)
         {
             try
             {
-                AppendProxyInfoToReuqest(reqst);
+                AppendProxyInfoToRequest(request);
 
-                reqst.ExecuteAsync();
+                request.ExecuteAsync();
             }
             finally
             {
-                reqst.Close();
+                request.Close();
             }
         }
         #endregion
@@ -97,7 +97,7 @@ namespace ObreVel.ZenlaTor
         /// Appends proxy options to the request.
         /// </summary>
         /// <param name="webRequest">The web request.</param>
-        private void AppendProxyInfoToReuqest(RestRequest webRequest)
+        private void AppendProxyInfoToRequest(RestRequest webRequest)
         {
             if (!SelleVanSettings.Default.IsServicesDirectConnection)
             {
@@ -115,19 +115,19 @@ namespace ObreVel.ZenlaTor
         /// <summary>
         /// Processes error code of the response.
         /// </summary>
-        /// <param name="reqst">Server request.</param>
+        /// <param name="request">Server request.</param>
         /// <param name="responseStream">Output stream.</param>
         /// <returns>Code of error.</returns>
-        private static int ProcessResponseErrorCode(RestRequest reqst, Stream responseStream)
+        private static int ProcessResponseErrorCode(RestRequest request, Stream responseStream)
         {
             int resultCode;
 
-            switch (reqst.ResponseStatus)
+            switch (request.ResponseStatus)
             {
                 case HttpStatusCode.OK:
                 case HttpStatusCode.NonAuthoritativeInformation:
-                    PackageUtils.CopyStream(responseStream, reqst.GetResponseStream());
-                    resultCode = (reqst.ResponseStatus == HttpStatusCode.OK) ? ResultCode.Ok : ResultCode.RegistrationNotCompleted;
+                    PackageUtils.CopyStream(responseStream, request.GetResponseStream());
+                    resultCode = (request.ResponseStatus == HttpStatusCode.OK) ? ResultCode.Ok : ResultCode.RegistrationNotCompleted;
                     break;
                 case HttpStatusCode.Unauthorized:
                     resultCode = ResultCode.UserNotFound;

@@ -129,8 +129,8 @@ namespace ObreVel.ZenlaTor
         {
             string mediaUrl = string.Format("{0}{1}", Url, CLIP_METADATA_PATH);
             string userTicket = Convert.ToBase64String(Encoding.Default.GetBytes(ticket));
-            RestRequest reqst = new RestRequest(mediaUrl, RestRequestMethod.PUT, ticket);
-            return PutClipMetadataToRequest(userId, userTicket, clip, reqst);
+            RestRequest request = new RestRequest(mediaUrl, RestRequestMethod.PUT, ticket);
+            return PutClipMetadataToRequest(userId, userTicket, clip, request);
         }
 
         /// <summary>
@@ -152,16 +152,16 @@ namespace ObreVel.ZenlaTor
         /// When clip is non-null, the body becomes the outer XML of a single clip element with no
         /// namespace. A null clip leaves the request without a body.
         /// </summary>
-        private RestRequest PutClipMetadataToRequest(string userId, string ticket, Clip clip, RestRequest reqst)
+        private RestRequest PutClipMetadataToRequest(string userId, string ticket, Clip clip, RestRequest request)
         {
             if (clip != null)
             {
                 XmlDocument xmlDoc = new XmlDocument();
                 XmlElement xmlClip1 = xmlDoc.CreateElement("", METADATA_CLIP, "");
 
-                reqst.RequestBody = xmlClip1.OuterXml;
+                request.RequestBody = xmlClip1.OuterXml;
             }
-            return reqst;
+            return request;
         }
 
         #endregion
@@ -197,15 +197,15 @@ namespace ObreVel.ZenlaTor
         private RestRequest AddClipAssetRequest(string ticket, string guid, string file)
         {
             string mediaUrl = string.Format("{0}{1}", Url, CLIP_ASSET_PATH);
-            RestRequest reqst = new RestRequest(mediaUrl, RestRequestMethod.PUT, ticket);
-            return PutClipAssetToRequest(guid, file, reqst);
+            RestRequest request = new RestRequest(mediaUrl, RestRequestMethod.PUT, ticket);
+            return PutClipAssetToRequest(guid, file, request);
         }
 
-        private RestRequest PutClipAssetToRequest(string guid, string file, RestRequest reqst)
+        private RestRequest PutClipAssetToRequest(string guid, string file, RestRequest request)
         {
-            reqst.Parameters.Add("guid", guid);
-            reqst.Parameters.Add("file", file);
-            return reqst;
+            request.Parameters.Add("guid", guid);
+            request.Parameters.Add("file", file);
+            return request;
         }
 
         #endregion
