@@ -132,7 +132,7 @@ namespace SelleVan.Tests
 
                 SkinGenerator generator = new SkinGenerator();
                 generator.StartConversionThread();
-                for (int i = 0; i < 100 && generator.IsConverisonThreadRunning(); i++)
+                for (int i = 0; i < 100 && generator.IsConversionThreadRunning(); i++)
                 {
                     Thread.Sleep(100);
                 }

@@ -294,7 +294,7 @@ namespace RemoteDownloadHelpers
         {
             try
             {
-                if (!m_skinGenerator.IsConverisonThreadRunning())
+                if (!m_skinGenerator.IsConversionThreadRunning())
                 {
 
                     Utils.TraceInformation("MiviTra RcDownloader::CheckStatusOfConversionThread --> StartRemoteAnimation(false)");

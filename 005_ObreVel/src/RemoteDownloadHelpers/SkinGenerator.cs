@@ -29,7 +29,7 @@ namespace ObreVel.RemoteDownload
         /// </summary>
         public void StartConversionThread()
         {
-            if (IsConverisonThreadRunning())
+            if (IsConversionThreadRunning())
             {
                 return;
             }
@@ -38,7 +38,7 @@ namespace ObreVel.RemoteDownload
             _conversionThread.Start();
         }
 
-        public bool IsConverisonThreadRunning()
+        public bool IsConversionThreadRunning()
         {
             return _conversionThread != null && _conversionThread.IsAlive;
         }
