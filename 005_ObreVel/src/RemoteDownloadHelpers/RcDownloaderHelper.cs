@@ -209,18 +209,18 @@ namespace RemoteDownloadHelpers
             return sRes;
         }
 
-        private void OnRemoteDownloadProgress(object sender, SlingSDK.Core.RCDownloaderEventArgsSDK eventArgsPtr)
+        private void OnRemoteDownloadProgress(object sender, SlingSDK.Core.RCDownloaderEventArgsSDK eventArgs)
         {
             try
             {
                 // Offline-start notices are ignored. Only the processing stage turns the animation
                 // on, and other codes do nothing.
-                if (eventArgsPtr.AdditionalInfo == (int)SlingSDK.Core.RemoteDownloadProgOptions.RCDNWLD_PROG_START_OFFLINE_DOWNLOAD)
+                if (eventArgs.AdditionalInfo == (int)SlingSDK.Core.RemoteDownloadProgOptions.RCDNWLD_PROG_START_OFFLINE_DOWNLOAD)
                 {
                     return;
                 }
 
-                if (eventArgsPtr.AdditionalInfo == (int)SlingSDK.Core.RemoteDownloadProgOptions.RCDNWLD_PROG_PROCESSING)
+                if (eventArgs.AdditionalInfo == (int)SlingSDK.Core.RemoteDownloadProgOptions.RCDNWLD_PROG_PROCESSING)
                 {
                     Utils.TraceInformation("MiviTra RcDownloader::OnRemoteDownloadProgress --> StartRemoteAnimation(true)");
                     StartRemoteAnimation(true);
@@ -269,12 +269,12 @@ namespace RemoteDownloadHelpers
         /// After downloading, create a skin for each remote by converting sri to sdf
         /// </summary>
         /// <param name="sender"></param>
-        /// <param name="eventArgsPtr"></param>
-        private void OnRemoteDownloadFinished(object sender, SlingSDK.Core.RCDownloaderEventArgsSDK eventArgsPtr)
+        /// <param name="eventArgs"></param>
+        private void OnRemoteDownloadFinished(object sender, SlingSDK.Core.RCDownloaderEventArgsSDK eventArgs)
         {
             // Only a status saying remote info was found starts conversion. Any other result
             // raises no notification and leaves the timer stopped.
-            if (eventArgsPtr.Status == (int)SlingSDK.Core.DownloadStatus.RCDNWLD_STATUS_RC_INFO_FOUND)
+            if (eventArgs.Status == (int)SlingSDK.Core.DownloadStatus.RCDNWLD_STATUS_RC_INFO_FOUND)
             {
                 m_skinGenerator.StartConversionThread();
                 // Conversion runs on another thread, so the timer polls it instead of waiting on
