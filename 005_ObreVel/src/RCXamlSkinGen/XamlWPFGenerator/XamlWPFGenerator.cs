@@ -125,7 +125,7 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                             string strSolidBackGrdPath = this.remotesDownloadPath + "/" + this.outputSkinFolder + ObreVel.RemoteDwnldConstants.Skin_ImagesDirectory +
                                     "_solidBackground" + ObreVel.RemoteDwnldConstants.Skin_ImageExtension;
 
-                            string s = "{Binding Converter={StaticResource PathConverter}, Source=" + strSolidBackGrdPathForXaml + "}";
+                            string imageSource = "{Binding Converter={StaticResource PathConverter}, Source=" + strSolidBackGrdPathForXaml + "}";
 
                             // The Image element is added only if SaveImage reports success.
                             // Because addSolidBack is already false, a failed save leaves every
@@ -133,7 +133,7 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                             if (SaveImage(this.CreateRemoteSolidBackground(), strSolidBackGrdPath))
                             {
                                 XmlElement imageElement = AppendChild(canvasElement, null, "Image", XamlHelpers._xamlNamespace);
-                                imageElement.SetAttribute("Source", s);
+                                imageElement.SetAttribute("Source", imageSource);
                             }
                         }
                     }
@@ -143,10 +143,10 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                         // The file name is the layout's imgID plus the skin extension. For
                         // example, imgID "main" gives Skin_Directory + folder +
                         // Skin_ImagesDirectory + "main" + Skin_ImageExtension.
-                        string str = ObreVel.RemoteDwnldConstants.Skin_Directory + this.outputSkinFolder + ObreVel.RemoteDwnldConstants.Skin_ImagesDirectory + GetXmlAttribute(node, "imgID") + ObreVel.RemoteDwnldConstants.Skin_ImageExtension;
-                        string path = "{Binding Converter={StaticResource PathConverter}, Source=" + str + "}";
+                        string imagePath = ObreVel.RemoteDwnldConstants.Skin_Directory + this.outputSkinFolder + ObreVel.RemoteDwnldConstants.Skin_ImagesDirectory + GetXmlAttribute(node, "imgID") + ObreVel.RemoteDwnldConstants.Skin_ImageExtension;
+                        string imageSource = "{Binding Converter={StaticResource PathConverter}, Source=" + imagePath + "}";
 
-                        imageElement.SetAttribute("Source", path);
+                        imageElement.SetAttribute("Source", imageSource);
                     }
 
                     // Buttons are appended to the canvas after its background image, so they draw
@@ -204,9 +204,9 @@ namespace RCXamlSkinGen.XamlWPFGenerator
 
                     // The button image uses the same path scheme as the layout backgrounds and is
                     // resolved at runtime by PathConverter.
-                    string imgID = ObreVel.RemoteDwnldConstants.Skin_Directory + this.outputSkinFolder + ObreVel.RemoteDwnldConstants.Skin_ImagesDirectory + GetString(GetXmlAttribute(node, "imgID")) + ObreVel.RemoteDwnldConstants.Skin_ImageExtension;
-                    string s = "{Binding Converter={StaticResource PathConverter}, Source=" + imgID + "}";
-                    buttonElement.SetAttribute("ImageSource", s);
+                    string imagePath = ObreVel.RemoteDwnldConstants.Skin_Directory + this.outputSkinFolder + ObreVel.RemoteDwnldConstants.Skin_ImagesDirectory + GetString(GetXmlAttribute(node, "imgID")) + ObreVel.RemoteDwnldConstants.Skin_ImageExtension;
+                    string imageSource = "{Binding Converter={StaticResource PathConverter}, Source=" + imagePath + "}";
+                    buttonElement.SetAttribute("ImageSource", imageSource);
 
                     buttonElement.SetAttribute("RemoteCommand", GetString(GetXmlAttribute(node, "command")));
                     buttonElement.SetAttribute("ShortCut", GetString(GetXmlAttribute(node, "shortcut")));
@@ -416,21 +416,21 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                     {
                         // The hover trigger repeats all the font setters, using the hover colour
                         // in place of the Normal one.
-                        XmlElement tigger = AppendChild(triggersElement, null, "Trigger", XamlHelpers._xamlNamespace);
-                        tigger.SetAttribute("Property", "IsMouseOver");
-                        tigger.SetAttribute("Value", "True");
+                        XmlElement trigger = AppendChild(triggersElement, null, "Trigger", XamlHelpers._xamlNamespace);
+                        trigger.SetAttribute("Property", "IsMouseOver");
+                        trigger.SetAttribute("Value", "True");
 
-                        AddSetter(tigger, height, weight, color, facename);
+                        AddSetter(trigger, height, weight, color, facename);
                     }
                     if (stateColor.TryGetValue("IsPressed", out color))
                     {
-                        XmlElement tigger = AppendChild(triggersElement, null, "Trigger", XamlHelpers._xamlNamespace);
+                        XmlElement trigger = AppendChild(triggersElement, null, "Trigger", XamlHelpers._xamlNamespace);
                         // The colour is stored under IsPressed in the map, but the trigger watches
                         // the ClickLabel property IsClicked.
-                        tigger.SetAttribute("Property", "IsClicked");
-                        tigger.SetAttribute("Value", "True");
+                        trigger.SetAttribute("Property", "IsClicked");
+                        trigger.SetAttribute("Value", "True");
 
-                        AddSetter(tigger, height, weight, color, facename);
+                        AddSetter(trigger, height, weight, color, facename);
                     }
                 }
             }
@@ -475,8 +475,8 @@ namespace RCXamlSkinGen.XamlWPFGenerator
         /// <param name="height">string</param>
         /// <param name="weight">string</param>
         /// <param name="color">string</param>
-        /// <param name="plainStyle">string</param>
-        private void AddSetter(XmlElement parentElement, string height, string weight, string color, string plainStyle)
+        /// <param name="fontFamily">string</param>
+        private void AddSetter(XmlElement parentElement, string height, string weight, string color, string fontFamily)
         {
             int convertedHeight = 0;
             // The height is made positive, so "-13" becomes 13. If parsing fails, TryParse leaves
@@ -513,9 +513,9 @@ namespace RCXamlSkinGen.XamlWPFGenerator
             }
 
             // FontFamily is always written, even when the facename is null.
-            XmlElement plainFamilyElement = AppendChild(parentElement, null, "Setter", XamlHelpers._xamlNamespace);
-            plainFamilyElement.SetAttribute("Property", "FontFamily");
-            plainFamilyElement.SetAttribute("Value", plainStyle);
+            XmlElement fontFamilyElement = AppendChild(parentElement, null, "Setter", XamlHelpers._xamlNamespace);
+            fontFamilyElement.SetAttribute("Property", "FontFamily");
+            fontFamilyElement.SetAttribute("Value", fontFamily);
         }
 
         /// <summary>
