@@ -283,8 +283,7 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                     sb.Append(',');
                     sb.Append(ParseInt(GetXmlAttribute(node, "height")));
 
-                    string value = sb.ToString();
-                    rectangleGroupElement.SetAttribute("Rect", value);
+                    rectangleGroupElement.SetAttribute("Rect", sb.ToString());
                 }
             }
         }
