@@ -55,17 +55,17 @@ namespace ObreVel.Utilities
             Stream strm = null;
             try
             {
-                PackagePart ileRemote = null;
+                PackagePart part = null;
 
                 // remoteUri must be a valid part name such as /a.xaml; the package API throws for
                 // other URIs, and the catch turns that into null.
                 if (_package.PartExists(remoteUri)) // remoteUri represents the part name
                 {
-                    ileRemote = _package.GetPart(remoteUri);
+                    part = _package.GetPart(remoteUri);
                     // The part is copied into a separate MemoryStream rather than returning the
                     // part's own stream.
                     strm = new MemoryStream();
-                    PackageUtils.CopyStream(strm, ileRemote.GetStream());
+                    PackageUtils.CopyStream(strm, part.GetStream());
                 }
 
             }
