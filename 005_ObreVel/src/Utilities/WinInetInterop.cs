@@ -346,7 +346,7 @@ namespace ObreVel.Utilities
                 Options[1].dwOption = (int)PerConnOption.INTERNET_PER_CONN_FLAGS;
                 // 2 | 1 = 3: use the proxy, with direct connections allowed for hosts on the
                 // bypass list.
-                Options[1].Value.m_Int = (int)((int)PerConnFlags.PROXY_TYPE_PROXY | (int)PerConnFlags.PROXY_TYPE_DIRECT);
+                Options[1].Value.m_Int = (int)PerConnFlags.PROXY_TYPE_PROXY | (int)PerConnFlags.PROXY_TYPE_DIRECT;
                 Options[2].dwOption = (int)PerConnOption.INTERNET_PER_CONN_PROXY_BYPASS;
                 // The "<local>" bypass entry sends local intranet hosts directly instead of
                 // through the proxy.
