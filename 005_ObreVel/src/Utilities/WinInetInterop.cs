@@ -321,14 +321,14 @@ namespace ObreVel.Utilities
                 // set leaves WinInet as it was.
                 if (InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_PER_CONNECTION_OPTION, ref list, nSize))
                 {
-                    INTERNET_PER_CONN_OPTION_LIST list1 = new INTERNET_PER_CONN_OPTION_LIST();
-                    list1.dwSize = 0;
-                    list1.szConnection = IntPtr.Zero;
-                    list1.dwOptionCount = 0;
-                    list1.dwOptionError = 0;
+                    INTERNET_PER_CONN_OPTION_LIST refreshList = new INTERNET_PER_CONN_OPTION_LIST();
+                    refreshList.dwSize = 0;
+                    refreshList.szConnection = IntPtr.Zero;
+                    refreshList.dwOptionCount = 0;
+                    refreshList.dwOptionError = 0;
                     // INTERNET_OPTION_REFRESH takes no data, hence the empty list and zero length;
                     // it makes WinInet reread the proxy settings so the change takes effect.
-                    InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_REFRESH, ref list1, 0);
+                    InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_REFRESH, ref refreshList, 0);
                 }
             }
             else
@@ -372,12 +372,12 @@ namespace ObreVel.Utilities
                 // As in the direct case, the settings are refreshed only after a successful set.
                 if (InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_PER_CONNECTION_OPTION, ref list, nSize))
                 {
-                    INTERNET_PER_CONN_OPTION_LIST list1 = new INTERNET_PER_CONN_OPTION_LIST();
-                    list1.dwSize = 0;
-                    list1.szConnection = IntPtr.Zero;
-                    list1.dwOptionCount = 0;
-                    list1.dwOptionError = 0;
-                    InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_REFRESH, ref list1, 0);
+                    INTERNET_PER_CONN_OPTION_LIST refreshList = new INTERNET_PER_CONN_OPTION_LIST();
+                    refreshList.dwSize = 0;
+                    refreshList.szConnection = IntPtr.Zero;
+                    refreshList.dwOptionCount = 0;
+                    refreshList.dwOptionError = 0;
+                    InternetSetOption(IntPtr.Zero, (int)InternetOption.INTERNET_OPTION_REFRESH, ref refreshList, 0);
                 }
             }
         }
