@@ -130,13 +130,13 @@ namespace ObreVel.ZenlaTor
         /// </summary>
         public string GetMemberIxdarelBindingURL()
         {
-            string MemberSlignboxBindingURL = "";
+            string MemberIxdarelBindingURL = "";
             ConfigSet config = Application.Current.TryFindResource("ConfigSet") as ConfigSet;
             if (config != null)
             {
-                MemberSlignboxBindingURL = config.MemberIxdarelBindingUrl;
+                MemberIxdarelBindingURL = config.MemberIxdarelBindingUrl;
             }
-            return MemberSlignboxBindingURL;
+            return MemberIxdarelBindingURL;
         }
         /// <summary>
         /// Returns only the error code and ignores the body. Example: userId 42 and ixdarelId 7
@@ -239,17 +239,17 @@ namespace ObreVel.ZenlaTor
             // apply proxy
             if (!SelleVanSettings.Default.IsServicesDirectConnection)
             {
-                WebProxy pr = new WebProxy();
+                WebProxy proxy = new WebProxy();
 
                 // set uri
-                pr.Address = new Uri(string.Format("HTTP://{0}:{1}",
+                proxy.Address = new Uri(string.Format("HTTP://{0}:{1}",
                     SelleVanSettings.Default.ServicesProxyAddress,
                     SelleVanSettings.Default.ServicesProxyPort));
 
-                pr.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername,
+                proxy.Credentials = new NetworkCredential(SelleVanSettings.Default.ServicesProxyUsername,
                     EncDec.Decrypt(SelleVanSettings.Default.ServicesProxyPassword, "ENCRYPTION_KEY_PLACEHOLDER"));
 
-                webRequest.Proxy = pr;
+                webRequest.Proxy = proxy;
             }
             else
             {
@@ -394,14 +394,14 @@ namespace ObreVel.ZenlaTor
 
                 // A missing ixdaRel child is replaced by an empty IxdaRelData, so the fields
                 // below fall back to empty strings instead of throwing.
-                IxdarelInfoData.IxdaRelData sb = IxdarelInfoData.ixdaRel != null ?
+                IxdarelInfoData.IxdaRelData ixdaRelData = IxdarelInfoData.ixdaRel != null ?
                                 IxdarelInfoData.ixdaRel : new IxdarelInfoData.IxdaRelData();
 
-                IxdarelInfo.FinderId = sb.finderId != null ? sb.finderId : "";
-                IxdarelInfo.LastIPAddress = sb.lastIpAddress != null ? sb.lastIpAddress : "";
-                IxdarelInfo.MacAddress = sb.macAddress != null ? sb.macAddress : "";
-                IxdarelInfo.LastPort = DataHelpers.ParseInt(sb.lastPort);
-                IxdarelInfo.ProductId = DataHelpers.ParseInt(sb.productSignature);
+                IxdarelInfo.FinderId = ixdaRelData.finderId != null ? ixdaRelData.finderId : "";
+                IxdarelInfo.LastIPAddress = ixdaRelData.lastIpAddress != null ? ixdaRelData.lastIpAddress : "";
+                IxdarelInfo.MacAddress = ixdaRelData.macAddress != null ? ixdaRelData.macAddress : "";
+                IxdarelInfo.LastPort = DataHelpers.ParseInt(ixdaRelData.lastPort);
+                IxdarelInfo.ProductId = DataHelpers.ParseInt(ixdaRelData.productSignature);
             }
             catch (Exception)
             {
