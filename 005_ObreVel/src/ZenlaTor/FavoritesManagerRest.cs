@@ -258,11 +258,11 @@ namespace ObreVel.ZenlaTor
                     XmlDocument doc = new XmlDocument();
                     doc.XmlResolver = null;
                     doc.Load(result.Data);
-                    XmlNode di = null;
-                    di = doc.GetElementsByTagName("memberShortcutFavouriteId").Item(0);
-                    if (di != null)
+                    XmlNode idNode = null;
+                    idNode = doc.GetElementsByTagName("memberShortcutFavouriteId").Item(0);
+                    if (idNode != null)
                     {
-                        favGroupId = di.FirstChild.Value;
+                        favGroupId = idNode.FirstChild.Value;
                     }
                 }
                 return favGroupId;
@@ -281,18 +281,18 @@ namespace ObreVel.ZenlaTor
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
                 doc.Load(result.Data);
-                XmlNode di = null;
+                XmlNode idNode = null;
                 if (EPGFav)
                 {
-                    di = doc.GetElementsByTagName("favouriteListId").Item(0);
+                    idNode = doc.GetElementsByTagName("favouriteListId").Item(0);
                 }
                 else
                 {
-                    di = doc.GetElementsByTagName("memberShortcutFavouriteId").Item(0);
+                    idNode = doc.GetElementsByTagName("memberShortcutFavouriteId").Item(0);
                 }
-                if (di != null)
+                if (idNode != null)
                 {
-                    favoriteId = di.FirstChild.Value;
+                    favoriteId = idNode.FirstChild.Value;
                 }
             }
             return new AddFavoriteGroupResult(result.ErrorCode, favoriteId,group);

@@ -157,9 +157,9 @@ namespace ObreVel.ZenlaTor
             if (clip != null)
             {
                 XmlDocument xmlDoc = new XmlDocument();
-                XmlElement xmlClip1 = xmlDoc.CreateElement("", METADATA_CLIP, "");
+                XmlElement clipElement = xmlDoc.CreateElement("", METADATA_CLIP, "");
 
-                request.RequestBody = xmlClip1.OuterXml;
+                request.RequestBody = clipElement.OuterXml;
             }
             return request;
         }
