@@ -117,10 +117,10 @@ namespace ObreVel.ZenlaTor
 
         public GetIxdarelResult() { }
 
-        public GetIxdarelResult(int errorCode, IxdarelInfo ixdareles)
+        public GetIxdarelResult(int errorCode, IxdarelInfo ixdarelInfo)
         {
             _ErrorCode = errorCode;
-            _Data = ixdareles;
+            _Data = ixdarelInfo;
         }
     }
 
