@@ -182,9 +182,9 @@ namespace RCXamlSkinGen.XamlWPFGenerator
                     // Each button is a RemoteButton placed at left/top by its Margin within the
                     // canvas, with Width and Height taken from w and h.
                     XmlElement buttonElement = AppendChild(xamlParentElement, "SDKControls", "RemoteButton", XamlHelpers._SDKControlsNamespace);
-                    string strBkgImageOffsetX = GetString(GetXmlAttribute(node, "x"));
-                    string strBkgImageOffsetY = GetString(GetXmlAttribute(node, "y"));
-                    XamlHelpers.ComposeThicknessProperty(buttonElement, "Margin", strBkgImageOffsetX, "0", strBkgImageOffsetY, "0");
+                    string strButtonOffsetX = GetString(GetXmlAttribute(node, "x"));
+                    string strButtonOffsetY = GetString(GetXmlAttribute(node, "y"));
+                    XamlHelpers.ComposeThicknessProperty(buttonElement, "Margin", strButtonOffsetX, "0", strButtonOffsetY, "0");
                     
 
                     XamlHelpers.SetPropertyValue(buttonElement, Button.HorizontalAlignmentProperty, "Left");
