@@ -10,17 +10,17 @@ namespace ObreVel.Controls
 {
     public partial class RemoteControl
     {
-        public void RegisterForDownloadEvent(OnNewRemotesAvaialable handler)
+        public void RegisterForDownloadEvent(OnNewRemotesAvailable handler)
         {
             RcDownloaderHelper helper = RcDownloaderHelper.RemoteDownloader;
-            helper.NewRemotesAvailableEvnet += handler;
+            helper.NewRemotesAvailableEvent += handler;
             helper.RemoteSelectionChangedEvent -= new RemoteSelectionChanged(OnRemoteSelected);
             helper.RemoteSelectionChangedEvent += new RemoteSelectionChanged(OnRemoteSelected);
         }
 
-        public void UnRegisterForDownloadEvent(OnNewRemotesAvaialable handler)
+        public void UnRegisterForDownloadEvent(OnNewRemotesAvailable handler)
         {
-            RcDownloaderHelper.RemoteDownloader.NewRemotesAvailableEvnet -= handler;
+            RcDownloaderHelper.RemoteDownloader.NewRemotesAvailableEvent -= handler;
         }
 
         private void OnRemoteSelected(object source, PageRemoteArgs args)

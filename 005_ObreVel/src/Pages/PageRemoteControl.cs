@@ -282,7 +282,7 @@ namespace ObreVel.Pages
 
             GenerateRemoteControl(savedDeviceId);
 
-            // The handler is added every time the template is applied, and OnRemotesAvaialable
+            // The handler is added every time the template is applied, and OnRemotesAvailable
             // applies it again on a reload.
             EPGDirectory epgDirectory = Application.Current.Resources["EPGDirectory"] as EPGDirectory;
             if (epgDirectory != null)
@@ -472,11 +472,11 @@ namespace ObreVel.Pages
                 _remote.DecryptionPassword = "<decryption-password>";
                 _remote.DeviceId = remoteConfigString;
                 // The download handler is only registered while InitiateDownloadRequest is true;
-                // OnRemotesAvaialable turns it off while it reloads so the reload does not
+                // OnRemotesAvailable turns it off while it reloads so the reload does not
                 // register again.
                 if (_remote.InitiateDownloadRequest == true)
                 {
-                    _remote.RegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
+                    _remote.RegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvailable(OnRemotesAvailable));
                     DownloadRemote(remoteConfigString);
                 }
                 SizeViewsToRemote();
@@ -519,7 +519,7 @@ namespace ObreVel.Pages
         /// <summary>
         /// Asks the remote-control service for the remote of the current input's IR setup (its
         /// device type, brand and device id as the IR code, which names the package), telling it
-        /// the installed remotes; OnRemotesAvaialable shows what arrives.
+        /// the installed remotes; OnRemotesAvailable shows what arrives.
         /// </summary>
         private void DownloadRemote(string irCode)
         {
@@ -542,7 +542,7 @@ namespace ObreVel.Pages
         /// to rebuild the remote, then moves the download registration off and turns download
         /// requests back on.
         /// </summary>
-        public void OnRemotesAvaialable(object source, RemoteDownloadHelpers.RemoteDownloadArgs downloadArgs)
+        public void OnRemotesAvailable(object source, RemoteDownloadHelpers.RemoteDownloadArgs downloadArgs)
         {
             if (downloadArgs.enAction == RemoteDownloadHelpers.DownloadAction.ReloadRemotes)
             {
@@ -552,7 +552,7 @@ namespace ObreVel.Pages
                 // again while the flag is true, so the flag is off during the reload.
                 _remote.InitiateDownloadRequest = false;
                 this.OnApplyTemplate();
-                _remote.UnRegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvaialable(OnRemotesAvaialable));
+                _remote.UnRegisterForDownloadEvent(new RemoteDownloadHelpers.OnNewRemotesAvailable(OnRemotesAvailable));
                 _remote.InitiateDownloadRequest = true;
             }
         }

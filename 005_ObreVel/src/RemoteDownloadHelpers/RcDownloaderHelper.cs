@@ -37,7 +37,7 @@ namespace RemoteDownloadHelpers
         #endregion
 
         #region delegates
-        public event OnNewRemotesAvaialable NewRemotesAvailableEvnet;
+        public event OnNewRemotesAvailable NewRemotesAvailableEvent;
         public event OnDownloadProgress DownloadProgressEvent;
         public event ObreVel.Pages.RemoteSelectionChanged RemoteSelectionChangedEvent;
 
@@ -322,10 +322,10 @@ namespace RemoteDownloadHelpers
             // The same args object is reused: subscribers get ResetRemotes first, then
             // ReloadRemotes. A handler that keeps the object sees it change.
             rda.enAction = DownloadAction.ResetRemotes;
-            NewRemotesAvailableEvnet(this, rda);
+            NewRemotesAvailableEvent(this, rda);
 
             rda.enAction = DownloadAction.ReloadRemotes;
-            NewRemotesAvailableEvnet(this, rda);
+            NewRemotesAvailableEvent(this, rda);
         }
         
     }

@@ -22,7 +22,7 @@ namespace RemoteDownloadHelpers
         ReloadRemotes
     }
 
-    public delegate void OnNewRemotesAvaialable(object source, RemoteDownloadArgs args);
+    public delegate void OnNewRemotesAvailable(object source, RemoteDownloadArgs args);
 
     public delegate void OnDownloadProgress(bool bAnimate);
 }
