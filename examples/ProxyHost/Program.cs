@@ -1,4 +1,4 @@
-// Does a web page's ActiveX container's part for 001_SlingSDKProxy: creates the SDK core, lists
+// Does a web page's ActiveX container's part for SlingSDKProxy: creates the SDK core, lists
 // the devices of an ini file, plays and stops the first one in a SelleVan control on a form, and
 // makes an asynchronous GET with XmlHttpRequest.
 // Usage: ProxyHost.exe <ini file> <url>
