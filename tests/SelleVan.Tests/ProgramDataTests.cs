@@ -9,7 +9,7 @@ using Xunit;
 namespace SelleVan.Tests
 {
     /// <summary>
-    /// The data that ships with the program (004_SelleVan): its first-run settings, read the way
+    /// The data that ships with the program (SelleVan): its first-run settings, read the way
     /// App.LoadGlobalOptions reads them, and its skin's navigation data.
     /// </summary>
     public class ProgramDataTests : IDisposable
@@ -24,9 +24,9 @@ namespace SelleVan.Tests
         static string ShippedFile(string folderName, string name)
         {
             DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(folder.FullName, "004_SelleVan")))
+            while (!Directory.Exists(Path.Combine(folder.FullName, "SelleVan")))
                 folder = folder.Parent;
-            return Path.Combine(folder.FullName, "004_SelleVan", folderName, name);
+            return Path.Combine(folder.FullName, "SelleVan", folderName, name);
         }
 
         [Fact]
