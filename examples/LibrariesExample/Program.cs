@@ -17,7 +17,7 @@ namespace LibrariesExample
     {
         static void Main()
         {
-            // 002 CalroTro: a one-shot callback keyed by URL
+            // CalroTro: a one-shot callback keyed by URL
             BridgeManager.RegisterCallback("HTTP://Device/Graph", delegate(GraphInfo info)
             {
                 Console.WriteLine("callback got url={0} graph=0x{1:x}", info.m_strUrl, info.m_ptrGraph.ToInt64());
@@ -25,7 +25,7 @@ namespace LibrariesExample
             Console.WriteLine("first execute: {0}", BridgeManager.ExecuteCallback("http://device/graph/", new IntPtr(0x1234)));
             Console.WriteLine("second execute: {0}", BridgeManager.ExecuteCallback("http://device/graph/", new IntPtr(0x1234)));
 
-            // 003 XmlOverrides: the same object in two representation contexts
+            // SelleVan.Representation.XmlOverrides: the same object in two representation contexts
             Channel channel = new Channel();
             channel.Number = 7;
             channel.Name = "News";
