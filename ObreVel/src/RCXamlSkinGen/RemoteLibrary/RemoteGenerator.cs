@@ -212,7 +212,7 @@ namespace RCXamlSkinGen.RemoteLibrary
 
         protected static int ParseInt(object obj)
         {
-            return DataHelpers.ParseInt(obj);
+            return XamlHelpers.ParseInt(obj);
         }
 
         #endregion
