@@ -26,11 +26,7 @@ namespace ObreVel.Controls
         public string Labels
         {
             get { return (string)GetValue(LabelsProperty); }
-            set
-            {
-                SetValue(LabelsProperty, value);
-                InvalidateVisual();
-            }
+            set { SetValue(LabelsProperty, value); }
         }
 
 
